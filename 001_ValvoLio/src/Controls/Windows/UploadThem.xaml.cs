@@ -1,0 +1,580 @@
+using DeviceHelp;
+using DeviceHelp.Image;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using ValvoLio.MyClass;
+
+namespace ValvoLio.Controls.Windows
+{
+    /// <summary>
+    /// 自定义皮肤 
+    /// </summary> 
+    public partial class UploadThem : Window
+    {
+        /// <summary>
+        /// Raised with true only after the theme file has been written.
+        /// </summary>
+        public delegate void EventSaveFile(bool ret); 
+        public event EventSaveFile SaveFileClick; 
+        DispatcherTimer recordingDispatcher;
+        DispatcherTimer playDispatcher;
+        bool videoPressDown;
+        /// <summary>
+        /// Preview pixels per LCD pixel. It is 1 when the LCD fits the 800×480 preview and smaller
+        /// when the LCD has to be shrunk.
+        /// </summary>
+        float screenScal = 1f;
+        int recordingStartTime = Environment.TickCount;
+        DispatcherTimer pauseTimer;
+        Thread thCaptrue;
+        public UploadThem()
+        {
+
+            InitializeComponent();
+            this.ShowInTaskbar = false;
+            this.DataContext = LanguageNotify.Singleton;
+            recordingDispatcher = new DispatcherTimer();
+            // 1/24 s is about 41.7 ms, so roughly 24 frames per second are queued while recording.
+            // DispatcherTimer timing makes this approximate.
+            recordingDispatcher.Interval = TimeSpan.FromSeconds(1f / 24f);
+            recordingDispatcher.Tick += recordingDispatcher_Tick;
+
+            playDispatcher = new DispatcherTimer();
+            // Progress is refreshed every 0.5 s. Value is left alone while the user drags the bar,
+            // so the thumb does not jump under the mouse.
+            playDispatcher.Interval = TimeSpan.FromSeconds(0.5);
+            playDispatcher.Tick += (s, e) =>
+            {
+                try
+                {
+                    if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                    {
+                        if (!videoPressDown)
+                        {
+                            videoPress.Value = captrue.GetVideoPosition();
+                        }
+                        videoPressTime.Text = captrue.GetVideoPositionString() + "/" + captrue.GetVideoDurationString();
+                    }
+                }
+                catch (Exception)
+                {
+
+                }
+            };
+
+            playDispatcher.Start();
+
+        }
+
+        private void videoPress_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            videoPressDown = true;
+        }
+
+        private void videoPress_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            videoPressDown = false;
+        }
+        private void Pause_Tick(object sender, EventArgs e)
+        {
+            captrue.Pause();
+            pauseTimer.Stop();
+        }
+        private void videoPress_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            try
+            {
+                // Seeks only while paused and dragging. Value updates from the progress timer
+                // during playback therefore never trigger a seek.
+                if (videoPressDown&&captrue.IsPaused)
+                {
+                    captrue.SetVideoPostion(videoPress.Value);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        bool isRecording;
+        public bool IsRecording
+        {
+            get
+            {
+                return isRecording;
+            }
+            set
+            {
+                try
+                {
+                    // Setting true does nothing until InitCapureInfo has created writers.
+                    // isRecording mirrors the timer state, so it stays false when the timer did
+                    // not start.
+                    if (IsRecording == value) return;
+                    if (value)
+                    {
+                        if (CaptrueImageHelp.imageFileWrites == null)
+                        {
+                            return;
+                        }
+                        recordingStartTime = Environment.TickCount;
+                        recordingDispatcher.Start();
+
+                    }
+                    else
+                    {
+                        //停止录制
+                        recordingDispatcher.Stop();
+                    }
+                    videoPress.IsEnabled = recordingDispatcher.IsEnabled;
+                    isRecording = recordingDispatcher.IsEnabled;
+                }
+                catch (Exception e)
+                {
+
+                }
+            }
+        }
+        public void StartRecording()
+        {
+            try
+            {
+                if (IsRecording) return;
+                // Rebuilds the capture targets on every start. That first stops any earlier
+                // capture thread.
+                if (!InitCapureInfo())
+                {
+                    return;
+                }
+                IsRecording = true;
+
+                videoPress.IsEnabled = false;
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+        public void StopRecording()
+        {
+            try
+            {
+                if (IsRecording)
+                {
+                    IsRecording = false;
+                }
+
+                videoPress.IsEnabled = true;
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+        public int lcdWidth { get; private set; }
+        public int lcdHeight { get; private set; }
+        private bool InitCapureInfo()
+        {
+            try
+            {
+                ReleaseCapureInfo();
+                // Preview coordinates are divided by screenScal to get LCD pixels. With screenScal
+                // 0.5, the red frame at preview (100,40) becomes (200,80) on the canvas, and the
+                // captured rectangle is the full LCD size.
+                CaptrueImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
+                CaptrueImageHelp.imageRect = captrue.GetCaptrueRect(screenScal);
+                var point = screen0.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
+
+
+                float x = (float)(point.X / screenScal);
+                float y = (float)(point.Y / screenScal);
+                float width = lcdWidth;
+                float height = lcdHeight;
+
+                CaptrueImageHelp.capureRects = new RectangleF[]
+                {
+                    new RectangleF(x,y,width,height)
+                };
+                CaptrueImageHelp.imageFileWrites = new ImageFile.ImageFileWrite[]
+                {
+                    new ImageFile.ImageFileWrite((int)width,(int)height,24),
+                };
+
+                // Only one capture thread runs at a time. The thread clears thCaptrue itself when
+                // it exits.
+                if (thCaptrue == null)
+                {
+                    thCaptrue = new Thread(threadCaptrue);
+                    thCaptrue.Start();
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ReleaseCapureInfo();
+                return false;
+            }
+        }
+        void LoadLcdConfig(LcdConfig lcd)
+        {
+            double maxWidth = gridCapture.Width;
+            double maxHeight = gridCapture.Height;
+
+            // Orientation is taken from lcd, and sizes from NowSelectLcdconfig; OpenFile passes
+            // the same object. A portrait LCD is swapped so the preview frame is always landscape.
+            if (lcd.GetWidth() < lcd.GetHeight())
+            {
+                lcdWidth = GlobalObject.NowSelectLcdconfig.GetHeight();
+                lcdHeight = GlobalObject.NowSelectLcdconfig.GetWidth();
+            }
+            else
+            {
+                lcdWidth = GlobalObject.NowSelectLcdconfig.GetWidth();
+                lcdHeight = GlobalObject.NowSelectLcdconfig.GetHeight();
+            }
+            if (lcdWidth > maxWidth || lcdHeight > maxHeight)
+            {
+                // Fits the LCD into the fixed XAML size of gridCapture. For 1920×480 in 800×480:
+                // scale = min(0.4167, 1) = 0.4167, giving an 800×200 frame.
+                double scal = Math.Min(maxWidth / lcdWidth, maxHeight / lcdHeight);
+                screenScal = (float)scal;
+                maxWidth = lcdWidth * scal;
+                maxHeight = lcdHeight * scal;
+                screen0.Width = maxWidth;
+                screen0.Height = maxHeight;
+            }
+            else
+            {
+                screenScal = 1;
+                screen0.Width = lcdWidth;
+                screen0.Height = lcdHeight;
+            }
+
+        }
+        private void ReleaseCapureInfo()
+        {
+            try
+            {
+                StopRecording();
+                CaptrueImageHelp.Clear();
+                // Blocks the UI thread until threadCaptrue has exited, which happens once
+                // isRecording is false.
+                while (thCaptrue != null)
+                {
+                    Thread.Sleep(10);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+        private void threadCaptrue(object obj)
+        {
+            CaptrueImageHelp capture = null;
+            // InitCapureInfo starts this thread before StartRecording sets isRecording. The pause
+            // lets that happen first; otherwise the loop would see false and exit at once. When
+            // saving a picture or GIF, recording is never set, so the thread exits after this
+            // pause.
+            Thread.Sleep(100);
+            while (isRecording)
+            {
+                if (isRecording)
+                {
+                    // Drains queued frames into the writers, disposing each frame once it is
+                    // written.
+                    using (capture = CaptrueImageHelp.GetNext())
+                    {
+                        if (capture != null)
+                        {
+                            capture.Start();
+                        }
+                        else
+                        {
+                            Thread.Sleep(10);
+                        }
+                    }
+                }
+                else
+                {
+                    Thread.Sleep(10);
+                }
+            }
+            thCaptrue = null;
+        }
+        void recordingDispatcher_Tick(object sender, EventArgs e)
+        {
+            try
+            {
+                
+                // Only video frames are queued, and none while paused, so paused time adds no
+                // frames.
+                if (captrue.fileType != Controls.MyControls.CaptureFrameControl.FileType.video)
+                {
+                    return;
+                }
+                if (captrue.IsPaused)
+                {
+                    return;
+                }
+                // Recording stops when the queue reports it can take no more.
+                if (!CaptrueImageHelp.IsAdd)
+                {
+                    StopRecording();
+                }
+
+                int tick = Environment.TickCount;
+                CaptrueImageHelp.Add(new CaptrueImageHelp(captrue.CaptrueFrameBitmap()));
+                Console.WriteLine(Environment.TickCount - tick);
+
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+
+        }
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            captrue.Stop();
+            StopRecording();
+            Visibility = Visibility.Hidden;
+        }
+        private void btnScal_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if ((sender as System.Windows.Controls.Button).Tag.ToString() == "0")
+                {
+                    captrue.SetScal(1);
+                }
+                else
+                {
+                    captrue.SetScal(-1);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+        private async void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            bool isSave = false;
+            try
+            {
+                //保存皮肤到文件
+                string filePath = GlobalObject.GetSaveThemePath(lcdWidth, lcdHeight);
+
+                // A picture is captured synchronously on the UI thread as a single frame.
+                if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
+                {
+                    InitCapureInfo();
+                    using (CaptrueImageHelp xx = new CaptrueImageHelp(captrue.CaptrueFrameBitmap()))
+                    {
+                        xx.Start();
+                    }
+
+
+                    if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
+                    {
+                        throw new Exception(LanguageNotify.Singleton.Topic_Error2);
+                    }
+                    isSave = true;
+                }
+                else if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.gif)
+                {
+                    InitCapureInfo();
+                    int delay;
+                    CaptrueImageHelp capture = null;
+                    Bitmap bitmapGif = captrue.CaptrueFrameBitmap();
+                    for (int i = 0; i < bitmapGif.GetFrameCount(FrameDimension.Time); i++)
+                    {
+                        bitmapGif.SelectActiveFrame(FrameDimension.Time, i);
+                        // One 4-byte integer per frame, read at offset i*4 and multiplied by 10. A
+                        // stored 5 gives a delay of 50.
+                        delay = BitConverter.ToInt32(bitmapGif.GetPropertyItem(0X5100).Value,i* 4) * 10;
+                   
+                        using (Bitmap bitmap = new Bitmap(bitmapGif.Width, bitmapGif.Height))
+                        {
+                            using (Graphics graphics = Graphics.FromImage(bitmap))
+                            {
+                                // Opaque black background, so transparent GIF pixels come out
+                                // black in the 24-bit file.
+                                graphics.Clear(Color.FromArgb(0x00, 0x00, 0x00));
+                                graphics.DrawImageUnscaled(bitmapGif, System.Drawing.Point.Empty);
+                            }
+                            // Writes one copy per started 40 units of delay. A delay of 100 gives
+                            // 3 copies (0, 40, 80), and 0 gives none.
+                            for (int j = 0; j < delay; j += 40)
+                            {
+                                using (capture = new CaptrueImageHelp(bitmap))
+                                {
+                                    capture.Start();
+                                }
+                            } 
+                        }
+                    }
+
+
+                    if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
+                    {
+                        throw new Exception(LanguageNotify.Singleton.Topic_Error2);
+                    }
+                    isSave = true;
+                }else if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                {
+                    if (IsRecording)
+                    {
+                        StopRecording();
+                    }
+                    // With nothing recorded yet, the frames come from WindowUpload. Cancelling
+                    // that dialog clears the capture state and saves nothing.
+                    if (CaptrueImageHelp.imageFileWrites == null)
+                    {
+
+
+                        try
+                        {
+                            WindowUpload windowUpload = new WindowUpload();
+
+                            if (windowUpload.OpenFile(captrue.filePath))
+                            {
+                                InitCapureInfo();
+                                windowUpload.Owner = GetWindow(this);
+                                windowUpload.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+
+                                if (windowUpload.ShowDialog() != true)
+                                {
+                                    CaptrueImageHelp.Clear();
+                                    return;
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            CaptrueImageHelp.Clear();
+                            throw ex;
+                        }
+                    }
+                    else
+                    {
+                        // Awaiting keeps the UI responsive while the capture thread finishes
+                        // writing the frames already queued.
+                        while (thCaptrue != null)
+                        {
+                            await Task.Delay(10);
+                        }
+                    }
+                    if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
+                    {
+                        throw new Exception(LanguageNotify.Singleton.Topic_Error2);
+                    }
+                    isSave = true;
+                }
+                if (isSave)
+                {
+                    // Writers are disposed and cleared, so the IsRecording setter refuses to start
+                    // until InitCapureInfo runs again.
+                    if (CaptrueImageHelp.imageFileWrites != null)
+                    {
+                        foreach (var item in CaptrueImageHelp.imageFileWrites)
+                        {
+                            item.Dispose();
+                        }
+                        CaptrueImageHelp.imageFileWrites = null;
+                    }
+                    SaveFileClick?.Invoke(true);
+                    captrue.Stop();
+                    Visibility = Visibility.Hidden;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        public async Task<bool> OpenFile( string filePath)
+        {
+            try
+            {
+                 
+                // A selected LCD config must exist before any sizing can happen.
+                if (GlobalObject.lcdConfigs.Length == 0 || GlobalObject.NowSelectLcdconfig == null)
+                {
+                    MessageBox.Show(LanguageNotify.Singleton.Topic_Error0);
+                    return false;
+                }
+
+                // Sets screenScal and the frame size before the file is loaded and positioned.
+                LoadLcdConfig(GlobalObject.NowSelectLcdconfig);
+
+
+                if (!await captrue.LoadFile(filePath))
+                {
+                    throw captrue.LastError;
+                }
+                if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                {
+                    videoPress.Value = 0;
+                    // For video the bar's range is the video duration. Other file types get a
+                    // zero-length bar.
+                    videoPress.Maximum = captrue.GetVideoDuration();
+                }
+                else
+                {
+                    videoPress.Value = 0;
+                    videoPress.Maximum = 0;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(LanguageNotify.Singleton.Topic_Error1);
+                return false;
+            }
+
+        }
+
+        private void Window_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            try
+            {
+                // Hiding the window stops video playback. Capture state is left as it is.
+                if (Visibility != Visibility.Visible)
+                {
+                    if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                    {
+                        captrue.Stop();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void btnPlay_Click(object sender, RoutedEventArgs e)
+        {
+            // Recording follows playback: Play starts it and Pause stops it.
+            captrue.Play();
+            StartRecording();
+        }
+
+        private void btnPause_Click(object sender, RoutedEventArgs e)
+        {
+            captrue.Pause();
+            StopRecording();
+        }
+    }
+}
