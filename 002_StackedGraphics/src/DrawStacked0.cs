@@ -101,7 +101,7 @@ namespace StackedGraphics
                         for (int j = 0; j < drawStackedItemInfos.Length; j++)
                         {
                             data = DrawStackedHelp.DrawStackedItemSearch(datas, drawStackedItemInfos[j].mode);
-                            if (data != null && data.dataType != DataRecordType.UNDEFINED)
+                            if (data != null && data.dataType != DataRecordType.None)
                             {
                                 itemCount++;
                             }

@@ -65,7 +65,7 @@ namespace StackedGraphics
                 // A record of type Empty returns just the cleared background, with no ring or
                 // text.
                 var data = datas.DrawStackedItemSearch(drawStackedItemInfos[0].mode);
-                if (data.dataType == DataRecordType.Empty)
+                if (data.dataType == DataRecordType.None)
                 {
                     return bmp.ToSKBitmapFast();
                 }

@@ -208,7 +208,7 @@ namespace StackedGraphics
 
                         if (value != null)
                         {
-                            if(value.dataType == DataRecordType.NONE)
+                            if(value.dataType == DataRecordType.None)
                             {
                                 return snap.ToSKBitmapFast();
                             }
