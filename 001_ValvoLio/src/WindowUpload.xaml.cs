@@ -181,6 +181,7 @@ namespace ValvoLio
                             {
                                 capturea.Start();         // 传输数据解析与生成图像  
                             }
+                            isoverlength = !MyClass.CaptrueImageHelp.IsAdd;
                             if (isoverlength) break;
                         }
                     }                  
