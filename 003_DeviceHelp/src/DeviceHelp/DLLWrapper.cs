@@ -44,7 +44,7 @@ namespace DeviceHelp
         private static extern uint _SetRotate(uint index, uint rotate, uint brightness);
         [DllImport("LcdComm.dll", EntryPoint = "BreatheSignel")]
         private static extern void _BreatheSignel();
-        [DllImport("LcdComm.dll", EntryPoint = "BreatheSignel")]
+        [DllImport("LcdComm.dll", EntryPoint = "GetVersion")]
         private static extern uint _GetVersion(uint index);
 
         private static object lock1 = new object();

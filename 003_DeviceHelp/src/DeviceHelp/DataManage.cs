@@ -69,7 +69,7 @@ namespace DeviceHelp
                         service.udp.Send(command, command.remoteEP);
                     }
                 }
-                else if (command.Cmd == CommandNo.DeviceInfo)
+                else if (command.Cmd == CommandNo.GetDevices)
                 {
                     command.cmdType = CommandDirection.ANS;
                     DLLWrapperHelp.GetDeviceInfo();
@@ -240,7 +240,7 @@ namespace DeviceHelp
                         command.Data = null;
                         for (int i=0;i<service.lcdConfigs.Length;i++)
                         {
-                            if (service.lcdConfigs[i].section == seim)
+                            if (service.lcdConfigs[i] != null && service.lcdConfigs[i].section == seim)
                             {
                                 var ver = DllWrapper.GetVersion((uint)(i + 1));
                                 command.Data = BitConverter.GetBytes(ver);

@@ -885,10 +885,11 @@ namespace DeviceHelp
                         // Holds percentages, one per fan. The loop uses defFanCount, so fanConfigs
                         // must hold at least that many entries.
                         byte[] nTemperatures = new byte[DeviceService.defFanCount];
+                        DLLWrapperHelp.GetFanData();
                         for (int i = 0; i < DeviceService.defFanCount; i++)
                         {
                             // A fan reporting no speed gets 0 rather than a value from its curve.
-                            if (DllWrapper.GetFanSpeed(DLLWrapperHelp.pDeviceInfo, i) <= 0)
+                            if (DLLWrapperHelp.GetFanSpeed(i) <= 0)
                             {
                                 nTemperatures[i] = 0;
                                 continue;

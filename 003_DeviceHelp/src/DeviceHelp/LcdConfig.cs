@@ -1331,7 +1331,7 @@ namespace DeviceHelp
                                             _image.RotateFlip(RotateFlipType.Rotate90FlipNone);
                                         }
                                     }
-                                    bytes = file.GetBytes(i);
+                                    bytes = ImageHelp.ToBytes(_image);
                                     if (1 != DllWrapper.SetDisplayVideo((uint)code + 1, bytes, (uint)bytes.Length))
                                     {
                                         break;
