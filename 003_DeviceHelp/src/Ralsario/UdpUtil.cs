@@ -31,6 +31,8 @@ namespace Ralsario
             try
             {
                 s.ReceiveBufferSize = 4 * 1024 * 1024;
+                //端口已被占用时绑定失败（Mono 默认允许地址重用）
+                s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
                 s.Bind(new IPEndPoint(IPAddress.Loopback, port));
                 socket = s;
                 return true;

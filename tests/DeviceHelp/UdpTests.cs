@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Ralsario;
+using Xunit;
+
+namespace ValvoLio.Tests.DeviceHelp
+{
+    public class UdpTests
+    {
+        static UdpUtil BindFree(out int port)
+        {
+            var udp = new UdpUtil();
+            for (port = 40000 + new Random().Next(20000); !udp.Bind(port); port++) { }
+            return udp;
+        }
+
+        static Combination_GarreZa_V2 Command(CommandNo cmd, byte[] data)
+        {
+            return new Combination_GarreZa_V2 { cmdType = CommandDirection.ASK, Cmd = cmd, CmdNumber = CombinationData.GetNextNumber(), Data = data };
+        }
+
+        [Fact]
+        public void CommandsArriveWholeWithTheSenderSetEvenPastOneDatagram()
+        {
+            var server = BindFree(out int serverPort);
+            var client = BindFree(out int clientPort);
+            try
+            {
+                Assert.False(new UdpUtil().Bind(serverPort));
+                var received = new BlockingCollection<ICombination>();
+                server.Command_Recv += received.Add;
+                server.BeginReceive();
+                byte[] big = Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray();
+                var target = new IPEndPoint(IPAddress.Loopback, serverPort);
+                client.Send(Command(CommandNo.CheckService, null), target);
+                client.Send(Command(CommandNo.DrawLcdImage, big), target);
+
+                Assert.True(received.TryTake(out var first, 5000));
+                Assert.True(received.TryTake(out var second, 5000));
+                Assert.Equal(CommandNo.CheckService, first.Cmd);
+                Assert.Equal(CommandNo.DrawLcdImage, second.Cmd);
+                Assert.Equal(big, second.Data);
+                Assert.Equal(clientPort, second.remoteEP.Port);
+            }
+            finally
+            {
+                server.Close();
+                client.Close();
+            }
+        }
+
+        [Fact]
+        public void PartialCommandWaitsForItsRestAndBadChecksumIsDropped()
+        {
+            byte[] bytes = Command(CommandNo.RunData, new byte[] { 1, 2, 3, 4, 5 }).GetBytes();
+            var recv = new RecvDataClass();
+            recv.AddData(bytes.Take(8).ToArray());
+            Assert.Null(recv.GetCommbination());
+            recv.AddData(bytes.Skip(8).ToArray());
+            var commands = recv.GetCommbination();
+            Assert.Single(commands);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, commands[0].Data);
+
+            bytes[bytes.Length - 1] ^= 0xff;
+            recv.AddData(bytes);
+            Assert.Null(recv.GetCommbination());
+        }
+    }
+}
