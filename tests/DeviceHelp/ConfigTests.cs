@@ -10,16 +10,16 @@ using Xunit;
 namespace ValvoLio.Tests.DeviceHelp
 {
     /// <summary>
-    /// The settings classes put their files under ConfigObject.defConfigPath: every test here points
-    /// it at one temp folder of its own and they run one after another.
+    /// The settings classes put their files under ConfigObject.defConfigPath: every test of this
+    /// collection points it at one temp folder of its own and they run one after another.
     /// </summary>
     [Collection("ConfigObject paths")]
-    public class ConfigTests : IDisposable
+    public abstract class ConfigFolderTest : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "devicehelp-" + Guid.NewGuid().ToString("N"));
+        protected readonly string dir = Path.Combine(Path.GetTempPath(), "devicehelp-" + Guid.NewGuid().ToString("N"));
         readonly string oldConfigPath = ConfigObject.defConfigPath, oldThemePath = ConfigObject.defThemePath;
 
-        public ConfigTests()
+        protected ConfigFolderTest()
         {
             ConfigObject.defConfigPath = dir;
             ConfigObject.defThemePath = Path.Combine(dir, "Themes");
@@ -32,7 +32,10 @@ namespace ValvoLio.Tests.DeviceHelp
             ConfigObject.defThemePath = oldThemePath;
             Directory.Delete(dir, true);
         }
+    }
 
+    public class ConfigTests : ConfigFolderTest
+    {
         [Fact]
         public void SettingsWrittenAreReadBackByNewObjects()
         {
