@@ -58,7 +58,7 @@ namespace ValvoLio
                     if (isoverlength)
                     {
                         if (System.Windows.MessageBox.Show(LanguageNotify.Singleton.Topic_Error4,
-                            LanguageNotify.Singleton.Topic_Error5, MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                            LanguageNotify.Singleton.Topic_Error5, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
                             DialogResult = true;
                         }

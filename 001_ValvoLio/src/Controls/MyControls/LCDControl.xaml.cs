@@ -123,10 +123,10 @@ namespace ValvoLio.Controls.MyControls
         {
             try
             {
-                // Only CodeToHost ClockData commands are drawn; all others are ignored.
-                if (command.cmdType == CommandDirection.CodeToHost)
+                // Only ASK DrawLcdImage commands are drawn; all others are ignored.
+                if (command.cmdType == CommandDirection.ASK)
                 {
-                    if (command.Cmd == CommandNo.ClockData)
+                    if (command.Cmd == CommandNo.DrawLcdImage)
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {

@@ -149,7 +149,7 @@ namespace ValvoLio.Controls.MyControls
                     break;
                 // The enum member is spelled NetworkDwon, but the binding key is
                 // DataRecordType_NetworkDown, which matches the XAML.
-                case StackedGraphics.DataRecordType.NetworkDwon:
+                case StackedGraphics.DataRecordType.NetworkDown:
                     name = "DataRecordType_NetworkDown";
                     break;
                 default:

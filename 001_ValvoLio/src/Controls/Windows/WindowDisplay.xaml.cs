@@ -2072,7 +2072,7 @@ namespace ValvoLio.Controls.Windows
                 Visibility timeVis = Visibility.Collapsed;
                 foreach (DrawStackedItemInfo itemInfo in drawStacked.drawStackedItemInfos)
                 {
-                    if (itemInfo.mode == (int)DataRecordType.CURRENTTIME)
+                    if (itemInfo.mode == (int)DataRecordType.ClockTime)
                     {
                         timeVis = Visibility.Visible;
                         break;
@@ -2269,7 +2269,7 @@ namespace ValvoLio.Controls.Windows
 
                         // NONE shows the button unmarked and any other pick marks it, also when
                         // the value did not change.
-                        if (dataRecordType == DataRecordType.NONE)
+                        if (dataRecordType == DataRecordType.None)
                         {
                             ctl.button.IsSelect = false;
                         }

@@ -89,7 +89,7 @@ namespace ValvoLio.Controls.Windows
                 Array.Copy(data, 2 + ScreencomparamLength, Rotate, 0, Rotate.Length);
                 for (int i = 0; i < DeviceService.defLcdCount; i++)
                 {
-                    if (DllWrapper.GetScreenPixel(Screencomparam, i, ref degree, ref width, ref height, ref uuid))
+                    if (DllWrapper.GetScreenPixel(Screencomparam, i, out degree, out width, out height, out uuid))
                     {
                         // A slot is rebuilt only when it is empty or reports a different UUID, so
                         // a screen that stays connected keeps its brightness, rotation and name.

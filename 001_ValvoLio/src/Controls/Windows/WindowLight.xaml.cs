@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
-using Solvobex_Display.Controls;
-using Solvobex_Display.Controls.MyControls;
 using Ralsario;
 using static HardwareHelp.HardwareDataInfo;
 

@@ -8,9 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Solvobex_Display.Controls.Windows;
-using Solvobex_Display.Properties;
-using Solvobex_Display.WYControls;
 
 namespace ValvoLio.Controls.Windows
 {

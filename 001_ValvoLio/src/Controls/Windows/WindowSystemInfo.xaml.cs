@@ -1,4 +1,3 @@
-using Accord.Video.FFMPEG;
 using DeviceHelp;
 using HardwareHelp;
 using Newtonsoft.Json.Linq;
@@ -10,8 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using Solvobex_Display.Controls;
-using Solvobex_Display.Controls.MyControls;
 using ValvoLio.Controls.MyControls;
 using Ralsario;
 using static HardwareHelp.HardwareDataInfo;
@@ -187,7 +184,7 @@ namespace ValvoLio.Controls.Windows
                     {
 
                     }
-                    else if (item.DataType == DataType.RAMS && item.Size > 0)
+                    else if (item.DataType == DataType.RAM && item.Size > 0)
                     {
                         ulong size;
                         foreach (var dict in item)
@@ -242,8 +239,8 @@ namespace ValvoLio.Controls.Windows
 
                 // Falls back to plain "GPU" when the reply holds no graphics item.
                 this.chart3.Txt0 = this.chart4.Txt0 = this.chart5.Txt0 = name_Gpu;
-                DataRecordType f1 = DataRecordType.CPU_temp;
-                var array = GlobalObject.drawStacked.GetValues(f1, 60);
+                DataRecordType f1 = DataRecordType.TemperatureCPU;
+                var array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 // The newest sample is the last element. An empty array throws here, and the catch
                 // drops the rest of this refresh.
                 var currentValue = array[array.Length - 1];
@@ -260,20 +257,20 @@ namespace ValvoLio.Controls.Windows
                     chart0.SetValue(currentValue.ToString("0"), "°F");
                 }
 
-                f1 = DataRecordType.CPU_Frequency;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.ColockCPU;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart1.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart1.SetValue(((float)currentValue).ToString("0"), "MHZ");
 
-                f1 = DataRecordType.CPU_Load;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.UsageRateCPU;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart2.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart2.SetValue(((float)currentValue).ToString("0"), "%");
 
-                f1 = DataRecordType.GPU_temp;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.TemperatureGPU;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart3.SetData(DrawStackedHelp.FormatRate(array, f1));
                 if (GlobalObject.systemConfig.TemperatureType == 0)
@@ -287,41 +284,41 @@ namespace ValvoLio.Controls.Windows
                 }
 
 
-                f1 = DataRecordType.GPU_Frequency;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.ColockGPU;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart4.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart4.SetValue(((float)currentValue).ToString("0"), "MHZ");
 
-                f1 = DataRecordType.GPU_Load;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.UsageRateGPU;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart5.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart5.SetValue(((float)currentValue).ToString("0"), "%");
 
-                f1 = DataRecordType.Rams;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.UsageRateRAM;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart6.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart6.SetValue(((float)currentValue).ToString("0"), "GB");
 
-                f1 = DataRecordType.NETWORK_sending;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.NetworkUp;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 float val = 0f;
                 string key1 = null;
                 // Splits the raw rate into a scaled number and a unit name, which replace the
                 // fixed "Kbps" set in the constructor.
-                DrawStackedHelp.ToNetworkBytesName(currentValue, ref val, ref key1);
+                DrawStackedHelp.ToNetworkBytesName(currentValue, out val, out key1);
                 chart7.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart7.Txt1_1 = val.ToString("0");
                 chart7.Txt2 = key1;
 
-                f1 = DataRecordType.NETWORK_accept;
-                array = GlobalObject.drawStacked.GetValues(f1, 60);
+                f1 = DataRecordType.NetworkDown;
+                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
                 currentValue = array[array.Length - 1];
                 // val and key1 are reused and overwritten for the receive chart.
-                DrawStackedHelp.ToNetworkBytesName(currentValue, ref val, ref key1);
+                DrawStackedHelp.ToNetworkBytesName(currentValue, out val, out key1);
                 chart8.SetData(DrawStackedHelp.FormatRate(array, f1));
                 chart8.Txt1_1 = val.ToString("0");
                 chart8.Txt2 = key1;
@@ -332,7 +329,7 @@ namespace ValvoLio.Controls.Windows
             }
         }
         /// <summary>
-        /// Handles device replies only (CommandDirection.Back). Runtime data goes into the history
+        /// Handles device replies only (CommandDirection.ANS). Runtime data goes into the history
         /// on the calling thread before the UI refresh, so recording continues while the panel is
         /// hidden.
         /// </summary>
@@ -340,9 +337,9 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                if (command.cmdType == CommandDirection.Back)
+                if (command.cmdType == CommandDirection.ANS)
                 {
-                    if (command.Cmd == CommandNo.GET_HARDWARE_RUNTIME_DATA)
+                    if (command.Cmd == CommandNo.RunData)
                     {
                         var list = GlobalObject.ToHardwareDataInfo(command.Data);
                         if (list != null)
@@ -358,7 +355,7 @@ namespace ValvoLio.Controls.Windows
                         }
 
                     }
-                    else if (command.Cmd == CommandNo.GET_HARDWARE_INFORMATION)
+                    else if (command.Cmd == CommandNo.StaticData)
                     {
                         var list = GlobalObject.ToHardwareDataInfo(command.Data);
                         if (list != null)
