@@ -34,15 +34,15 @@ namespace Accord.Video.FFMPEG
                 throw new IOException("No video stream in " + fileName);
             }
             filePath = fileName;
-            width = video.Width;
-            height = video.Height;
+            width = video.Width.GetValueOrDefault();
+            height = video.Height.GetValueOrDefault();
             // ffmpeg turns the frames of a rotated video upright.
             if (Math.Abs(video.Rotation) % 180 == 90)
             {
-                width = video.Height;
-                height = video.Width;
+                width = video.Height.GetValueOrDefault();
+                height = video.Width.GetValueOrDefault();
             }
-            FrameRate = (float)(video.AverageFrameRate > 0 ? video.AverageFrameRate : video.FrameRate);
+            FrameRate = (float)(video.AverageFrameRate > 0 ? video.AverageFrameRate : video.RealFrameRate);
             FrameCount = (long)Math.Round(video.Duration.TotalSeconds * FrameRate);
             StartAt(0);
         }
