@@ -31,6 +31,8 @@ namespace Ralsario
             try
             {
                 s.ReceiveBufferSize = 4 * 1024 * 1024;
+                //Mono shares ports by default (SO_REUSEADDR): a taken port must fail
+                s.ExclusiveAddressUse = true;
                 s.Bind(new IPEndPoint(IPAddress.Loopback, port));
                 socket = s;
                 return true;
