@@ -31,8 +31,8 @@ namespace Ralsario
             try
             {
                 s.ReceiveBufferSize = 4 * 1024 * 1024;
-                //Mono shares ports by default (SO_REUSEADDR): a taken port must fail
-                s.ExclusiveAddressUse = true;
+                //端口已被占用时绑定失败（Mono 默认允许地址重用）
+                s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
                 s.Bind(new IPEndPoint(IPAddress.Loopback, port));
                 socket = s;
                 return true;
