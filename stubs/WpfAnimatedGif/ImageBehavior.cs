@@ -60,8 +60,16 @@ namespace WpfAnimatedGif
             {
                 return null;
             }
-            int width = Query(decoder.Metadata, "/logscrdesc/Width", decoder.Frames[0].PixelWidth);
-            int height = Query(decoder.Metadata, "/logscrdesc/Height", decoder.Frames[0].PixelHeight);
+            BitmapMetadata screen = null;
+            try
+            {
+                screen = decoder.Metadata;
+            }
+            catch (NotSupportedException)
+            {
+            }
+            int width = Query(screen, "/logscrdesc/Width", decoder.Frames[0].PixelWidth);
+            int height = Query(screen, "/logscrdesc/Height", decoder.Frames[0].PixelHeight);
             var animation = new ObjectAnimationUsingKeyFrames();
             var time = TimeSpan.Zero;
             BitmapSource previous = null;
