@@ -40,6 +40,27 @@ namespace ValvoLio.Tests.Service
             return fixture.Ask(CommandNo.UpdateLcdConfig, Encoding.UTF8.GetBytes(new JArray(json).ToString()));
         }
 
+        /// <summary>A .th theme of one flat frame per colour, made as the client makes them.</summary>
+        private static string WriteTheme(int width, int height, params Color[] colors)
+        {
+            Directory.CreateDirectory(ImageFile.ImageFileWrite.path);
+            string path = Path.Combine(ConfigObject.defThemePath, width + "_" + height, Guid.NewGuid().ToString("N") + ".th");
+            using (var writer = new ImageFile.ImageFileWrite(width, height, 10))
+            {
+                foreach (Color color in colors)
+                {
+                    using (var bmp = new Bitmap(width, height))
+                    using (Graphics g = Graphics.FromImage(bmp))
+                    {
+                        g.Clear(color);
+                        writer.AddImage(bmp);
+                    }
+                }
+                Assert.True(writer.Save(path));
+            }
+            return path;
+        }
+
         private void Restart()
         {
             Service.Stop();
@@ -120,30 +141,23 @@ namespace ValvoLio.Tests.Service
             }
             ServiceFixture.WaitUntil(() => File.ReadAllBytes(bmpPath).Skip(54).Where((b, i) => i % 4 == 3).SequenceEqual(turned), "the overlay turned half way");
 
-            using (var frame = new Bitmap(new MemoryStream(File.ReadAllBytes(Path.Combine(fixture.Dir, "out", "slot1-frame.jpg")))))
+            string theme = WriteTheme(960, 480, Color.Red);
+            UpdateLcdConfig(ServiceFixture.VideoUuid, new { ImagePath = theme, BackOpacity = 1, BackState = 1 });
+            ServiceFixture.WaitUntil(() =>
             {
-                Assert.Equal(new Size(960, 480), frame.Size);
-            }
+                using (var frame = new Bitmap(new MemoryStream(File.ReadAllBytes(Path.Combine(fixture.Dir, "out", "slot1-frame.jpg")))))
+                {
+                    Color corner = frame.GetPixel(1, 1);
+                    return frame.Size == new Size(960, 480) && corner.R > 200 && corner.G < 60 && corner.B < 60;
+                }
+            }, "the video screen's frames on its theme");
+            File.Delete(theme);
         }
 
         [Fact]
         public void Theme_UploadedToButtonScreenWhenImagePathChanges()
         {
-            Directory.CreateDirectory(ImageFile.ImageFileWrite.path);
-            string path = Path.Combine(ConfigObject.defThemePath, "480_480", Guid.NewGuid().ToString("N") + ".th");
-            using (var writer = new ImageFile.ImageFileWrite(480, 480, 10))
-            {
-                foreach (Color color in new[] { Color.Red, Color.Blue })
-                {
-                    using (var bmp = new Bitmap(480, 480))
-                    using (Graphics g = Graphics.FromImage(bmp))
-                    {
-                        g.Clear(color);
-                        writer.AddImage(bmp);
-                    }
-                }
-                Assert.True(writer.Save(path));
-            }
+            string path = WriteTheme(480, 480, Color.Red, Color.Blue);
             string before = fixture.Out("slot0-theme.txt") ?? "over 0\n";
             int over = int.Parse(before.Split('\n').First(l => l.StartsWith("over ")).Substring(5));
 
