@@ -147,7 +147,7 @@ namespace ValvoLio.Controls.MyControls
                 case StackedGraphics.DataRecordType.NetworkUp:
                     name = "DataRecordType_NetworkUp";
                     break;
-                // The enum member is spelled NetworkDwon, but the binding key is
+                // The binding key is
                 // DataRecordType_NetworkDown, which matches the XAML.
                 case StackedGraphics.DataRecordType.NetworkDown:
                     name = "DataRecordType_NetworkDown";
