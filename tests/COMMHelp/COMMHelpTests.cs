@@ -46,16 +46,7 @@ namespace ValvoLio.Tests.COMMHelpTests
             try
             {
                 send();
-                int start = Environment.TickCount;
-                ICombination command;
-                while (received.TryTake(out command, Math.Max(0, timeoutMs - (Environment.TickCount - start))))
-                {
-                    if (match(command))
-                    {
-                        return command;
-                    }
-                }
-                return null;
+                return ServiceFixture.Take(received, match, timeoutMs);
             }
             finally
             {

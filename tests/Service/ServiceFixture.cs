@@ -63,6 +63,12 @@ namespace ValvoLio.Tests.Service
 
         public ICombination Receive(Func<ICombination, bool> match, int timeoutMs = 5000)
         {
+            return Take(received, match, timeoutMs);
+        }
+
+        /// <summary>Takes what arrives until the first command that matches, or null at the timeout.</summary>
+        public static ICombination Take(BlockingCollection<ICombination> received, Func<ICombination, bool> match, int timeoutMs = 5000)
+        {
             int start = Environment.TickCount;
             ICombination command;
             while (received.TryTake(out command, Math.Max(0, timeoutMs - (Environment.TickCount - start))))
