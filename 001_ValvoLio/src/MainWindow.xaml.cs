@@ -33,8 +33,17 @@ namespace ValvoLio
                 this.WindowState = WindowState.Minimized;
             }
             Singleton = this;
-            // The service pushes no change of screens: ask at once, then about once a second.
-            devicesTimer = new Timer(GetDevices_Tick, null, 0, Timeout.Infinite);
+            // Started in Window_Loaded; created here so Window_Closed can always dispose it.
+            devicesTimer = new Timer(GetDevices_Tick, null, Timeout.Infinite, Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// The service pushes no change of screens: ask at once, then about once a second. The
+        /// first answer selects a screen, which needs the pages' Loaded work (LCDControl.playUtil).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            devicesTimer.Change(0, Timeout.Infinite);
         }
 
         private void GetDevices_Tick(object state)
