@@ -107,8 +107,10 @@ namespace StackedGraphics
 
                         // The gradient runs from fully opaque at the highest point to fully
                         // transparent at the bottom edge. With height 100 and a peak value of 0.6,
-                        // it starts at y = 40.
+                        // it starts at y = 40. With every value 0 the peak lies on the bottom edge:
+                        // there is nothing to shade, and a gradient from a point to itself is invalid.
                         valY = rect.Height - valMax;
+                        if (valY < height)
                         using (LinearGradientBrush linearGradient = new LinearGradientBrush(new PointF(0, valY), new PointF(0, height), Color.FromArgb(255, color.R, color.G, color.B), Color.FromArgb(0, color.R, color.G, color.B)))
                         {
                             g.FillRectangle(linearGradient, 0, valY, width, height - valY);

@@ -57,6 +57,15 @@ namespace ValvoLio.Tests.StackedGraphics
         }
 
         [Fact]
+        public void CurveLayoutDrawsAnAllZeroHistory()
+        {
+            using (SKBitmap bitmap = new DrawStacked2().GetBitmap(History(0).dataRecords.ToArray(), Color.Black, 0, 290, 290))
+            {
+                Assert.NotNull(bitmap);
+            }
+        }
+
+        [Fact]
         public void TemperatureTypeSwitchesTheShownUnit()
         {
             var layout = new DrawStacked1();
