@@ -151,7 +151,7 @@ namespace StackedGraphics
             SizeF sizeF = new SizeF(diameter, diameter);
             RectangleF arc = new RectangleF(bounds.Location, sizeF);
 
-            GraphicsPath path = new GraphicsPath();
+            using GraphicsPath path = new GraphicsPath();
 
             // 左上角
             path.AddArc(arc, 180, 90);
