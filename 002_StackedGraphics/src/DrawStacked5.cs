@@ -533,19 +533,19 @@ namespace StackedGraphics
                     }
 
                     // 排序颜色和位置，确保渐变正确
-                    Array.Sort(framePositions, colors);
+                    Color[] frameColors = (Color[])colors.Clone();
+                    Array.Sort(framePositions, frameColors);
 
                     // 确保首末位置正确
                     framePositions[0] = 0.0f;
-                    // Array.Sort above also reorders the caller's colors array in place. The next
-                    // frame pairs that reordered array with the even positions by index, so the
-                    // color order carries from frame to frame. InterpolationColors rejects
+                    // Array.Sort above reorders only this frame's copy, so every frame starts from
+                    // the caller's order and is shifted by its own offset. InterpolationColors rejects
                     // positions that don't start at 0 and end at 1. The ends are therefore pinned
                     // after sorting, which stretches the first and last colors to the edges.
                     framePositions[colors.Length - 1] = 1.0f;
 
                     // 创建当前帧的渐变图像
-                    Bitmap frame_image = CreateGradientImage(width, height, colors, framePositions);
+                    Bitmap frame_image = CreateGradientImage(width, height, frameColors, framePositions);
                     frames.Add(frame_image);
                 }
 

@@ -46,5 +46,17 @@ namespace ValvoLio.Tests.StackedGraphics
             Assert.Equal(3f, v);
             Assert.Equal("Mbps", unit);
         }
+
+        [Fact]
+        public void RainbowFramesLeaveTheCallersColorsInOrder()
+        {
+            var colors = DrawStacked5.RainbowFlowGenerator.GenerateRainbowColors(3);
+            var given = (Color[])colors.Clone();
+            foreach (var frame in DrawStacked5.RainbowFlowGenerator.GenerateRainbowFlowAnimation(4, 4, colors, 2))
+            {
+                frame.Dispose();
+            }
+            Assert.Equal(given, colors);
+        }
     }
 }
