@@ -49,6 +49,12 @@ namespace StackedGraphics
         /// </summary>
         public static float RamMaxSize = -1;
 
+        /// <summary>
+        /// The automatic RAM scale: the largest reading so far, at least 1. Like the maxima above,
+        /// it only grows.
+        /// </summary>
+        static float ramAutoMax = 1;
+
 
         static readonly string[] bytesName =
         [
@@ -220,15 +226,23 @@ namespace StackedGraphics
             }
             else if (dataType == DataRecordType.UsageRateRAM)
             {
-                // While RamMaxSize is -1, every reading above -1 is clamped to -1, giving a rate
-                // of 1.
+                // While RamMaxSize is -1 (automatic, or 0 when no total is known), readings are
+                // scaled by ramAutoMax instead.
                 for (int i = 0; i < values.Length; i++)
                 {
-                    if (values[i] > RamMaxSize)
+                    if (RamMaxSize <= 0 && values[i] > ramAutoMax)
                     {
-                        values[i] = RamMaxSize;
+                        ramAutoMax = values[i];
                     }
-                    res[i] = values[i] / RamMaxSize;
+                }
+                float ramMax = RamMaxSize > 0 ? RamMaxSize : ramAutoMax;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    if (values[i] > ramMax)
+                    {
+                        values[i] = ramMax;
+                    }
+                    res[i] = values[i] / ramMax;
                 }
             }
             else

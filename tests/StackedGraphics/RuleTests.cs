@@ -48,6 +48,23 @@ namespace ValvoLio.Tests.StackedGraphics
         }
 
         [Fact]
+        public void RamRateFollowsTheReadingsWhileItsMaximumIsAutomatic()
+        {
+            var saved = DrawStackedHelp.RamMaxSize;
+            DrawStackedHelp.RamMaxSize = -1;
+            try
+            {
+                var rates = new float[] { 8, 4 }.FormatRate(DataRecordType.UsageRateRAM);
+                Assert.InRange(rates[0], 0f, 1f);
+                Assert.Equal(rates[0] / 2, rates[1]);
+            }
+            finally
+            {
+                DrawStackedHelp.RamMaxSize = saved;
+            }
+        }
+
+        [Fact]
         public void RainbowFramesLeaveTheCallersColorsInOrder()
         {
             var colors = DrawStacked5.RainbowFlowGenerator.GenerateRainbowColors(3);
