@@ -14,7 +14,7 @@ public static class ImageOverlay
         BitmapData overlayData = overlayImage.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
         BitmapData resultData = result.LockBits(
             new Rectangle(position, overlayImage.Size),
-            ImageLockMode.WriteOnly,
+            ImageLockMode.ReadWrite,
             PixelFormat.Format32bppArgb);
 
         try
