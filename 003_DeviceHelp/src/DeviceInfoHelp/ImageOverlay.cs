@@ -12,10 +12,20 @@ public static class ImageOverlay
         Bitmap result = (Bitmap)baseImage.Clone();
         Rectangle rect = new Rectangle(0, 0, overlayImage.Width, overlayImage.Height);
         BitmapData overlayData = overlayImage.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-        BitmapData resultData = result.LockBits(
-            new Rectangle(position, overlayImage.Size),
-            ImageLockMode.ReadWrite,
-            PixelFormat.Format32bppArgb);
+        BitmapData resultData;
+        try
+        {
+            resultData = result.LockBits(
+                new Rectangle(position, overlayImage.Size),
+                ImageLockMode.ReadWrite,
+                PixelFormat.Format32bppArgb);
+        }
+        catch
+        {
+            overlayImage.UnlockBits(overlayData);
+            result.Dispose();
+            throw;
+        }
 
         try
         {
