@@ -1,12 +1,35 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using DeviceInfoHelp;
+using global::DeviceHelp.Image;
 using Xunit;
 
 namespace ValvoLio.Tests.DeviceHelp
 {
     public class ImageHelpTests
     {
+        static Bitmap TwoColors()
+        {
+            var bmp = new Bitmap(4, 2, PixelFormat.Format32bppArgb);
+            for (int x = 0; x < 4; x++)
+            {
+                bmp.SetPixel(x, 0, Color.Red);
+                bmp.SetPixel(x, 1, Color.Blue);
+            }
+            return bmp;
+        }
+
+        [Fact]
+        public void HalfTurnPutsTheBottomRowOnTop()
+        {
+            using (var bmp = TwoColors())
+            using (var rotated = bmp.RotateImage(2))
+            {
+                Assert.Equal(Color.Blue.ToArgb(), rotated.GetPixel(1, 0).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), rotated.GetPixel(1, 1).ToArgb());
+            }
+        }
+
         [Fact]
         public void OverlayBlendsWithABaseOfAnotherFormat()
         {

@@ -166,7 +166,7 @@ namespace DeviceHelp.Image
                     gfx.RotateTransform(angles);
                     gfx.TranslateTransform(0, 0);
                     gfx.DrawImage(bmp
-                                 , new Point(bmp.Width / 2, bmp.Height / 2));
+                                 , new Point(-bmp.Width / 2, -bmp.Height / 2));
                 }
                 return rotatedImage;
             }
