@@ -121,11 +121,10 @@ namespace DeviceHelp.Image
                 try
                 {
                     Bitmap icon = null;
-                    using (MemoryStream memory = new MemoryStream())
-                    {
-                        memory.Write(bytes, 0, bytes.Length);
-                        icon = new Bitmap(memory);
-                    }
+                    MemoryStream memory = new MemoryStream();
+                    memory.Write(bytes, 0, bytes.Length);
+                    memory.Position = 0;
+                    icon = new Bitmap(memory);
                     return icon;
                 }
                 catch (Exception e)
