@@ -246,7 +246,13 @@ namespace DeviceHelp.Image
 
                     using (Stream stream = System.IO.File.Open(sPath, FileMode.Open))
                     {
-                        Bitmap image = new Bitmap(stream);
+                        // A bitmap reads from its stream for as long as it lives, and this one
+                        // closes on return, so the image is copied off it.
+                        Bitmap image;
+                        using (Bitmap decoded = new Bitmap(stream))
+                        {
+                            image = new Bitmap(decoded);
+                        }
                         // Same size rule as LoadImg.
                         if (width != 0 && height != 0)
                         {
