@@ -117,7 +117,8 @@ namespace DeviceHelp.Image
             /// <returns>如果异常.返回null</returns>
             public static Bitmap ToBitmap(this byte[] bytes)
             {
-                // Returns null for null or undecodable bytes.
+                // Returns null for null or undecodable bytes. The bitmap reads from the stream for
+                // as long as it lives, so the stream is left open.
                 try
                 {
                     Bitmap icon = null;
@@ -373,18 +374,17 @@ namespace DeviceHelp.Image
                 {
                     // Text starts at the top left and wraps within the bitmap's bounds. Drawing
                     // errors are swallowed.
-                    Graphics graph = Graphics.FromImage(bmp);
+                    using Graphics graph = Graphics.FromImage(bmp);
                     graph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                     // 设置高质量,低速度呈现平滑程度
                     graph.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                     graph.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     graph.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-                    Brush brush = new SolidBrush(color);// 绘画滑刷.
-                    StringFormat strF = new StringFormat();
+                    using Brush brush = new SolidBrush(color);// 绘画滑刷.
+                    using StringFormat strF = new StringFormat();
                     strF.Alignment = StringAlignment.Near;//水平呈现
                     graph.DrawString(txt, font, brush, new Rectangle(0, 0, bmp.Width, bmp.Height), strF);
                     graph.Save();
-                    graph.Dispose();
 
                 }
                 catch
@@ -402,7 +402,7 @@ namespace DeviceHelp.Image
                     return new Size(0, 0);
                 }
 
-                Graphics gpx = Graphics.FromImage(_txtbmp);
+                using Graphics gpx = Graphics.FromImage(_txtbmp);
                 gpx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 gpx.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                 gpx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -441,7 +441,7 @@ namespace DeviceHelp.Image
                 {
                     return new Size(0, 0);
                 }
-                Graphics gpx = Graphics.FromImage(_txtbmp);
+                using Graphics gpx = Graphics.FromImage(_txtbmp);
                 gpx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 gpx.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                 gpx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
