@@ -41,12 +41,14 @@ namespace Ralsario
                     Partitions.Clear();
                 }
                 PartitionInfo par = null;
-                ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + this.DeviceID + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
-                foreach (ManagementObject partitionObj in partitionSearcher.Get())
+                using ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + this.DeviceID + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+                using ManagementObjectCollection partitionObjs = partitionSearcher.Get();
+                foreach (ManagementObject partitionObj in partitionObjs)
                 {
                     string partitionId = partitionObj["DeviceID"].ToString();//  "Disk #0, Partition #0"
-                    ManagementObjectSearcher partitionToVolumeSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partitionId + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
-                    foreach (ManagementObject obj2 in partitionToVolumeSearcher.Get())
+                    using ManagementObjectSearcher partitionToVolumeSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partitionId + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
+                    using ManagementObjectCollection volumeObjs = partitionToVolumeSearcher.Get();
+                    foreach (ManagementObject obj2 in volumeObjs)
                     {
                         try
                         {
@@ -76,9 +78,10 @@ namespace Ralsario
             List<HardDiskInfo> hardDiskInfos = new List<HardDiskInfo>();
             try
             {
-                ManagementObjectSearcher diskDriveSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
+                using ManagementObjectSearcher diskDriveSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
+                using ManagementObjectCollection diskDrives = diskDriveSearcher.Get();
                 HardDiskInfo hardDisk = null;
-                foreach (ManagementObject diskDrive in diskDriveSearcher.Get())
+                foreach (ManagementObject diskDrive in diskDrives)
                 {
                     try
                     {
