@@ -182,10 +182,11 @@ namespace DeviceHelp
         }
         public static Bitmap ToBitmap123(this byte[] bytes)
         {
+            Bitmap bmp = null;
             try
             {
 
-                Bitmap bmp = new Bitmap(320, 320);
+                bmp = new Bitmap(320, 320);
                 int j = 0;
                 Color color;
                 for (int y = 0; y < bmp.Height; y++)
@@ -201,6 +202,7 @@ namespace DeviceHelp
             }
             catch (Exception)
             {
+                bmp?.Dispose();
                 return null;
             }
         }
