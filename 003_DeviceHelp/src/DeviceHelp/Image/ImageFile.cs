@@ -324,7 +324,7 @@ namespace DeviceHelp.Image
         public float GetDuration() {
             try
             {
-                return points.Count / (1000.0f / Fps);
+                return points.Count / (float)Fps;
             }
             catch (Exception e)
             {
@@ -597,7 +597,7 @@ namespace DeviceHelp.Image
             {
                 if (i < time1)
                 {
-                    return (int)(1000.0f / Fps * i);
+                    return Fps * i;
                 }
             }
             return 0;
