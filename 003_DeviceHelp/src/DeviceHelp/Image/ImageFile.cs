@@ -350,8 +350,10 @@ namespace DeviceHelp.Image
                 try
                 {
                     Bitmap bmp = null;
-                   
-                        using (MemoryStream memory = new MemoryStream())
+                    // The bitmap reads its stream for as long as it lives, so the stream is left
+                    // open with it.
+                    MemoryStream memory = new MemoryStream();
+                        lock (readLock)
                         {
                             fs.Position = points[index].Pos;
                             byte[] bytes = new byte[points[index].Size];
@@ -382,16 +384,15 @@ namespace DeviceHelp.Image
                 }
                 lock (readLock)
                 {
-                   
-                    using (MemoryStream memory = new MemoryStream())
-                    {
-                        fs.Position = points[index].Pos;
-                        byte[] bytes = new byte[points[index].Size];
-                        fs.Read(bytes, 0, points[index].Size);
-                        memory.Write(bytes, 0, bytes.Length);
-                        Bitmap bmp = new Bitmap(memory);
-                        return bmp;
-                    }
+                    // The bitmap reads its stream for as long as it lives, so the stream is left
+                    // open with it.
+                    MemoryStream memory = new MemoryStream();
+                    fs.Position = points[index].Pos;
+                    byte[] bytes = new byte[points[index].Size];
+                    fs.Read(bytes, 0, points[index].Size);
+                    memory.Write(bytes, 0, bytes.Length);
+                    Bitmap bmp = new Bitmap(memory);
+                    return bmp;
                 }
             }
             catch (Exception e)
