@@ -165,8 +165,8 @@ namespace DeviceHelp.Image
         List<FilePoint> points = new List<FilePoint>();
 
         /// <summary>
-        /// Keeps the Position and Read pair on the shared stream together in GetBitmap and
-        /// GetSKBitmap. A seek from another thread between the two would read the wrong frame.
+        /// Keeps the Position and Read pair on the shared stream together in every frame getter.
+        /// A seek from another thread between the two would read the wrong frame.
         /// </summary>
         object readLock = new object();
 
@@ -439,10 +439,13 @@ namespace DeviceHelp.Image
                 // starts at the first byte. On failure the partly filled stream is disposed and
                 // null returned.
                 stream = new MemoryStream();
-                fs.Position = points[index].Pos;
-                byte[] bytes = new byte[points[index].Size];
-                fs.Read(bytes, 0, points[index].Size);
-                stream.Write(bytes, 0, bytes.Length);
+                lock (readLock)
+                {
+                    fs.Position = points[index].Pos;
+                    byte[] bytes = new byte[points[index].Size];
+                    fs.Read(bytes, 0, points[index].Size);
+                    stream.Write(bytes, 0, bytes.Length);
+                }
                 stream.Position = 0;
                 return stream;
             }
@@ -487,8 +490,8 @@ namespace DeviceHelp.Image
 
 
         /// <summary>
-        /// Returns the raw encoded bytes as stored. This method neither locks nor catches, so a
-        /// read error reaches the caller.
+        /// Returns the raw encoded bytes as stored. This method does not catch, so a read error
+        /// reaches the caller.
         /// </summary>
         public byte[] GetBytes(int index) {
             if (index < 0 || index >= points.Count)
@@ -496,8 +499,11 @@ namespace DeviceHelp.Image
                 return null;
             }
             byte[] bytes = new byte[points[index].Size];
-            fs.Position = points[index].Pos;
-            fs.Read(bytes, 0, points[index].Size);
+            lock (readLock)
+            {
+                fs.Position = points[index].Pos;
+                fs.Read(bytes, 0, points[index].Size);
+            }
             return bytes;
         }
 
