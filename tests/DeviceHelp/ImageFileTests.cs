@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using DeviceHelp.Image;
 using Xunit;
 
@@ -30,6 +32,16 @@ namespace ValvoLio.Tests.DeviceHelp
                 Assert.Equal(2f, file.GetDuration());
             }
             File.Delete(path);
+        }
+
+        [Fact]
+        public void The_play_thread_does_not_keep_the_process_alive()
+        {
+            using (var player = new ImagePlayUtil())
+            {
+                var thread = (Thread)typeof(ImagePlayUtil).GetField("_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
+                Assert.True(thread.IsBackground);
+            }
         }
     }
 }

@@ -93,6 +93,7 @@ namespace DeviceHelp.Image
         {
 
             this._thread = new Thread(threadPlay);
+            _thread.IsBackground = true;
             _thread.Start();
         }
 
