@@ -46,11 +46,9 @@ namespace DeviceHelp.Image
                 {
                     try
                     {
-                        // Assigning the current image again keeps it and its position and only
-                        // resets the delay to 10 ms.
+                        // Assigning the current image again keeps it, its position and its delay.
                         if (object.ReferenceEquals(this._image, value) == true)
                         {
-                            thDelay = 10;
                             return;
                         }
 
