@@ -162,6 +162,7 @@ namespace ValvoLio.Controls.MyControls
             {
                 win.Closed += (object window, EventArgs ex) =>
                 {
+                    COMMHelp.Singleton.callBack -= CallBack_RecvData;
                     if (playUtil != null)
                     {
                         playUtil.Dispose();
