@@ -225,7 +225,7 @@ namespace ValvoLio.Controls.MyControls
                     _selectedControl = null;
                 }
             }
-            catch { }
+            catch { _selectedControl = null; }
 
         }
 
