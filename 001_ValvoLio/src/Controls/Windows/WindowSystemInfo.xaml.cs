@@ -226,11 +226,11 @@ namespace ValvoLio.Controls.Windows
                 string name_Gpu = "GPU";
                 foreach (var item in list)//1:cpu温度 2:cpu频率 3:CPU占用率  4:gpu温度  5:gpu频率  6: gpu 7:gpu占用率 8:内存  9：ssd名字 10:发送速率 11:接收速率
                 {
-                    if (item.DataType == DataType.DISKS)
+                    if (item.DataType == DataType.DISKS && item.Size > 0)
                     {
                         chart7.Txt0 = chart8.Txt0 = item[0]["name"].ToString();
                     }
-                    else if (item.DataType == DataType.GPU)
+                    else if (item.DataType == DataType.GPU && item.Size > 0)
                     {
                         name_Gpu = "GPU:" + item[0]["name"].ToString();
                     }
