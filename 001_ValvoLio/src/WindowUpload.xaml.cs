@@ -29,6 +29,7 @@ namespace ValvoLio
         bool thFlag;
         bool isoverlength = false;
         bool threadRun = false;
+        Exception threadError;
         DispatcherTimer timer = new DispatcherTimer();
         VideoFileReader fileReader = new VideoFileReader();
         System.Drawing.Bitmap videoBmp;//视频快速截取
@@ -64,7 +65,11 @@ namespace ValvoLio
                         }
                         else DialogResult = false;
                     }
-                    else DialogResult = true;
+                    else
+                    {
+                        if (threadError != null) System.Windows.MessageBox.Show(threadError.Message);
+                        DialogResult = threadError == null;
+                    }
                     Close();
                 }
             };
@@ -149,6 +154,7 @@ namespace ValvoLio
                 }
                 while (lastIndex != index);
             }
+            if (videoBmp == null) return null;
             return (Bitmap)videoBmp.Clone();
         }
         /// <summary>
@@ -188,7 +194,7 @@ namespace ValvoLio
                     videoSeq += VideoInterval;//计算下一帧
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { threadError = ex; }
             finally
             {
                 // Runs on a normal finish, on a stop request and on an exception, so the timer
@@ -245,7 +251,7 @@ namespace ValvoLio
                         throw new Exception("无效文件");
                     }
 
-                    var ImgGIFWrite = new DeviceHelp.Image.ImageFile.ImageFileWrite(width, height, 24);
+                    using var ImgGIFWrite = new DeviceHelp.Image.ImageFile.ImageFileWrite(width, height, 24);
                     for (int i = 0; i < fileReader.FrameCount; i++)
                     {
                         using (Bitmap bmp = fileReader.ReadVideoFrame(i))
@@ -254,7 +260,6 @@ namespace ValvoLio
                         }          
                     }
                     ImgGIFWrite.Save(savePath);
-                    ImgGIFWrite.Dispose();
                 }
             }
             catch (Exception exp)
