@@ -307,6 +307,14 @@ namespace ValvoLio.Controls.Windows
                     Thread.Sleep(10);
                 }
             }
+            // Frames queued before recording stopped are still written.
+            while ((capture = CaptrueImageHelp.GetNext()) != null)
+            {
+                using (capture)
+                {
+                    capture.Start();
+                }
+            }
             thCaptrue = null;
         }
         void recordingDispatcher_Tick(object sender, EventArgs e)
@@ -423,6 +431,7 @@ namespace ValvoLio.Controls.Windows
                             } 
                         }
                     }
+                    bitmapGif.Dispose();
 
 
                     if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
@@ -458,6 +467,7 @@ namespace ValvoLio.Controls.Windows
                                     return;
                                 }
                             }
+                            else throw new Exception(LanguageNotify.Singleton.Topic_Error1);
                         }
                         catch (Exception ex)
                         {
