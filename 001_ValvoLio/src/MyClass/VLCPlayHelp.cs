@@ -98,7 +98,7 @@ namespace ValvoLio.MyClass
         {
            
             PlayOnceComplete = false;
-            var media = new Media(_libVLC, fileName);
+            using var media = new Media(_libVLC, fileName);
             media.Parse(MediaParseOptions.ParseNetwork, -1);
             // Waits up to delay ms in 20 ms steps, e.g. at most 25 sleeps for 500. Parsing may
             // still be unfinished afterwards, and then an empty Tracks list returns false.
@@ -139,7 +139,7 @@ namespace ValvoLio.MyClass
         public bool Play(String fileName, int width, int height)
         {
             PlayOnceComplete = false;
-            var media = new Media(_libVLC, fileName);
+            using var media = new Media(_libVLC, fileName);
             media.Parse(MediaParseOptions.ParseNetwork, -1);
 
             // Waits at most about 100 ms by TickCount and stops as soon as any track appears.
@@ -205,14 +205,19 @@ namespace ValvoLio.MyClass
         {
             lock (_frameLock)
             {
-                if (_frameBitmap != null)
+                // Resuming after a pause raises Playing again: a bitmap of the same size is kept,
+                // as VLC may still be decoding into it.
+                if (_frameBitmap != null && (_frameBitmap.Width != Width || _frameBitmap.Height != Height))
                 {
                     _frameBitmap.Dispose();
                     _frameBitmap = null;
                 }
 
                 // 根据视频参数创建比特图
-                _frameBitmap = new Bitmap((int)Width, (int)Height, PixelFormat.Format32bppRgb);
+                if (_frameBitmap == null)
+                {
+                    _frameBitmap = new Bitmap((int)Width, (int)Height, PixelFormat.Format32bppRgb);
+                }
             }
 
             // 设置视频格式：RV32表示从视频帧到渲染时所使用的颜色格式
