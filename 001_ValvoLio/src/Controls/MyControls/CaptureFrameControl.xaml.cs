@@ -268,10 +268,11 @@ namespace ValvoLio.Controls.MyControls
                 height = (float)(this.panel.ActualHeight * scalX);
                 width = (float)(this.panel.ActualWidth * scalX);
 
-                // If no frame is available, DrawImage throws and the method returns null. The
-                // returned bitmap belongs to the caller.
+                // If no frame is available, the method returns null. The returned bitmap belongs
+                // to the caller.
                 using (Bitmap bitmap = this.CaptrueFrameBitmap())
                 {
+                    if (bitmap == null) return null;
                     Bitmap vRet = new Bitmap((int)(panel.ActualWidth / scal), (int)(panel.ActualHeight / scal));
                     using (Graphics g = Graphics.FromImage(vRet))
                     {
