@@ -14,8 +14,8 @@ namespace ValvoLio.Controls.MyControls
     {
 
         /// <summary>
-        /// True only between a left press and its release on the grid; MouseMove changes Value only
-        /// while it is set.
+        /// True only between a left press on the grid and its release or the loss of the mouse
+        /// capture; MouseMove changes Value only while it is set.
         /// </summary>
         private bool _isDragging;
 
@@ -49,6 +49,7 @@ namespace ValvoLio.Controls.MyControls
                 progressBarGrid.MouseMove += ProgressBarGrid_MouseMove;
                 progressBarGrid.MouseLeftButtonDown += ProgressBarGrid_MouseDown;
                 progressBarGrid.MouseLeftButtonUp += ProgressBarGrid_MouseUp;
+                progressBarGrid.LostMouseCapture += (s, args) => { _isDragging = false; };
             }
 
             UpdateProgressBarIndicator();
@@ -93,7 +94,7 @@ namespace ValvoLio.Controls.MyControls
                         _isDragging = true;
                         // Capture keeps MouseMove and MouseUp coming to the grid after the pointer
                         // leaves it. Dragging carries on outside the bar, and releasing the button
-                        // anywhere ends it.
+                        // anywhere, or losing the capture, ends it.
                         progressBarGrid.CaptureMouse();
                         // 更新进度条值
                         UpdateProgressValue(progressBarGrid, progressBar, e.GetPosition(progressBarGrid));

@@ -38,6 +38,7 @@ namespace ValvoLio.Controls.MyControls
                 progressBarGrid.MouseMove += ProgressBarGrid_MouseMove;
                 progressBarGrid.MouseLeftButtonDown += ProgressBarGrid_MouseDown;
                 progressBarGrid.MouseLeftButtonUp += ProgressBarGrid_MouseUp;
+                progressBarGrid.LostMouseCapture += (s, args) => _isDragging = false;
             }
             UpdateProgressBarIndicator(); // 添加初始化时更新进度条指示器
         }
@@ -80,8 +81,8 @@ namespace ValvoLio.Controls.MyControls
                     {
                         _isDragging = true;
                         // Capture keeps MouseMove and MouseUp arriving at the grid when the
-                        // pointer leaves it mid-drag. Handled stops the click from bubbling
-                        // further.
+                        // pointer leaves it mid-drag; losing it ends the drag. Handled stops the
+                        // click from bubbling further.
                         grid.CaptureMouse(); // 捕获鼠标，确保在拖动时能够捕获鼠标事件
                         UpdateProgressValue(grid, progressBar, e.GetPosition(grid));
                         e.Handled = true;
@@ -98,7 +99,8 @@ namespace ValvoLio.Controls.MyControls
         {
             try
             {
-                // Moves without a prior press on the grid are ignored.
+                // Moves without a prior press on the grid, or after the capture is lost, are
+                // ignored.
                 if (_isDragging)
                 {
                     Grid grid = sender as Grid;
