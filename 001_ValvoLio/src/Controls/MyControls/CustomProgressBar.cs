@@ -67,9 +67,9 @@ namespace ValvoLio.Controls.MyControls
                 Rectangle _prgProgressBarBrush1 = this.Template.FindName("PART_Indicator", this) as Rectangle;
                 if (_prgProgressBarBrush1 != null)
                 {
-                    // The fill width is the Value/Maximum share of the control's width. For
-                    // example, Value 30, Maximum 120 and ActualWidth 200 give 50.
-                    double percent = this.Value / this.Maximum;
+                    // The fill width is Value's share of Minimum..Maximum, of the control's width.
+                    // For example, Value 30, range 0..120 and ActualWidth 200 give 50.
+                    double percent = (this.Value - this.Minimum) / (this.Maximum - this.Minimum);
                     double width = this.ActualWidth * percent;
                     _prgProgressBarBrush1.Width = width;
                 }

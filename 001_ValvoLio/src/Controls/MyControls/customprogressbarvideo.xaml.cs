@@ -57,7 +57,7 @@ namespace ValvoLio.Controls.MyControls
                 if (progressBarIndicator != null)
                 {
                     // 更新进度条指示器的位置
-                    double progressRatio = Value / Maximum;
+                    double progressRatio = (Value - Minimum) / (Maximum - Minimum);
                     double indicatorWidth = ActualWidth * progressRatio;
                     progressBarIndicator.Width = indicatorWidth;
                 }
