@@ -351,7 +351,7 @@ namespace ValvoLio
         /// <summary>
         /// 删除
         /// </summary>
-        public string Display_DelButton { get; set; } = "删除123";
+        public string Display_DelButton { get; set; } = "删除";
         #endregion
         #region DrawStackedHelp.DataRecordTypeNames
         /// <summary>
