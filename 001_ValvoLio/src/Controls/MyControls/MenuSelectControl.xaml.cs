@@ -70,14 +70,13 @@ namespace ValvoLio.Controls.MyControls
                         d = 5;
                     }
 
-                    foreach (var setter in _buttonStyle.Setters.OfType<Setter>())
+                    // The shared style is sealed once in use, so the buttons take a style based on
+                    // it; btnNone keeps its own margin.
+                    Style style = new Style(typeof(System.Windows.Controls.Button), _buttonStyle);
+                    style.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(10, 0, 10, d)));
+                    foreach (var button in buttons)
                     {
-                        if (setter.Property == FrameworkElement.MarginProperty)
-                        {
-
-                            setter.Value = new Thickness(10, 0, 10, d);
-                            break;
-                        }
+                        button.Style = style;
                     }
                 }
             }
