@@ -69,10 +69,13 @@ namespace ValvoLio.Controls.MyControls
         private static void OnButtonColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var button = d as TriangleButton;
-            if (button != null && !button._isPressed)
+            if (button != null)
             {
                 button._normalColor = (Brush)e.NewValue;
-                button.pathTriangle.Fill = button._normalColor;
+                if (!button._isPressed)
+                {
+                    button.pathTriangle.Fill = button._normalColor;
+                }
             }
         }
 
