@@ -149,12 +149,18 @@ namespace ValvoLio.Controls.Windows
                 }
                 // Checked and Unchecked both land here, as does the constructor's initial
                 // IsChecked. This check sends the unit to the device only when it actually
-                // changes.
+                // changes. The unit is kept once the service answers; else the switch goes back.
                 if (GlobalObject.systemConfig.TemperatureType != temp)
                 {
-                    GlobalObject.systemConfig.TemperatureType= temp;
-
                     var resuTemperatureType = DeviceHelp.COMMHelp.Singleton.SetTemperatureType(temp);
+                    if (resuTemperatureType)
+                    {
+                        GlobalObject.systemConfig.TemperatureType = temp;
+                    }
+                    else
+                    {
+                        btnTemperature.IsChecked = GlobalObject.systemConfig.TemperatureType != 0;
+                    }
                 }
             }
             catch (Exception)
