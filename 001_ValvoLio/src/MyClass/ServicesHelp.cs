@@ -221,15 +221,21 @@ namespace ValvoLio.MyClass
             {
                 // Every lookup enumerates all installed services.
                 ServiceController[] services = ServiceController.GetServices();
+                ServiceController found = null;
                 foreach (ServiceController service in services)
                 {
-                    // Names are matched without regard to case.
+                    // Names are matched without regard to case; the controllers not returned are
+                    // disposed.
                     if (service.ServiceName.ToLower() == serviceName.ToLower())
                     {
-                        return service;
+                        found = service;
+                    }
+                    else
+                    {
+                        service.Dispose();
                     }
                 }
-                return null;
+                return found;
             }
             catch (Exception e)
             {
