@@ -56,10 +56,7 @@ namespace ValvoLio.MyClass
 
                 // The key is opened writable because ImagePath may be rewritten below, so this
                 // needs write access to HKLM.
-                RegistryKey _service = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM")
-                    .OpenSubKey("CurrentControlSet")
-                    .OpenSubKey("Services")
-                    .OpenSubKey(serviceName, true);
+                using RegistryKey _service = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + serviceName, true);
 
                 if (_service != null)
                 {
@@ -124,11 +121,11 @@ namespace ValvoLio.MyClass
         /// <param name="serviceName"></param>
         public static string GetServiceFilePath(string serviceName = "")
         {
-            // OpenSubKey returns null for a missing service key, so the chained GetValue throws.
+            // OpenSubKey returns null for a missing service key, so GetValue on it throws.
             // Callers such as UnInstall run this inside a try.
             string _val = "SYSTEM\\CurrentControlSet\\Services\\" + serviceName;
-            FileInfo _file = new FileInfo(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_val)
-                .GetValue("ImagePath").ToString().Replace("\"", string.Empty));
+            using RegistryKey _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_val);
+            FileInfo _file = new FileInfo(_key.GetValue("ImagePath").ToString().Replace("\"", string.Empty));
             // Returns only the folder. UnInstall appends serviceName + ".exe", so the executable
             // must be named after the service.
             return _file.Directory.ToString();
@@ -142,8 +139,8 @@ namespace ValvoLio.MyClass
         public static string GetServiceFileFullName(string serviceName = "")
         {
             string _val = "SYSTEM\\CurrentControlSet\\Services\\" + serviceName;
-            FileInfo _file = new FileInfo(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_val)
-                .GetValue("ImagePath").ToString().Replace("\"", string.Empty));
+            using RegistryKey _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_val);
+            FileInfo _file = new FileInfo(_key.GetValue("ImagePath").ToString().Replace("\"", string.Empty));
             return _file.FullName;
         }
 
