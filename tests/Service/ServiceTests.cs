@@ -169,6 +169,13 @@ namespace ValvoLio.Tests.Service
         }
 
         [Fact]
+        public void Start_WhileRunning_ScreensFoundAgain()
+        {
+            Assert.True(Service.Start(), Service.LastError?.ToString());
+            Assert.NotNull(Screen(ServiceFixture.ButtonUuid));
+        }
+
+        [Fact]
         public void FanCurves_AppliedFromCpuTemperature()
         {
             string expected = string.Format("percent {0} {1} 0 0 0 0\n", Service.fanConfigs[0].GetPercent(60), Service.fanConfigs[1].GetPercent(60));

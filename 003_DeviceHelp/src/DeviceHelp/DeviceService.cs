@@ -320,10 +320,15 @@ namespace DeviceHelp
             try
             {
                 // Calling Start while running restarts cleanly: threads are joined and resources
-                // released before setting up again.
+                // released before setting up again, and InitConfig makes again the screen slots
+                // that Stop clears.
                 if (State)
                 {
                     Stop();
+                    if (!InitConfig())
+                    {
+                        throw LastError;
+                    }
                 }
                 DllWrapper.SetUsbID(0x0483, 0xaba7, 0x0145, 0x2007, 0);
                 if (usb == null)
