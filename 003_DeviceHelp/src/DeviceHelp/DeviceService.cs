@@ -763,7 +763,7 @@ namespace DeviceHelp
                                             {
 
                                                 // The LcdConfig takes ownership of bitmap1 here.
-                                                // Nulling the local stops the Dispose after the
+                                                // Nulling the local stops the Dispose in the
                                                 // finally block from freeing the image the screen
                                                 // now holds.
                                                 lock (lcdConfigs[i].drawIcoLock)
@@ -832,16 +832,15 @@ namespace DeviceHelp
                                         }
                                         finally
                                         {
-                                            // The System.Drawing copy is released even when
-                                            // sending fails.
+                                            // Both copies are released even when sending fails.
                                             if (bitmap11 != null)
                                             {
                                                 bitmap11.Dispose();
                                             }
-                                        }
-                                             if (bitmap1 != null)
-                                        {
-                                            bitmap1.Dispose();
+                                            if (bitmap1 != null)
+                                            {
+                                                bitmap1.Dispose();
+                                            }
                                         }
                                     }
                             }
