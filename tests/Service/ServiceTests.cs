@@ -176,6 +176,17 @@ namespace ValvoLio.Tests.Service
         }
 
         [Fact]
+        public void VideoScreen_FramesAgainAfterItsThreadIsClosedAndOpened()
+        {
+            LcdConfig video = Screen(ServiceFixture.VideoUuid);
+            string frame = Path.Combine(fixture.Dir, "out", "slot1-frame.jpg");
+            video.CloseThread();
+            DateTime closed = File.GetLastWriteTimeUtc(frame);
+            video.OpenThread();
+            ServiceFixture.WaitUntil(() => File.GetLastWriteTimeUtc(frame) > closed, "frames from the opened thread");
+        }
+
+        [Fact]
         public void FanCurves_AppliedFromCpuTemperature()
         {
             string expected = string.Format("percent {0} {1} 0 0 0 0\n", Service.fanConfigs[0].GetPercent(60), Service.fanConfigs[1].GetPercent(60));

@@ -1466,6 +1466,7 @@ namespace DeviceHelp
                     StopDownTask();
                     resetEvent.Set(); // 发送信号
                     thSend.Join();
+                    thSend = null;
                 }
                 lock (lockObj)
                 {
