@@ -9,6 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace ValvoLio.Tests.Service
@@ -41,11 +42,11 @@ namespace ValvoLio.Tests.Service
         }
 
         /// <summary>A .th theme of one flat frame per colour, made as the client makes them.</summary>
-        private static string WriteTheme(int width, int height, params Color[] colors)
+        private static string WriteTheme(int width, int height, int fps, params Color[] colors)
         {
             Directory.CreateDirectory(ImageFile.ImageFileWrite.path);
             string path = Path.Combine(ConfigObject.defThemePath, width + "_" + height, Guid.NewGuid().ToString("N") + ".th");
-            using (var writer = new ImageFile.ImageFileWrite(width, height, 10))
+            using (var writer = new ImageFile.ImageFileWrite(width, height, fps))
             {
                 foreach (Color color in colors)
                 {
@@ -141,7 +142,7 @@ namespace ValvoLio.Tests.Service
             }
             ServiceFixture.WaitUntil(() => File.ReadAllBytes(bmpPath).Skip(54).Where((b, i) => i % 4 == 3).SequenceEqual(turned), "the overlay turned half way");
 
-            string theme = WriteTheme(960, 480, Color.Red);
+            string theme = WriteTheme(960, 480, 10, Color.Red);
             UpdateLcdConfig(ServiceFixture.VideoUuid, new { ImagePath = theme, BackOpacity = 1, BackState = 1 });
             ServiceFixture.WaitUntil(() =>
             {
@@ -157,7 +158,7 @@ namespace ValvoLio.Tests.Service
         [Fact]
         public void Theme_UploadedToButtonScreenWhenImagePathChanges()
         {
-            string path = WriteTheme(480, 480, Color.Red, Color.Blue);
+            string path = WriteTheme(480, 480, 10, Color.Red, Color.Blue);
             string before = fixture.Out("slot0-theme.txt") ?? "over 0\n";
             int over = int.Parse(before.Split('\n').First(l => l.StartsWith("over ")).Substring(5));
 
@@ -184,6 +185,26 @@ namespace ValvoLio.Tests.Service
             DateTime closed = File.GetLastWriteTimeUtc(frame);
             video.OpenThread();
             ServiceFixture.WaitUntil(() => File.GetLastWriteTimeUtc(frame) > closed, "frames from the opened thread");
+        }
+
+        [Fact]
+        public void VideoScreen_FramesAtItsThemeFps()
+        {
+            string theme = WriteTheme(960, 480, 1, Color.Red);
+            string frame = Path.Combine(fixture.Dir, "out", "slot1-frame.jpg");
+            UpdateLcdConfig(ServiceFixture.VideoUuid, new { ImagePath = theme });
+            Thread.Sleep(200);
+            int writes = 0;
+            DateTime last = File.GetLastWriteTimeUtc(frame);
+            for (int start = Environment.TickCount; Environment.TickCount - start < 1500; Thread.Sleep(5))
+            {
+                DateTime now = File.GetLastWriteTimeUtc(frame);
+                writes += now != last ? 1 : 0;
+                last = now;
+            }
+            UpdateLcdConfig(ServiceFixture.VideoUuid, new { ImagePath = "" });
+            File.Delete(theme);
+            Assert.InRange(writes, 1, 3);
         }
 
         [Fact]

@@ -748,8 +748,8 @@ namespace DeviceHelp
         void Thread_Send()
         {
             int s;
-            // fpstime and the canvas size are read once when the thread starts. A later SetDegree
-            // changes the rotation angle but not the canvas size.
+            // The canvas size is read once when the thread starts, fpstime again for every frame.
+            // A later SetDegree changes the rotation angle but not the canvas size.
             int fpstime = this.fpstime;
 
             int width = GetWidth();
@@ -761,6 +761,7 @@ namespace DeviceHelp
             while (thFlag)
             {
                 s = Environment.TickCount;
+                fpstime = this.fpstime;
                 // 清空画布
                 canvas.Clear(SKColors.Black); // 黑色背景
                 // The ImagePath setter and CloseThread replace or dispose image under lockObj.
@@ -1180,6 +1181,7 @@ namespace DeviceHelp
                 if (GetDeviceType() == 0)
                 {
                     image = ImageFile.LoadFile(ImagePath);
+                    fpstime = image != null ? 1000 / image.Fps : 40;
                     thFlag = true;
                     thSend = new Thread(Thread_Send);
                     thSend.Start();
