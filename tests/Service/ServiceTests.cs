@@ -166,6 +166,11 @@ namespace ValvoLio.Tests.Service
 
             ServiceFixture.WaitUntil(() => fixture.Out("slot0-theme.txt")?.Contains("over " + (over + 1) + "\n") == true, "the theme upload");
             Assert.Contains("frameQty 2\nfileSize 0\nframeRate 10\nframes 2\n", fixture.Out("slot0-theme.txt"));
+            ServiceFixture.WaitUntil(() =>
+            {
+                try { File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose(); return true; }
+                catch (IOException) { return false; }
+            }, "the theme file closed after the upload");
             File.Delete(path);
         }
 

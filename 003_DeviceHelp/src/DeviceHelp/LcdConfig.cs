@@ -1254,7 +1254,7 @@ namespace DeviceHelp
         /// </summary>
         void UpdateThem(string path)
         {
-            ImageFile file;
+            ImageFile file = null;
             byte[] bytes;
             int cishu;
             try
@@ -1412,6 +1412,10 @@ namespace DeviceHelp
             }
             finally
             {
+                if (file != null)
+                {
+                    file.Dispose();
+                }
                 lock (downLock)
                 {
                     downState = false;
