@@ -68,5 +68,17 @@ namespace ValvoLio.Tests.DeviceHelp
             recv.AddData(bytes);
             Assert.Null(recv.GetCommbination());
         }
+
+        [Fact]
+        public void CommandFollowedByTheHeadOfAnotherKeepsThatHead()
+        {
+            byte[] first = Command(CommandNo.CheckService, null).GetBytes();
+            byte[] second = Command(CommandNo.RunData, new byte[] { 1, 2, 3, 4, 5 }).GetBytes();
+            var recv = new RecvDataClass();
+            recv.AddData(first.Concat(second.Take(15)).ToArray());
+            Assert.Single(recv.GetCommbination());
+            recv.AddData(second.Skip(15).ToArray());
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, Assert.Single(recv.GetCommbination()).Data);
+        }
     }
 }

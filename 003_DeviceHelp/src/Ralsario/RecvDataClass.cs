@@ -48,6 +48,7 @@ namespace Ralsario
             byte[] bl = list.ToArray();
             ICombination cmb;
             int pos = 0;
+            int end = 0;
             int dataLen = 0;
             List<ICombination> cmbList = new List<ICombination>();
             cmb = null;
@@ -58,13 +59,15 @@ namespace Ralsario
                 {
                     cmbList.Add(cmb);
                     pos += dataLen;
+                    end = pos;
                 }
                 else
                     pos++;
             }
             if (cmbList.Count > 0)
             {
-                list.RemoveRange(0, pos);
+                //只移除到最后一个完整命令，其后未收全的命令留待下次
+                list.RemoveRange(0, end);
                 return cmbList.ToArray();
             }
             return null;
