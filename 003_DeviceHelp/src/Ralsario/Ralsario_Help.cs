@@ -79,7 +79,32 @@ namespace Ralsario
 
         public static CombinationData Creat(byte[] buffer, ref int pos, out int datalen)
         {
-            return Combination_GarreZa_V2.Creat(buffer, ref pos, out datalen);
+            //V1: 头1 类型1 机号4 命令1 长度2 数据 校验2
+            datalen = 0;
+            if (pos + MinSize > buffer.Length || buffer[pos] != _head)
+                return null;
+            int len = buffer[pos + 7] << 8 | buffer[pos + 8];
+            if (pos + MinSize + len > buffer.Length)
+                return null;
+            ushort sum = 0;
+            for (int i = pos; i < pos + 9 + len; i++)
+            {
+                sum += buffer[i];
+            }
+            if (sum != (buffer[pos + 9 + len] << 8 | buffer[pos + 10 + len]))
+                return null;
+            datalen = MinSize + len;
+
+            Combination_GarreZa_V1 rv = new Combination_GarreZa_V1();
+            rv.cmdType = (CommandDirection)buffer[pos + 1];
+            rv.MacNo = (UInt32)(buffer[pos + 2] << 24 | buffer[pos + 3] << 16 | buffer[pos + 4] << 8 | buffer[pos + 5]);
+            rv.Cmd = (CommandNo)buffer[pos + 6];
+            if (len > 0)
+            {
+                rv.Data = new byte[len];
+                Array.Copy(buffer, pos + 9, rv.Data, 0, len);
+            }
+            return rv;
         }
     }
 
