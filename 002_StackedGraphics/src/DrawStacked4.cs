@@ -256,12 +256,12 @@ namespace StackedGraphics
                             // Single gauge: number and unit are centred across the full width. The
                             // label starts at 46% of the width, and a dot in the primary colour
                             // ends just left of it.
-                            RectangleF texCpuUsageRect = new RectangleF(0, 0.3448276f * _lcdSize,
+                            RectangleF valueRect = new RectangleF(0, 0.3448276f * _lcdSize,
                                 1f * _lcdSize, 0.31034482f * _lcdSize);
-                            RectangleF texCpuUsageRect_u = new RectangleF(0.46206897f * _lcdSize,
+                            RectangleF labelRect = new RectangleF(0.46206897f * _lcdSize,
                                 0.62068963f * _lcdSize,
                                 0.12068965f * _lcdSize, 0.17931035f * _lcdSize);
-                            RectangleF ellipseCpuUsageRect = new RectangleF(0.41379312f * _lcdSize,
+                            RectangleF dotRect = new RectangleF(0.41379312f * _lcdSize,
                                 0.6896552f * _lcdSize,
                                 0.04137931f * _lcdSize, 0.04137931f * _lcdSize);
 
@@ -312,11 +312,11 @@ namespace StackedGraphics
                                             using (Brush textBrush = new SolidBrush(items[0].GetColor1()))
                                             {
                                                 DrawTextWithBottomAlignment(g, f0, f1, t0, t1,
-                                                    texCpuUsageRect, textBrush, StringAlignment.Center, 0);
-                                                g.DrawString(t2, f2, textBrush, texCpuUsageRect_u, sf);
-                                                using (Brush textBrushBall = new SolidBrush(items[0].GetColor0()))
+                                                    valueRect, textBrush, StringAlignment.Center, 0);
+                                                g.DrawString(t2, f2, textBrush, labelRect, sf);
+                                                using (Brush dotBrush = new SolidBrush(items[0].GetColor0()))
                                                 {
-                                                    g.FillEllipse(textBrushBall, ellipseCpuUsageRect);
+                                                    g.FillEllipse(dotBrush, dotRect);
                                                 }
                                             }
                                         }
@@ -382,7 +382,7 @@ namespace StackedGraphics
                             // Two gauges: each reading gets half the width. The first is
                             // right-aligned in the left half and the second left-aligned in the
                             // right half, so both numbers meet at the centre.
-                            RectangleF[] texCpuUsageRect =
+                            RectangleF[] valueRect =
                             {
                                 new RectangleF(0, 0.3448276f * _lcdSize,
                                     0.5f * _lcdSize, 0.31034482f * _lcdSize),
@@ -391,14 +391,14 @@ namespace StackedGraphics
                             };
                             // Labels sit either side of the middle, at 38% and 57% of the width.
                             // Each has its dot ending just to its left.
-                            RectangleF[] texCpuUsageRect_u =
+                            RectangleF[] labelRect =
                             {
                                 new RectangleF(0.37931034f * _lcdSize, 0.62068963f * _lcdSize,
                                     0.12068965f * _lcdSize, 0.17931035f * _lcdSize),
                                 new RectangleF(0.56551725f * _lcdSize, 0.62068963f * _lcdSize,
                                     0.12068965f * _lcdSize, 0.17931035f * _lcdSize)
                             };
-                            RectangleF[] ellipseCpuUsageRect =
+                            RectangleF[] dotRect =
                             {
                                 new RectangleF(0.3275862f * _lcdSize, 0.6896552f * _lcdSize,
                                     0.04137931f * _lcdSize, 0.04137931f * _lcdSize),
@@ -425,22 +425,22 @@ namespace StackedGraphics
                                             using (Brush textBrush = new SolidBrush(items[0].GetColor1()))
                                             {
                                                 DrawTextWithBottomAlignment(g, f0, f1, t0, t1,
-                                                    texCpuUsageRect[0], textBrush, StringAlignment.Far, 0);
-                                                g.DrawString(t2, f2, textBrush, texCpuUsageRect_u[0], sf);
-                                                using (Brush textBrushBall = new SolidBrush(items[0].GetColor0()))
+                                                    valueRect[0], textBrush, StringAlignment.Far, 0);
+                                                g.DrawString(t2, f2, textBrush, labelRect[0], sf);
+                                                using (Brush dotBrush = new SolidBrush(items[0].GetColor0()))
                                                 {
-                                                    g.FillEllipse(textBrushBall, ellipseCpuUsageRect[0]);
+                                                    g.FillEllipse(dotBrush, dotRect[0]);
                                                 }
                                             }
 
                                             using (Brush textBrush = new SolidBrush(items[1].GetColor1()))
                                             {
                                                 DrawTextWithBottomAlignment(g, f0, f1, t3, t4,
-                                                    texCpuUsageRect[1], textBrush, StringAlignment.Near, 0);
-                                                g.DrawString(t5, f2, textBrush, texCpuUsageRect_u[1], sf);
-                                                using (Brush textBrushBall = new SolidBrush(items[1].GetColor0()))
+                                                    valueRect[1], textBrush, StringAlignment.Near, 0);
+                                                g.DrawString(t5, f2, textBrush, labelRect[1], sf);
+                                                using (Brush dotBrush = new SolidBrush(items[1].GetColor0()))
                                                 {
-                                                    g.FillEllipse(textBrushBall, ellipseCpuUsageRect[1]);
+                                                    g.FillEllipse(dotBrush, dotRect[1]);
                                                 }
                                             }
                                         }
