@@ -96,7 +96,7 @@ namespace StackedGraphics
                         List<RectangleF> rectangleFs_new = new List<RectangleF>();
 
                         int itemCount = 0;
-                        // The first pass only counts readings that exist and are not UNDEFINED.
+                        // The first pass only counts readings that exist and are not None.
                         // This picks the row layout before anything is drawn.
                         for (int j = 0; j < drawStackedItemInfos.Length; j++)
                         {
@@ -131,7 +131,7 @@ namespace StackedGraphics
                         }
 
                         // The second pass draws in slot order. index advances only when a panel is
-                        // drawn, so panels fill the chosen rows from the top. UNDEFINED and
+                        // drawn, so panels fill the chosen rows from the top. None and
                         // unknown types hit continue, so no more panels are drawn than were
                         // counted.
                         for (int j = 0; j < drawStackedItemInfos.Length; j++)

@@ -62,7 +62,7 @@ namespace StackedGraphics
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
-                // A record of type Empty returns just the cleared background, with no ring or
+                // A record of type None returns just the cleared background, with no ring or
                 // text.
                 var data = datas.DrawStackedItemSearch(drawStackedItemInfos[0].mode);
                 if (data.dataType == DataRecordType.None)

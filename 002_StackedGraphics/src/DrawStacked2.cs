@@ -173,7 +173,7 @@ namespace StackedGraphics
             graphics.FillPath(brush, path);
         }
         /// <summary>
-        /// Returns null when anything throws. With no matching record, or a NONE record, the panel
+        /// Returns null when anything throws. With no matching record, or a None record, the panel
         /// holds only backColor.
         /// </summary>
         public override SkiaSharp.SKBitmap GetBitmap(DataRecord[] datas, Color backColor, int temperatureType, int lcdWidth, int lcdHeight)
