@@ -205,21 +205,21 @@ namespace StackedGraphics
                                 // the row is still used up.
                                 if (ShowMode == 0)
                                 {
-                                    DrawTX0(g, rectangleF, drawStackedItemInfos[j], text0, text1, data);
+                                    DrawBars(g, rectangleF, drawStackedItemInfos[j], text0, text1, data);
                                     DrawStringIcon(g, rectangleF, ico, text0, text1,
                                         drawStackedItemInfos[j].GetColor1(),
                                         "Source Han Sans SC");
                                 }
                                 else if (ShowMode == 1)
                                 {
-                                    DrawTX1(g, rectangleF, drawStackedItemInfos[j], text0, text1, ico, data);
+                                    DrawHistoryLine(g, rectangleF, drawStackedItemInfos[j], text0, text1, ico, data);
                                     DrawStringIcon(g, rectangleF, ico, text0, text1,
                                         drawStackedItemInfos[j].GetColor1(),
                                         "Source Han Sans SC");
                                 }
                                 else if (ShowMode == 2)
                                 {
-                                    DrawTX2(g, rectangleF, drawStackedItemInfos[j], text0, text1, ico, data);
+                                    DrawProgressBar(g, rectangleF, drawStackedItemInfos[j], text0, text1, ico, data);
                                     DrawStringIcon3(g, rectangleF, ico, text0, text1,
                                         drawStackedItemInfos[j].GetColor1(), "Source Han Sans SC");
                                 }
@@ -359,7 +359,7 @@ namespace StackedGraphics
         /// growing up from the panel bottom. The array is read from its last element to its first,
         /// left to right.
         /// </summary>
-        private void DrawTX0(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
+        private void DrawBars(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
             DataRecord data)
         {
             try
@@ -394,7 +394,7 @@ namespace StackedGraphics
         /// <summary>
         /// Line history: each point sits at the left edge of the slot a bar would use in mode 0.
         /// </summary>
-        private void DrawTX1(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
+        private void DrawHistoryLine(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
             Bitmap ico,
             DataRecord data)
         {
@@ -435,7 +435,7 @@ namespace StackedGraphics
         /// Progress bar for the latest value. A full-width track is drawn in jdtBackColor, then the
         /// same pen is recoloured and drawn to values[0] of the width.
         /// </summary>
-        private void DrawTX2(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
+        private void DrawProgressBar(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
             Bitmap ico,
             DataRecord data)
         {
