@@ -206,21 +206,21 @@ namespace StackedGraphics
                                 if (ShowMode == 0)
                                 {
                                     DrawBars(g, rectangleF, drawStackedItemInfos[j], text0, text1, data);
-                                    DrawStringIcon(g, rectangleF, ico, text0, text1,
+                                    DrawStringTwoLines(g, rectangleF, ico, text0, text1,
                                         drawStackedItemInfos[j].GetColor1(),
                                         "Source Han Sans SC");
                                 }
                                 else if (ShowMode == 1)
                                 {
                                     DrawHistoryLine(g, rectangleF, drawStackedItemInfos[j], text0, text1, ico, data);
-                                    DrawStringIcon(g, rectangleF, ico, text0, text1,
+                                    DrawStringTwoLines(g, rectangleF, ico, text0, text1,
                                         drawStackedItemInfos[j].GetColor1(),
                                         "Source Han Sans SC");
                                 }
                                 else if (ShowMode == 2)
                                 {
                                     DrawProgressBar(g, rectangleF, drawStackedItemInfos[j], text0, text1, ico, data);
-                                    DrawStringIcon3(g, rectangleF, ico, text0, text1,
+                                    DrawStringOneLine(g, rectangleF, ico, text0, text1,
                                         drawStackedItemInfos[j].GetColor1(), "Source Han Sans SC");
                                 }
 
@@ -242,7 +242,7 @@ namespace StackedGraphics
         /// Draws the label at the panel's top-left and the value below it in a larger font. At 290
         /// the label is 4 pixels above the row top and the value 14 pixels below it.
         /// </summary>
-        private void DrawStringIcon
+        private void DrawStringTwoLines
         (Graphics g, RectangleF rect, Bitmap ico, string txt0, string txt1, Color color, string fontName)
         {
             // Errors are swallowed, so a failing panel cannot abort the rest of the frame.
@@ -301,7 +301,7 @@ namespace StackedGraphics
         /// value right-aligned in the same rectangle. Every row starts at x 0, so at 290 both ends
         /// sit 26 pixels in from the panel edges.
         /// </summary>
-        private void DrawStringIcon3
+        private void DrawStringOneLine
         (Graphics g, RectangleF rect, Bitmap ico, string txt0, string txt1, Color color, string fontName)
         {
             try
