@@ -432,7 +432,7 @@ namespace StackedGraphics
         }
 
         /// <summary>
-        /// Progress bar for the latest value. A full-width track is drawn in jdtBackColor, then the
+        /// Progress bar for the latest value. A full-width track is drawn in progressTrackColor, then the
         /// same pen is recoloured and drawn to values[0] of the width.
         /// </summary>
         private void DrawProgressBar(Graphics g, RectangleF rect, DrawStackedItemInfo item, string txt0, string txt1,
@@ -449,7 +449,7 @@ namespace StackedGraphics
                 // At 290 the pen is 8 thick and the row 72 tall, so the bar's centre line is 36 +
                 // 14 = 50 below the row top.
                 float y = rect.Height / 2 + (rect.Height / 2 - height_i) / 2 + rect.Y;
-                using (Pen pen1 = new Pen(DrawStackedHelp.jdtBackColor, height_i)
+                using (Pen pen1 = new Pen(DrawStackedHelp.progressTrackColor, height_i)
                        {
                            StartCap = LineCap.Round,
                            EndCap = LineCap.Round

@@ -87,7 +87,7 @@ namespace StackedGraphics
         /// <summary>
         /// 图形按钮的背景设置
         /// </summary>
-        public static readonly System.Drawing.Color jdtBackColor = System.Drawing.Color.FromArgb(17, 40, 61);
+        public static readonly System.Drawing.Color progressTrackColor = System.Drawing.Color.FromArgb(17, 40, 61);
 
 
         public static string DataRecordTypeToString(this DataRecordType type)
