@@ -320,7 +320,7 @@ namespace StackedGraphics
                                     rectCir.Width * _lcdSize, rectCir.Height * _lcdSize);
                                 g.FillEllipse(brushColor, rect);
                             }
-                            using (var brushWhite = new SolidBrush(drawStackedItemInfos[0].GetColor1()))
+                            using (var textBrush = new SolidBrush(drawStackedItemInfos[0].GetColor1()))
                             {
                                 using (StringFormat sf = new StringFormat())
                                 {
@@ -335,13 +335,13 @@ namespace StackedGraphics
                                     {
                                         var rect = new RectangleF(rectt0.X * _lcdSize, rectt0.Y * _lcdSize,
                                             rectt0.Width * _lcdSize, rectt0.Height * _lcdSize);
-                                        g.DrawString(str, fontText, brushWhite, rect, sf);
+                                        g.DrawString(str, fontText, textBrush, rect, sf);
                                     }
                                     using (Font fontText = new Font("Source Han Sans SC", 0.055172414f * _lcdSize, FontStyle.Regular))
                                     {
                                         var rect = new RectangleF(rectt1.X * _lcdSize, rectt1.Y * _lcdSize,
                                             rectt1.Width * _lcdSize, rectt1.Height * _lcdSize);
-                                        g.DrawString(str2 + str3, fontText, brushWhite, rect, sf);
+                                        g.DrawString(str2 + str3, fontText, textBrush, rect, sf);
                                     }
                                     
                                 }
