@@ -49,12 +49,12 @@ namespace StackedGraphics
         /// <summary>
         /// 曲线下方区域纵向渐变填充，上方保持透明
         /// </summary>
-        public static Bitmap MakeAreaAboveCurveTransparent(SizeF rect, Color color, params float[] args)
+        public static Bitmap MakeAreaAboveCurveTransparent(SizeF size, Color color, params float[] args)
         {
             // Returns a bitmap the caller must dispose. Each value is a fraction of the height: 0
             // lies on the bottom edge and 1 on the top edge.
-            int width = (int)rect.Width;
-            int height = (int)rect.Height;
+            int width = (int)size.Width;
+            int height = (int)size.Height;
             Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
 
             List<PointF> list = new List<PointF>();
@@ -62,20 +62,20 @@ namespace StackedGraphics
 
             // Points are spread evenly from x = 0 to x = Width. For example, 5 values over 100 px
             // are 25 px apart.
-            float xSpacing = rect.Width / (args.Length - 1);
+            float xSpacing = size.Width / (args.Length - 1);
             float x, valY;
 
             for (int i = 0; i < args.Length; i++)
             {
                 x = xSpacing * i;
-                valY = args[i] * rect.Height;
+                valY = args[i] * size.Height;
                 // valMax tracks the tallest point so the gradient can start there instead of at
                 // the top edge.
                 if (valY > valMax)
                     valMax = valY;
                 // GDI+ y grows downward, so each value is flipped by subtracting it from the
                 // height.
-                list.Add(new PointF(x, rect.Height - valY));
+                list.Add(new PointF(x, size.Height - valY));
             }
 
             using (GraphicsPath pathBg = new GraphicsPath())
@@ -87,13 +87,13 @@ namespace StackedGraphics
                     // the curve and the area above it span the full width.
                     listBg.Add(new PointF(0, list.First().Y));
                     listBg.AddRange(list);
-                    listBg.Add(new PointF(rect.Width, list.Last().Y));
+                    listBg.Add(new PointF(size.Width, list.Last().Y));
 
                     pathBg.AddCurve(listBg.ToArray(), 0.5f);
 
                     // Running back along the top edge and closing the figure turns the curve into
                     // the region above it, which is erased below.
-                    pathBg.AddLine(new PointF(rect.Width, 0), new PointF(0, 0));
+                    pathBg.AddLine(new PointF(size.Width, 0), new PointF(0, 0));
                     pathBg.CloseFigure();
 
                     pathLine.AddCurve(list.ToArray(), 0.5f);
@@ -109,7 +109,7 @@ namespace StackedGraphics
                         // transparent at the bottom edge. With height 100 and a peak value of 0.6,
                         // it starts at y = 40. With every value 0 the peak lies on the bottom edge:
                         // there is nothing to shade, and a gradient from a point to itself is invalid.
-                        valY = rect.Height - valMax;
+                        valY = size.Height - valMax;
                         if (valY < height)
                         using (LinearGradientBrush linearGradient = new LinearGradientBrush(new PointF(0, valY), new PointF(0, height), Color.FromArgb(255, color.R, color.G, color.B), Color.FromArgb(0, color.R, color.G, color.B)))
                         {
