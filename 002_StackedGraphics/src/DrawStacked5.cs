@@ -48,16 +48,16 @@ namespace StackedGraphics
             // the Bitmap constructor.
             try
             {
-                float fontSizeFloat = 1;
+                float fontScale = 1;
 
                 // Any FontSize other than 0 or 1 keeps the factor at 1.
                 if (FontSize == 0)
                 {
-                    fontSizeFloat *= 1.75f;
+                    fontScale *= 1.75f;
                 }
                 else if (FontSize == 1)
                 {
-                    fontSizeFloat *= 1.5f;
+                    fontScale *= 1.5f;
                 }
 
                 // Width is taken from lcdHeight and height from lcdWidth, so image.Width and
@@ -74,7 +74,7 @@ namespace StackedGraphics
                     // Size scales with lcdWidth. For lcdWidth 320, 320 × 0.06896552 ≈ 22.1 pt;
                     // times 1.75 gives ≈ 38.6 pt for large and times 1.5 gives ≈ 33.1 pt for
                     // medium.
-                    using (Font font = new System.Drawing.Font(f, 0.06896552f * lcdWidth * fontSizeFloat, System.Drawing.FontStyle.Bold))
+                    using (Font font = new System.Drawing.Font(f, 0.06896552f * lcdWidth * fontScale, System.Drawing.FontStyle.Bold))
                     using (Brush brush = new SolidBrush(drawStackedItemInfos[0].GetColor0()))
                     using (StringFormat drawFormat = new StringFormat())
                     {
@@ -239,15 +239,15 @@ namespace StackedGraphics
             // As in GetBitmap1, any exception yields null.
             try
             {
-                float fontSizeFloat = 1;
+                float fontScale = 1;
 
                 if (FontSize == 0)
                 {
-                    fontSizeFloat *= 1.75f;
+                    fontScale *= 1.75f;
                 }
                 else if (FontSize == 1)
                 {
-                    fontSizeFloat *= 1.5f;
+                    fontScale *= 1.5f;
                 }
 
                 using (Bitmap image = new Bitmap(lcdHeight, lcdWidth))
@@ -260,7 +260,7 @@ namespace StackedGraphics
                         g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                         g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                        using (Font font = new System.Drawing.Font(f, 0.06896552f * lcdWidth * fontSizeFloat, System.Drawing.FontStyle.Bold))
+                        using (Font font = new System.Drawing.Font(f, 0.06896552f * lcdWidth * fontScale, System.Drawing.FontStyle.Bold))
                         using (Brush brush = new SolidBrush(drawStackedItemInfos[0].GetColor0()))
                         using (StringFormat drawFormat = new StringFormat())
                         {

@@ -210,14 +210,14 @@ namespace StackedGraphics
             var rs = new List<DrawItem>();
             try
             {
-                var cof = 1f;
+                var fontScale = 1f;
                 if (FontSize == 0)
                 {
-                    cof *= 1.75f;
+                    fontScale *= 1.75f;
                 }
                 else if (FontSize == 1)
                 {
-                    cof *= 1.5f;
+                    fontScale *= 1.5f;
                 }
                 var fs = "Source Han Sans SC";
 
@@ -228,7 +228,7 @@ namespace StackedGraphics
                     sf.Alignment = StringAlignment.Center;
                     sf.LineAlignment = StringAlignment.Center;
 
-                    using var font = new Font(fs, defFontSize * lcdWidth * cof, FontStyle.Bold);
+                    using var font = new Font(fs, defFontSize * lcdWidth * fontScale, FontStyle.Bold);
 
 
                     foreach (var item in drawStackedItemInfos)
@@ -305,14 +305,14 @@ namespace StackedGraphics
         {
             try
             {
-                var cof = 1f;
+                var fontScale = 1f;
                 if (FontSize == 0)
                 {
-                    cof *= 1.75f;
+                    fontScale *= 1.75f;
                 }
                 else if (FontSize == 1)
                 {
-                    cof *= 1.5f;
+                    fontScale *= 1.5f;
                 }
 
                 // Note the constructor order: the canvas is lcdHeight wide and lcdWidth tall.
@@ -334,7 +334,7 @@ namespace StackedGraphics
                 sf.LineAlignment = StringAlignment.Center;
 
                 // Same font sizing as GetItemsBmp, so measured and drawn sizes agree.
-                using var font = new Font(fs, defFontSize * lcdWidth * cof, FontStyle.Bold);
+                using var font = new Font(fs, defFontSize * lcdWidth * fontScale, FontStyle.Bold);
 
                 foreach (var item in drawStackedItemInfos)
                 {
@@ -400,14 +400,14 @@ namespace StackedGraphics
         {
             try
             {
-                var cof = 1f;
+                var fontScale = 1f;
                 if (fontSize == 0)
                 {
-                    cof *= 1.75f;
+                    fontScale *= 1.75f;
                 }
                 else if (fontSize == 1)
                 {
-                    cof *= 1.5f;
+                    fontScale *= 1.5f;
                 }
 
                 System.Drawing.Bitmap resBitmap = null;
@@ -429,7 +429,7 @@ namespace StackedGraphics
 
                         // Clock digits use a larger fraction than item text. For example, 480 wide
                         // with FontSize 0 gives about 57.9.
-                        using (var font = new Font(fs, 0.06896552f * lcdWidth * cof, FontStyle.Bold))
+                        using (var font = new Font(fs, 0.06896552f * lcdWidth * fontScale, FontStyle.Bold))
                         {
                             using (var brush = new SolidBrush(color0))
                             {
