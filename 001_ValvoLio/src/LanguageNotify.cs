@@ -17,12 +17,12 @@ namespace ValvoLio
         /// Lazy creates the single instance on first use, and only once even when several threads
         /// ask for it at the same time.
         /// </summary>
-        private static readonly Lazy<LanguageNotify> Instancelock = new Lazy<LanguageNotify>(() => new LanguageNotify());
+        private static readonly Lazy<LanguageNotify> instance = new Lazy<LanguageNotify>(() => new LanguageNotify());
         public static LanguageNotify Singleton
         {
             get
             {
-                return Instancelock.Value;
+                return instance.Value;
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;

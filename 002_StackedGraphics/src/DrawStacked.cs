@@ -13,12 +13,12 @@ namespace StackedGraphics
         /// <summary>
         /// Lazy creates the instance once, on first access, even under concurrent calls.
         /// </summary>
-        private static readonly Lazy<DrawStacked> Instancelock =
+        private static readonly Lazy<DrawStacked> instance =
             new Lazy<DrawStacked>(() => { return new DrawStacked(); });
 
         public static DrawStacked Singleton
         {
-            get { return Instancelock.Value; }
+            get { return instance.Value; }
         }
 
         public List<DataRecord> dataRecords { get; private set; } = new List<DataRecord>();

@@ -23,7 +23,7 @@ namespace DeviceHelp
         //等待应答的时间(毫秒)
         public static readonly int defAnswerTimeout = 1000;
 
-        private static readonly Lazy<COMMHelp> Instancelock = new Lazy<COMMHelp>(() =>
+        private static readonly Lazy<COMMHelp> instance = new Lazy<COMMHelp>(() =>
         {
             return new COMMHelp();
         });
@@ -31,7 +31,7 @@ namespace DeviceHelp
         {
             get
             {
-                return Instancelock.Value;
+                return instance.Value;
             }
         }
         #endregion

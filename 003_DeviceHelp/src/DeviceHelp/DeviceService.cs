@@ -39,7 +39,7 @@ namespace DeviceHelp
         /// Lazy&lt;T&gt; in its default mode builds the instance once, even when several threads
         /// read Singleton together, and only on first access.
         /// </summary>
-        private static readonly Lazy<DeviceService> Instancelock = new Lazy<DeviceService>(() =>
+        private static readonly Lazy<DeviceService> instance = new Lazy<DeviceService>(() =>
         {
             return new DeviceService();
         });
@@ -47,7 +47,7 @@ namespace DeviceHelp
         {
             get
             {
-                return Instancelock.Value;
+                return instance.Value;
             }
         }
         #endregion
