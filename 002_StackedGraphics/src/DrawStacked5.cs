@@ -42,7 +42,7 @@ namespace StackedGraphics
         /// Returns a GDI+ bitmap that the caller owns and must dispose. Here each position is one
         /// cell of a 3 × 3 grid, and the text is centered inside that cell.
         /// </summary>
-        public Bitmap GetBitmap1(DataRecord[] datas, Color backColor, int temperatureType, int lcdWidth, int lcdHeight)
+        public Bitmap GetBitmapInGridCells(DataRecord[] datas, Color backColor, int temperatureType, int lcdWidth, int lcdHeight)
         {
             // Any exception becomes a null return, including a zero or negative size rejected by
             // the Bitmap constructor.
@@ -230,13 +230,13 @@ namespace StackedGraphics
         }
 
         /// <summary>
-        /// Same text choices as GetBitmap1, but placement differs. Each row or column index puts
+        /// Same text choices as GetBitmapInGridCells, but placement differs. Each row or column index puts
         /// the text at the near edge (0), centered in the whole image (1), or flush with the far
         /// edge (any other value, including modes above 8).
         /// </summary>
         public override SkiaSharp.SKBitmap GetBitmap(DataRecord[] datas, Color backColor, int temperatureType, int lcdWidth, int lcdHeight)
         {
-            // As in GetBitmap1, any exception yields null.
+            // As in GetBitmapInGridCells, any exception yields null.
             try
             {
                 float fontScale = 1;
