@@ -72,7 +72,7 @@ namespace StackedGraphics
         private Bitmap dial;
 
 
-        private int backMode;
+        private int showMode;
 
         private int _drawbackColor = Color.White.ToArgb();
         /// <summary>
@@ -119,11 +119,11 @@ namespace StackedGraphics
         }
         public int ShowMode
         {
-            get { return backMode; }
+            get { return showMode; }
             set
             {
-                if (backMode == value) { return; }
-                backMode = value;
+                if (showMode == value) { return; }
+                showMode = value;
                 if (dial != null)
                 {
                     dial.Dispose();
@@ -131,7 +131,7 @@ namespace StackedGraphics
                 }
                 System.Drawing.Image img;
                 // 0 selects the round dial; any other value selects the square one.
-                if (backMode == 0)
+                if (showMode == 0)
                 {
                     img = defdial_cirular;
                 }
@@ -165,9 +165,9 @@ namespace StackedGraphics
             // The colours are set before SetDialSize, which applies them to the new bitmaps.
             this.DrawBackColor = drawStackedItemInfos[0].color0;
             this.DrawColor = drawStackedItemInfos[0].color1;
-            // backMode is assigned directly because the ShowMode setter would build a dial while
+            // showMode is assigned directly because the ShowMode setter would build a dial while
             // _dialSize is still 0, and a zero-sized Bitmap throws.
-            backMode = drawStackedItemInfos[0].mode;
+            showMode = drawStackedItemInfos[0].mode;
 
             _dialSize = 480;
             SetDialSize(_dialSize);
