@@ -171,20 +171,20 @@ namespace StackedGraphics
         /// called without a layout area.
         /// </summary>
         static System.Drawing.Bitmap? bmpSize = null;
-        static System.Drawing.Graphics? gSzie = null;
+        static System.Drawing.Graphics? gSize = null;
 
         private static System.Drawing.SizeF GetItemSize(string txt, Font font, StringFormat stringFormat)
         {
-            if (gSzie == null)
+            if (gSize == null)
             {
                 bmpSize = new System.Drawing.Bitmap(480, 480);
-                gSzie = System.Drawing.Graphics.FromImage(bmpSize);
-                gSzie.SmoothingMode = SmoothingMode.HighQuality;
-                gSzie.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                gSzie.PixelOffsetMode = PixelOffsetMode.HighQuality;
-                gSzie.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
+                gSize = System.Drawing.Graphics.FromImage(bmpSize);
+                gSize.SmoothingMode = SmoothingMode.HighQuality;
+                gSize.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                gSize.PixelOffsetMode = PixelOffsetMode.HighQuality;
+                gSize.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
             }
-            return gSzie.MeasureString(txt, font);
+            return gSize.MeasureString(txt, font);
         }
 
         /// <summary>
