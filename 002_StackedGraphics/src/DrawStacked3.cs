@@ -27,7 +27,7 @@ namespace StackedGraphics
         /// </summary>
         public static Bitmap defhandMin = new Bitmap(StackedGraphics.Properties.Resources.分针);
         public static Bitmap defhandHour = new Bitmap(StackedGraphics.Properties.Resources.时针);
-        public static Bitmap defdial_cirular = new Bitmap(StackedGraphics.Properties.Resources.圆形表盘);
+        public static Bitmap defdial_circular = new Bitmap(StackedGraphics.Properties.Resources.圆形表盘);
         public static Bitmap defdial_square = new Bitmap(StackedGraphics.Properties.Resources.方形表盘);
         private int _dialSize;
         /// <summary>
@@ -133,7 +133,7 @@ namespace StackedGraphics
                 // 0 selects the round dial; any other value selects the square one.
                 if (showMode == 0)
                 {
-                    img = defdial_cirular;
+                    img = defdial_circular;
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace StackedGraphics
                 System.Drawing.Image img;
                 if (ShowMode == 0)
                 {
-                    img = defdial_cirular;
+                    img = defdial_circular;
                 }
                 else
                 {
