@@ -224,9 +224,9 @@ namespace StackedGraphics
             {
                 // Rotates about the centre, clockwise for positive degrees. The result keeps the
                 // source size, so corners that turn outside it are clipped.
-                g.TranslateTransform((float)(bmp.Width / 2), (float)(bmp.Height / 2));
+                g.TranslateTransform(bmp.Width / 2, bmp.Height / 2);
                 g.RotateTransform(angle);
-                g.TranslateTransform((float)(-bmp.Width / 2), (float)(-bmp.Height / 2));
+                g.TranslateTransform(-bmp.Width / 2, -bmp.Height / 2);
                 g.DrawImageUnscaled(bmp, 0, 0);
             }
             return returnBitmap;
