@@ -346,7 +346,7 @@ namespace StackedGraphics
                         {
                             //时钟，特殊处理
                             using var bitmapTime = GetTimeBitmap(backColor, lcdWidth, lcdHeight,FontSize, item.GetColor0(), item.GetColor0(), DrawMode, LayoutMode);
-                            var txtSize1 = (SizeF)new Size(bitmapTime.Width, bitmapTime.Height);
+                            var txtSize1 = new SizeF(bitmapTime.Width, bitmapTime.Height);
                             // Item X/Y is the centre, so half the size is subtracted. For example,
                             // X = 0.8 on a 480 px canvas with 100 px content gives left = 384 - 50
                             // = 334. Content near an edge is cut off by the canvas.
