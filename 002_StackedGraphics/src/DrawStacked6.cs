@@ -361,9 +361,7 @@ namespace StackedGraphics
                             var dataRec = datas.DrawStackedItemSearch(item.mode);
                             GetDrawString(dataRec, out var t0, out var t1, out var t2, out var val, temperatureType);
 
-                            var subText = t0 + t1;
-
-                            var text = t2 + "\r\n" + subText;
+                            var text = t2 + "\r\n" + t0 + t1;
 
 
                             // Measured against the canvas size, so long text wraps within the
