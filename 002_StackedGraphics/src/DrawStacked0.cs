@@ -322,8 +322,7 @@ namespace StackedGraphics
                 float width1_i = rect.Width - startX1_i;
                 float height_i = rect.Height / 2;
                 RectangleF rect_0 = new RectangleF(startX1_i / 2, rect.Y, width1_i, height_i);
-                Color _rectColor = color;
-                using (Brush brush = new SolidBrush(_rectColor))
+                using (Brush brush = new SolidBrush(color))
                 {
                     using (var sf = new StringFormat()
                            {
