@@ -545,8 +545,7 @@ namespace StackedGraphics
                     framePositions[colors.Length - 1] = 1.0f;
 
                     // 创建当前帧的渐变图像
-                    Bitmap frame_image = CreateGradientImage(width, height, frameColors, framePositions);
-                    frames.Add(frame_image);
+                    frames.Add(CreateGradientImage(width, height, frameColors, framePositions));
                 }
 
                 // A frameCount of 0 or less returns an empty list.
