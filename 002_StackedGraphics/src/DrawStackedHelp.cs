@@ -105,8 +105,7 @@ namespace StackedGraphics
         /// </summary>
         public static DataRecord? DrawStackedItemSearch(this DataRecord[] datas, int dataType)
         {
-            var type = (DataRecordType)dataType;
-            return DrawStackedItemSearch(datas, type);
+            return DrawStackedItemSearch(datas, (DataRecordType)dataType);
         }
 
         /// <summary>
