@@ -313,9 +313,6 @@ namespace StackedGraphics
                 float kp4 = 0.013793103f;
                 float startX = p0 * _lcdSize;
                 float startY = p1 * _lcdSize;
-                _ = _lcdSize;
-                _ = _lcdSize;
-                _ = _lcdSize;
                 float x0 = rect.X;
                 float y0 = rect.Y;
                 float startX1_i = _lcdSize * defStartX;
