@@ -20,8 +20,6 @@ public static class SkiaSharpExtensions
     /// </summary>
     public static Bitmap ToSystemDrawingBitmap(this SkiaSharp.SKBitmap skImage)
     {
-        var imageInfo = new SkiaSharp.SKImageInfo(skImage.Width, skImage.Height);
-
         using (var srcpixels = skImage.PeekPixels())
         {
             // 创建GDI+位图
