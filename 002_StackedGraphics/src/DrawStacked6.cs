@@ -239,7 +239,7 @@ namespace StackedGraphics
                             rs.Add(null);
 
                         }
-                        else if (item.mode == 12)
+                        else if (item.mode == (int)DataRecordType.ClockTime)
                         {
                             //时钟，特殊处理
 
@@ -342,7 +342,7 @@ namespace StackedGraphics
                     if (item.mode != 0)
                     {
 
-                        if (item.mode == 12)
+                        if (item.mode == (int)DataRecordType.ClockTime)
                         {
                             //时钟，特殊处理
                             using var bitmapTime = GetTimeBitmap(backColor, lcdWidth, lcdHeight,FontSize, item.GetColor0(), item.GetColor0(), DrawMode, LayoutMode);
