@@ -239,7 +239,7 @@ namespace StackedGraphics
                         List<DrawStackedItemInfo> items = new List<DrawStackedItemInfo>();
                         for (int j = 0; j < 2; j++)
                         {
-                            if (drawStackedItemInfos[j].mode != 0)
+                            if (drawStackedItemInfos[j].mode != (int)DataRecordType.None)
                             {
                                 items.Add(drawStackedItemInfos[j]);
                             }

@@ -33,9 +33,9 @@ namespace StackedGraphics
             stackedType = DrawStackedType.Mode6;
             // By default only the fourth item is visible. The four positions are quadrant centres:
             // on a 480 px canvas, 0.2 and 0.8 land at 96 and 384.
-            drawStackedItemInfos[0].mode = 0;
-            drawStackedItemInfos[1].mode = 0;
-            drawStackedItemInfos[2].mode = 0;
+            drawStackedItemInfos[0].mode = (int)DataRecordType.None;
+            drawStackedItemInfos[1].mode = (int)DataRecordType.None;
+            drawStackedItemInfos[2].mode = (int)DataRecordType.None;
             drawStackedItemInfos[3].mode = 1;
             drawStackedItemInfos[0].SetColor0(Color.FromArgb(255, 255, 255));
             drawStackedItemInfos[1].SetColor0(Color.FromArgb(255, 255, 255));
@@ -233,7 +233,7 @@ namespace StackedGraphics
 
                     foreach (var item in drawStackedItemInfos)
                     {
-                        if (item.mode == 0)
+                        if (item.mode == (int)DataRecordType.None)
                         {
 
                             rs.Add(null);
@@ -339,7 +339,7 @@ namespace StackedGraphics
                 foreach (var item in drawStackedItemInfos)
                 {
                         
-                    if (item.mode != 0)
+                    if (item.mode != (int)DataRecordType.None)
                     {
 
                         if (item.mode == (int)DataRecordType.ClockTime)
