@@ -58,9 +58,9 @@ namespace StackedGraphics
         {
             stackedType = DrawStackedType.Mode0;
             ShowMode = 2;
-            drawStackedItemInfos[0].mode = 1;
-            drawStackedItemInfos[1].mode = 7;
-            drawStackedItemInfos[2].mode = 3;
+            drawStackedItemInfos[0].mode = (int)DataRecordType.TemperatureCPU;
+            drawStackedItemInfos[1].mode = (int)DataRecordType.ColockCPU;
+            drawStackedItemInfos[2].mode = (int)DataRecordType.UsageRateCPU;
             drawStackedItemInfos[0].SetColor0(Color.FromArgb(1, 224, 255));
             drawStackedItemInfos[1].SetColor0(Color.FromArgb(238, 42, 123));
             drawStackedItemInfos[2].SetColor0(Color.FromArgb(255, 146, 0));

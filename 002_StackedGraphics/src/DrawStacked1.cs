@@ -34,7 +34,7 @@ namespace StackedGraphics
         public DrawStacked1()
         {
             stackedType = DrawStackedType.Mode1;
-            drawStackedItemInfos[0].mode = 1;
+            drawStackedItemInfos[0].mode = (int)DataRecordType.TemperatureCPU;
             drawStackedItemInfos[0].SetColor0(Color.FromArgb(193, 45, 201));
             drawStackedItemInfos[0].SetColor1(Color.FromArgb(255, 169, 172));
         }

@@ -41,7 +41,7 @@ namespace StackedGraphics
         private int _lcdSize;
         public DrawStacked2(){
             stackedType = DrawStackedType.Mode2;
-            drawStackedItemInfos[0].mode = 1;
+            drawStackedItemInfos[0].mode = (int)DataRecordType.TemperatureCPU;
             drawStackedItemInfos[0].SetColor0(Color.FromArgb(169, 1, 254));
             drawStackedItemInfos[0].SetColor1(Color.FromArgb(255, 255, 255));
         }

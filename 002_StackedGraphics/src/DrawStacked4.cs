@@ -30,8 +30,8 @@ namespace StackedGraphics
         public DrawStacked4()
         {
             stackedType = DrawStackedType.Mode4;
-            drawStackedItemInfos[0].mode = 1;
-            drawStackedItemInfos[1].mode = 2;
+            drawStackedItemInfos[0].mode = (int)DataRecordType.TemperatureCPU;
+            drawStackedItemInfos[1].mode = (int)DataRecordType.TemperatureGPU;
             drawStackedItemInfos[0].SetColor0(FromArgb(231, 70, 173));
             drawStackedItemInfos[1].SetColor0(FromArgb(51, 73, 251));
         }

@@ -36,7 +36,7 @@ namespace StackedGraphics
             drawStackedItemInfos[0].mode = (int)DataRecordType.None;
             drawStackedItemInfos[1].mode = (int)DataRecordType.None;
             drawStackedItemInfos[2].mode = (int)DataRecordType.None;
-            drawStackedItemInfos[3].mode = 1;
+            drawStackedItemInfos[3].mode = (int)DataRecordType.TemperatureCPU;
             drawStackedItemInfos[0].SetColor0(Color.FromArgb(255, 255, 255));
             drawStackedItemInfos[1].SetColor0(Color.FromArgb(255, 255, 255));
             drawStackedItemInfos[2].SetColor0(Color.FromArgb(255, 255, 255));
