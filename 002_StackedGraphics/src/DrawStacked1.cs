@@ -83,7 +83,7 @@ namespace StackedGraphics
 
                 // The ring image is generated at roundRadius*2 square and scaled down into the
                 // canvas by the DrawImage below. For 480 px that is 2648 px square.
-                using var p1 = RingGenerator.CreateRoundedRing(roundRadius * 2, roundRadius * 2, roundRadius - ringInterval, roundRadius - ringInterval - ringRadius, 125, sweep, drawStackedItemInfos[0].GetColor0(), drawStackedItemInfos[0].GetColor1(), 290f);
+                using var p1 = RingGenerator.CreateRoundedRing(roundRadius * 2, roundRadius * 2, roundRadius - ringInterval, roundRadius - ringInterval - ringRadius, 125, sweep, drawStackedItemInfos[0].GetColor0(), drawStackedItemInfos[0].GetColor1(), maxSweep);
                 g.DrawImage(p1, new Rectangle(0, 0, bmp.Width, bmp.Height), new Rectangle(0, 0, p1.Width, p1.Height), GraphicsUnit.Pixel);
 
                 string caption;
