@@ -4,7 +4,7 @@ using System.Text;
 using System.IO;
 namespace Ralsario
 {
-    public static class CombinationHel
+    public static class CombinationHelp
     {
         public static string ToMark(this IPEndPoint endPoint)
         {
