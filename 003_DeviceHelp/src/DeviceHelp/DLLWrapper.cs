@@ -180,7 +180,7 @@ namespace DeviceHelp
             }
             return (bytes[index*2] << 8 )| bytes[index*2+1];
         }
-        public static Bitmap ToBitmap123(this byte[] bytes)
+        public static Bitmap LcdBytesToBitmap(this byte[] bytes)
         {
             Bitmap bmp = null;
             try
