@@ -844,7 +844,7 @@ namespace DeviceHelp
         /// 960x480 draws into 480x960, and are turned back by 90° before sending. Until a
         /// converterManager exists, it sends black frames every 200 ms.
         /// </summary>
-        void Thread_Send1()
+        void Thread_SendGdi()
         {
             int s;
             int fpstime = this.fpstime;
