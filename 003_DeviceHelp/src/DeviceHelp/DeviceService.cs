@@ -721,7 +721,7 @@ namespace DeviceHelp
                                         System.Drawing.Bitmap bitmap11 = bitmap1.ToSystemDrawingBitmap();
                                         try
                                         {
-                                            if (lcdConfigs[i].GetDeviceType() != EnumDevicetype.DataDrawingMark)
+                                            if (lcdConfigs[i].GetDeviceType() != EnumDevicetype.VideoScreen)
                                             {
                                                 // Every frame is scaled to 320x320 whatever the
                                                 // screen size, then centred. Example: on a 480x480

@@ -6,6 +6,6 @@ namespace DeviceHelp
     public static class EnumDevicetype
     {
         //视频屏：绘制图像交给屏幕自己叠加（lastDrawIco）
-        public const int DataDrawingMark = 0;
+        public const int VideoScreen = 0;
     }
 }
