@@ -17,7 +17,7 @@ namespace DeviceHelp
         {
             this.service = service;
         }
-        public void Recv_Command_Click(ICombination command)
+        public void Udp_Command_Recv(ICombination command)
         {
             try
             {

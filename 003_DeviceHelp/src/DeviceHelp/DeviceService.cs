@@ -207,7 +207,7 @@ namespace DeviceHelp
                 if (udp == null)
                 {
                     udp = new UdpUtil();
-                    udp.Command_Recv += dataManage.Recv_Command_Click;
+                    udp.Command_Recv += dataManage.Udp_Command_Recv;
                 }
                 // The language is read from the ini file on every call, so editing the file and
                 // calling InitConfig again switches it.
