@@ -236,11 +236,11 @@ namespace DeviceHelp
                     }
                     else if (command.Cmd == CommandNo.GetVersion)
                     {
-                        var seim=Encoding.UTF8.GetString(command.Data);
+                        var section=Encoding.UTF8.GetString(command.Data);
                         command.Data = null;
                         for (int i=0;i<service.lcdConfigs.Length;i++)
                         {
-                            if (service.lcdConfigs[i] != null && service.lcdConfigs[i].section == seim)
+                            if (service.lcdConfigs[i] != null && service.lcdConfigs[i].section == section)
                             {
                                 var ver = DllWrapper.GetVersion((uint)(i + 1));
                                 command.Data = BitConverter.GetBytes(ver);
