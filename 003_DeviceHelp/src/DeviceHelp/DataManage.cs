@@ -98,27 +98,27 @@ namespace DeviceHelp
                         bool flag;
                         float opacity;
                         LcdConfig config;
-                        foreach (JObject jsonstr in JArray.Parse(Encoding.UTF8.GetString(command.Data)))
+                        foreach (JObject json in JArray.Parse(Encoding.UTF8.GetString(command.Data)))
                         {
                             for (int i = 0; i < service.lcdConfigs.Length; i++)
                             {
                                 config = service.lcdConfigs[i];
-                                if (config != null && config.section == jsonstr["section"].ToString())
+                                if (config != null && config.section == json["section"].ToString())
                                 {
                                     rotate = config.Rotate;
-                                    if (jsonstr.ContainsKey("Rotate"))
+                                    if (json.ContainsKey("Rotate"))
                                     {
-                                        int.TryParse(jsonstr["Rotate"].ToString(), out rotate);
+                                        int.TryParse(json["Rotate"].ToString(), out rotate);
                                     }
                                     brightness = config.Brightness;
-                                    if (jsonstr.ContainsKey("Brightness"))
+                                    if (json.ContainsKey("Brightness"))
                                     {
-                                        int.TryParse(jsonstr["Brightness"].ToString(), out brightness);
+                                        int.TryParse(json["Brightness"].ToString(), out brightness);
                                     }
                                     opacity = config.BackOpacity;
-                                    if (jsonstr.ContainsKey("BackOpacity"))
+                                    if (json.ContainsKey("BackOpacity"))
                                     {
-                                        float.TryParse(jsonstr["BackOpacity"].ToString(), out opacity);
+                                        float.TryParse(json["BackOpacity"].ToString(), out opacity);
                                     }
                                     if (config.GetDeviceType() == 1 && config.GetWidth() == 480 && config.GetHeight() == 480)
                                     {
@@ -126,9 +126,9 @@ namespace DeviceHelp
                                         {
                                             DllWrapper.SetRotate((uint)(i + 1), 0, (uint)brightness);
                                         }
-                                        if (jsonstr.ContainsKey("ImagePath"))
+                                        if (json.ContainsKey("ImagePath"))
                                         {
-                                            if (config.ImagePath != jsonstr["ImagePath"].ToString() || config.Rotate != rotate)
+                                            if (config.ImagePath != json["ImagePath"].ToString() || config.Rotate != rotate)
                                             {
                                                 flag = true;
                                             }
@@ -148,7 +148,7 @@ namespace DeviceHelp
                                         {
                                             DllWrapper.SetRotate((uint)(i + 1), (uint)rotate, (uint)brightness);
                                         }
-                                        if (jsonstr.ContainsKey("ImagePath") && config.ImagePath != jsonstr["ImagePath"].ToString())
+                                        if (json.ContainsKey("ImagePath") && config.ImagePath != json["ImagePath"].ToString())
                                         {
                                             flag = true;
                                         }
@@ -161,7 +161,7 @@ namespace DeviceHelp
                                     {
                                         flag = true;
                                     }
-                                    config.SetValue(jsonstr);
+                                    config.SetValue(json);
                                     if (flag)
                                     {
                                         config.StartDownTask(i + 1);
