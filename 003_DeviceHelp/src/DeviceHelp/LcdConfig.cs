@@ -1256,7 +1256,7 @@ namespace DeviceHelp
         {
             ImageFile file = null;
             byte[] bytes;
-            int cishu;
+            int attempt;
             try
             {
                 lock (downLock)
@@ -1277,9 +1277,9 @@ namespace DeviceHelp
                 int fps = file.Fps;
 
                 bytes = null;
-                cishu = 0;
+                attempt = 0;
                 //尝试三次，一次错了就尝试再来
-                for (cishu = 0; cishu < 3; cishu++)
+                for (attempt = 0; attempt < 3; attempt++)
                 {
                     lock (downLock)
                     {
