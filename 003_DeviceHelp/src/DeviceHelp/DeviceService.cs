@@ -888,20 +888,20 @@ namespace DeviceHelp
                     {
                         // Holds percentages, one per fan. The loop uses defFanCount, so fanConfigs
                         // must hold at least that many entries.
-                        byte[] nTemperatures = new byte[DeviceService.defFanCount];
+                        byte[] percents = new byte[DeviceService.defFanCount];
                         DLLWrapperHelp.GetFanData();
                         for (int i = 0; i < DeviceService.defFanCount; i++)
                         {
                             // A fan reporting no speed gets 0 rather than a value from its curve.
                             if (DLLWrapperHelp.GetFanSpeed(i) <= 0)
                             {
-                                nTemperatures[i] = 0;
+                                percents[i] = 0;
                                 continue;
                             }
                             nPercent = (uint)fanConfigs[i].GetPercent(temperature);
-                            nTemperatures[i] = (byte)nPercent;
+                            percents[i] = (byte)nPercent;
                         }
-                        DllWrapper.SetFanSpeed(nTemperatures);
+                        DllWrapper.SetFanSpeed(percents);
                     }
                 }
                 catch
