@@ -868,7 +868,6 @@ namespace DeviceHelp
                 try
                 {
                     float temperature = -1;
-                    uint nPercent = 0;
                     // Queried on its own, independently of the drawing thread's sample, so fan
                     // control does not depend on that thread.
                     var cpuData = hardware.SystemData.GetSystemRunData(HardwareHelp.HardwareDataInfo.DataType.CPU);
@@ -898,8 +897,7 @@ namespace DeviceHelp
                                 percents[i] = 0;
                                 continue;
                             }
-                            nPercent = (uint)fanConfigs[i].GetPercent(temperature);
-                            percents[i] = (byte)nPercent;
+                            percents[i] = (byte)fanConfigs[i].GetPercent(temperature);
                         }
                         DllWrapper.SetFanSpeed(percents);
                     }
