@@ -265,14 +265,14 @@ namespace DeviceHelp
                 int height;
                 // The allocated buffer is replaced by the out argument of GetScreenPixel.
                 byte[] uuid = new byte[4];
-                int rotate;
+                int type;
                 // Held for the whole scan so the drawing loop in Timedthread never sees a slot
                 // mid-swap or already disposed.
                 lock (lcdLockObj)
                 {
                     for (int i = 0; i < lcdConfigs.Length; i++)
                     {
-                        if (DLLWrapperHelp.GetScreenPixel(i, out rotate, out width, out height, out uuid))
+                        if (DLLWrapperHelp.GetScreenPixel(i, out type, out width, out height, out uuid))
                         {
                             if (lcdConfigs[i] == null || !(lcdConfigs[i].GetUUID() == DLLWrapperHelp.ToUUIDString(uuid)))
                             {
