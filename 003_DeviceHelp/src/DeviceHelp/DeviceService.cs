@@ -706,19 +706,19 @@ namespace DeviceHelp
 
                                 // ToArray takes a snapshot of the records, so the rendering works
                                 // on a fixed set of data.
-                                SkiaSharp.SKBitmap bitmap1 = lcdConfigs[i].GetDrawStacked().GetBitmap(drawStacked.dataRecords.ToArray(), Color.Transparent, systemConfig.TemperatureType, lcdConfigs[i].GetWidth(), lcdConfigs[i].GetHeight());
-                                    if (bitmap1!=null)
+                                SkiaSharp.SKBitmap overlay = lcdConfigs[i].GetDrawStacked().GetBitmap(drawStacked.dataRecords.ToArray(), Color.Transparent, systemConfig.TemperatureType, lcdConfigs[i].GetWidth(), lcdConfigs[i].GetHeight());
+                                    if (overlay!=null)
                                     {
                                         // An opacity of exactly 1 keeps the original bitmap.
                                         // Otherwise the faded copy replaces it and the original is
                                         // freed at once.
                                         if (lcdConfigs[i].DrawOpacity!=1)
                                         {
-                                            var bitmap2 = bitmap1.ChangeBitmapOpacityWithCanvas(lcdConfigs[i].DrawOpacity);
-                                            bitmap1.Dispose();
-                                            bitmap1 = bitmap2;
+                                            var faded = overlay.ChangeBitmapOpacityWithCanvas(lcdConfigs[i].DrawOpacity);
+                                            overlay.Dispose();
+                                            overlay = faded;
                                         }
-                                        System.Drawing.Bitmap bitmap11 = bitmap1.ToSystemDrawingBitmap();
+                                        System.Drawing.Bitmap gdiOverlay = overlay.ToSystemDrawingBitmap();
                                         try
                                         {
                                             if (lcdConfigs[i].GetDeviceType() != EnumDevicetype.VideoScreen)
@@ -726,12 +726,12 @@ namespace DeviceHelp
                                                 // Every frame is scaled to 320x320 whatever the
                                                 // screen size, then centred. Example: on a 480x480
                                                 // screen, left = top = (480 - 320) / 2 = 80.
-                                                using (System.Drawing.Bitmap bitmap2 = new Bitmap(320, 320))//D320*320
+                                                using (System.Drawing.Bitmap scaled = new Bitmap(320, 320))//D320*320
                                                 {
-                                                    using (Graphics g = Graphics.FromImage(bitmap2))
+                                                    using (Graphics g = Graphics.FromImage(scaled))
                                                     {
                                                         
-                                                            g.DrawImage(bitmap11, new Rectangle(0, 0, 320, 320), new Rectangle(0, 0, bitmap11.Width, bitmap11.Height), GraphicsUnit.Pixel);
+                                                            g.DrawImage(gdiOverlay, new Rectangle(0, 0, 320, 320), new Rectangle(0, 0, gdiOverlay.Width, gdiOverlay.Height), GraphicsUnit.Pixel);
                                                     }
                                                     // Rotation only applies to 480x480 screens. Rotate
                                                     // 1, 2 and 3 map to 270, 180 and 90 degrees
@@ -741,20 +741,20 @@ namespace DeviceHelp
                                                     {
                                                         if (lcdConfigs[i].Rotate == 1)
                                                         {
-                                                            bitmap2.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                                                            scaled.RotateFlip(RotateFlipType.Rotate270FlipNone);
                                                         }
                                                         else if (lcdConfigs[i].Rotate == 2)
                                                         {
-                                                            bitmap2.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                                                            scaled.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                                         }
                                                         else if (lcdConfigs[i].Rotate == 3)
                                                         {
-                                                            bitmap2.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                                                            scaled.RotateFlip(RotateFlipType.Rotate90FlipNone);
                                                         }
                                                     }
-                                                    var bits = ImageHelp.ToLcdBytes(bitmap2);
-                                                    uint nowLeft = (uint)((lcdConfigs[i].GetWidth() - bitmap2.Width) / 2);
-                                                    uint nowTop = (uint)((lcdConfigs[i].GetHeight() - bitmap2.Height) / 2);
+                                                    var bits = ImageHelp.ToLcdBytes(scaled);
+                                                    uint nowLeft = (uint)((lcdConfigs[i].GetWidth() - scaled.Width) / 2);
+                                                    uint nowTop = (uint)((lcdConfigs[i].GetHeight() - scaled.Height) / 2);
                                                     DllWrapper.SetDisplayInfo((uint)(i + 1), bits, (uint)bits.Length, nowLeft, nowTop);
 
                                                 }
@@ -762,7 +762,7 @@ namespace DeviceHelp
                                             else
                                             {
 
-                                                // The LcdConfig takes ownership of bitmap1 here.
+                                                // The LcdConfig takes ownership of overlay here.
                                                 // Nulling the local stops the Dispose in the
                                                 // finally block from freeing the image the screen
                                                 // now holds.
@@ -774,8 +774,8 @@ namespace DeviceHelp
                                                         lcdConfigs[i].lastDrawIco.Dispose();
                                                         lcdConfigs[i].lastDrawIco = null;
                                                     }
-                                                    lcdConfigs[i].lastDrawIco = bitmap1;
-                                                    bitmap1 = null;
+                                                    lcdConfigs[i].lastDrawIco = overlay;
+                                                    overlay = null;
                                                 }
 
 
@@ -797,20 +797,20 @@ namespace DeviceHelp
                                                         newImgW = lcdConfigs[i].GetHeight();//来自单片机的屏幕高度
                                                         newImgH = lcdConfigs[i].GetWidth();//来自单片机的屏幕宽度
                                                     }
-                                                    using (Bitmap bitmap2 = new Bitmap(newImgW, newImgH))
+                                                    using (Bitmap preview = new Bitmap(newImgW, newImgH))
                                                     {
-                                                        using (Graphics g = Graphics.FromImage(bitmap2))
+                                                        using (Graphics g = Graphics.FromImage(preview))
                                                         {
                                                             // Centred, with negative offsets when the frame is
                                                             // larger than the preview, which crops it evenly on
                                                             // both sides.
-                                                            var x = (float)(bitmap2.Width - bitmap11.Width) / 2;
-                                                            var y = (float)(bitmap2.Height - bitmap11.Height) / 2;
-                                                            g.DrawImage(bitmap11, new PointF(x, y));
+                                                            var x = (float)(preview.Width - gdiOverlay.Width) / 2;
+                                                            var y = (float)(preview.Height - gdiOverlay.Height) / 2;
+                                                            g.DrawImage(gdiOverlay, new PointF(x, y));
                                                         }
                                                         using (MemoryStream ms = new MemoryStream())
                                                         {
-                                                            bitmap2.Save(ms, ImageFormat.Png);
+                                                            preview.Save(ms, ImageFormat.Png);
                                                             byte[] curImgBytes = new byte[ms.Length];
                                                             ms.Position = 0;
                                                             ms.Read(curImgBytes, 0, curImgBytes.Length);
@@ -833,13 +833,13 @@ namespace DeviceHelp
                                         finally
                                         {
                                             // Both copies are released even when sending fails.
-                                            if (bitmap11 != null)
+                                            if (gdiOverlay != null)
                                             {
-                                                bitmap11.Dispose();
+                                                gdiOverlay.Dispose();
                                             }
-                                            if (bitmap1 != null)
+                                            if (overlay != null)
                                             {
-                                                bitmap1.Dispose();
+                                                overlay.Dispose();
                                             }
                                         }
                                     }
