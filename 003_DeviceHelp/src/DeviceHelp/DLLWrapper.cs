@@ -47,67 +47,67 @@ namespace DeviceHelp
         [DllImport("LcdComm.dll", EntryPoint = "GetVersion")]
         private static extern uint _GetVersion(uint index);
 
-        private static object lock1 = new object();
-        private static object lock2 = new object();
+        private static object deviceLock = new object();
+        private static object uploadLock = new object();
         public static void DeviceChange()
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 _DeviceChange();
             }
         }
         public static uint SetVideoDownload(uint index,uint frameQty,uint fileSize,uint frameRate)
         {
-            lock (lock2)
+            lock (uploadLock)
             {
                 return _SetVideoDownload(index, frameQty, fileSize, frameRate);
             }
         }
         public static uint SetDisplayVideo(uint index, [MarshalAs(UnmanagedType.LPArray)] byte[] pJpeg, uint byteSize)
         {
-            lock (lock2)
+            lock (uploadLock)
             {
                 return _SetDisplayVideo(index, pJpeg, byteSize);
             }
         }
         public static uint SetVideoOver(uint index)
         {
-            lock (lock2)
+            lock (uploadLock)
             {
                 return _SetVideoOver(index);
             }
         }
         public static uint SetDisplayInfo(uint index, [MarshalAs(UnmanagedType.LPArray)] byte[] pARGB, uint byteSize, uint xPos, uint yPos)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _SetDisplayInfo(index, pARGB, byteSize, xPos, yPos);
             }
         }
         public static void GetDevices([MarshalAs(UnmanagedType.LPArray)] byte[] pDeviceList)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 _GetDevices(pDeviceList);
             }
         }
         public static void GetDevicesDegree([MarshalAs(UnmanagedType.LPArray)] byte[] pDeviceList)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 _GetDevicesDegree(pDeviceList);
             }
         }
         public static uint SetFanSpeed([MarshalAs(UnmanagedType.LPArray)] byte[] pSpeedList)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _SetFanSpeed(pSpeedList);
             }
         }
         public static uint GetFanSpeed([MarshalAs(UnmanagedType.LPArray)] byte[] pSpeedList)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _GetFanSpeed(pSpeedList);
             }
@@ -115,35 +115,35 @@ namespace DeviceHelp
         
         public static uint SetFlowMode(uint mode)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _SetFlowMode(mode);
             }
         }
         public static uint SetLedMode(uint channels, [MarshalAs(UnmanagedType.LPArray)] byte[] ledModes)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _SetLedMode(channels, ledModes);
             }
         }
         public static uint SetRotate(uint index, uint rotate, uint brightness)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _SetRotate(index, rotate, brightness);
             }
         }
         public static void BreatheSignel()
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 _BreatheSignel();
             }
         }
         public static uint GetVersion(uint index)
         {
-            lock (lock1)
+            lock (deviceLock)
             {
                 return _GetVersion(index);
             }
