@@ -819,9 +819,9 @@ namespace DeviceHelp
 
                 using (SKBitmap rotatedBitmap = canvasBitmap.CloneAndRotateWithAutoSize(degrees))
                 {
-                    using (Bitmap bmp_24 = rotatedBitmap.ToSystemDrawingBitmap())
+                    using (Bitmap frame = rotatedBitmap.ToSystemDrawingBitmap())
                     {
-                        byte[] bmpbytes = ImageHelp.ToBytes(bmp_24);
+                        byte[] bmpbytes = ImageHelp.ToBytes(frame);
                         // Every native call in this class passes code + 1, never code itself.
                         DllWrapper.DirPlayOneFrame((uint)code + 1, bmpbytes, (uint)bmpbytes.Length, 256);
                     }
@@ -917,34 +917,34 @@ namespace DeviceHelp
                             fpstime = 200;
                         }
 
-                        using (Bitmap bmp_24 = new Bitmap(canvas.Width, canvas.Height))
+                        using (Bitmap frame = new Bitmap(canvas.Width, canvas.Height))
                         {
-                            ImageOverlay.CenterOverlayInPlace(bmp_24, canvas);
+                            ImageOverlay.CenterOverlayInPlace(frame, canvas);
                             //旋转画面以适应设备方向
                             if (width == height)
                             {
                                 if (rotate == 1)
                                 {
-                                    bmp_24.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                                    frame.RotateFlip(RotateFlipType.Rotate270FlipNone);
                                 }
                                 else if (rotate == 2)
                                 {
-                                    bmp_24.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                                    frame.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                 }
                                 else if (rotate == 3)
                                 {
-                                    bmp_24.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                                    frame.RotateFlip(RotateFlipType.Rotate90FlipNone);
                                 }
                             }
                             else if (Rotate % 2 == 1)
                             {
-                                bmp_24.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                                frame.RotateFlip(RotateFlipType.Rotate90FlipNone);
                             }
                             else
                             {
-                                bmp_24.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                                frame.RotateFlip(RotateFlipType.Rotate270FlipNone);
                             }
-                            byte[] bmpbytes = ImageHelp.ToBytes(bmp_24);
+                            byte[] bmpbytes = ImageHelp.ToBytes(frame);
                             DllWrapper.DirPlayOneFrame((uint)code + 1, bmpbytes, (uint)bmpbytes.Length, 256);
                         }
                         
