@@ -1532,7 +1532,7 @@ namespace DeviceHelp
                     // either way.
                     ThreadPool.QueueUserWorkItem(_Conversion, null);
                 }
-                void _Conversion(object sender)
+                void _Conversion(object state)
                 {
                     try
                     {
