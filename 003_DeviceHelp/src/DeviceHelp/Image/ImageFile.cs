@@ -629,7 +629,7 @@ namespace DeviceHelp.Image
             /// <summary>
             /// 数量
             /// </summary>
-            List<int> points = new List<int>();
+            List<int> sizes = new List<int>();
 
             /// <summary>
             /// 图片数据流
@@ -715,9 +715,9 @@ namespace DeviceHelp.Image
                     }
                     // Cuts the last frame's length off the file end. This relies on the stream
                     // position being at the end, where the last AddImage left it.
-                    int length = points[points.Count - 1];
+                    int length = sizes[sizes.Count - 1];
                     fs.SetLength(fs.Position - length);
-                    points.RemoveAt(points.Count - 1);
+                    sizes.RemoveAt(sizes.Count - 1);
                 }
                 catch (Exception e)
                 {
@@ -769,7 +769,7 @@ namespace DeviceHelp.Image
                             fs.Write(buffer, 0, buffer.Length);
                             // One entry per frame, its byte length in write order. Save writes
                             // this list as the size table, and LoadFile rebuilds offsets from it.
-                            points.Add(buffer.Length);
+                            sizes.Add(buffer.Length);
                             return true;
                         }
                     }
@@ -781,7 +781,7 @@ namespace DeviceHelp.Image
                             return false;
                         }
                         fs.Write(buffer, 0, buffer.Length);
-                        points.Add(buffer.Length);
+                        sizes.Add(buffer.Length);
                         return true;
                     }
                 }
@@ -799,7 +799,7 @@ namespace DeviceHelp.Image
             {
                 get
                 {
-                    return points.Count;
+                    return sizes.Count;
                 }
             }
 
@@ -866,7 +866,7 @@ namespace DeviceHelp.Image
                         fs2.Write(headbytes, 0, heardLeng);
                         byte[] lenBytes = new byte[4];
 
-                        foreach (var len in points)
+                        foreach (var len in sizes)
                         {
                             WriteInt(lenBytes, len, 0);
                             fs2.Write(lenBytes, 0, 4);
