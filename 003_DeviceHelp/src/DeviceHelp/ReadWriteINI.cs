@@ -219,15 +219,15 @@ namespace DeviceHelp
                 return def;
             }
         }
-        public static string ReadIniData(string Section, string Key, string NoText, string iniFilePath)
+        public static string ReadIniData(string Section, string Key, string defaultValue, string iniFilePath)
         {
             try
             {
-                return ReadWriteINI.GetPrivateProfileString(Section, Key, NoText, iniFilePath);
+                return ReadWriteINI.GetPrivateProfileString(Section, Key, defaultValue, iniFilePath);
             }
             catch
             {
-                return NoText;
+                return defaultValue;
             }
         }
         public static bool WriteIniData(string Section, string Key, string Value, string iniFilePath)
