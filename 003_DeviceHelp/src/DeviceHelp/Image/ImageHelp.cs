@@ -275,7 +275,7 @@ namespace DeviceHelp.Image
                 }
             }
 
-            public static byte[] BitmapToStream(Bitmap bmp, ImageCodecInfo encoder = null, EncoderParameters encoderParams = null)
+            public static byte[] BitmapToBytes(Bitmap bmp, ImageCodecInfo encoder = null, EncoderParameters encoderParams = null)
             {
                 using (MemoryStream mStream = new MemoryStream())
                 {
