@@ -162,7 +162,7 @@ namespace DeviceHelp.Image
                 Thread.Sleep(thDelay);
             }
         }
-        void PlayFrameClick(object obj)
+        void PlayFrameCallback(object obj)
         {
             Stream stream = obj as Stream;
             try {
