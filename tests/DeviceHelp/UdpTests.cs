@@ -86,7 +86,7 @@ namespace ValvoLio.Tests.DeviceHelp
         {
             var v1 = new Combination_GarreZa_V1 { cmdType = CommandDirection.ANS, Cmd = CommandNo.FanSpeed, MacNo = 0x01020304, Data = new byte[] { 9, 8 } };
             int pos = 0;
-            var parsed = Combination_GarreZa_V1.Creat(v1.GetBytes(), ref pos, out int len);
+            var parsed = Combination_GarreZa_V1.Create(v1.GetBytes(), ref pos, out int len);
             Assert.Equal(new object[] { CommandDirection.ANS, CommandNo.FanSpeed, 0x01020304u, 13 }, new object[] { parsed.cmdType, parsed.Cmd, parsed.MacNo, len });
             Assert.Equal(v1.Data, parsed.Data);
         }

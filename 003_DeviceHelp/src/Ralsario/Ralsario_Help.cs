@@ -77,7 +77,7 @@ namespace Ralsario
             return bl;
         }
 
-        public static CombinationData Creat(byte[] buffer, ref int pos, out int datalen)
+        public static CombinationData Create(byte[] buffer, ref int pos, out int datalen)
         {
             //V1: 头1 类型1 机号4 命令1 长度2 数据 校验2
             datalen = 0;
@@ -167,7 +167,7 @@ namespace Ralsario
             return bl;
         }
 
-        public static CombinationData Creat(byte[] buffer, ref int pos, out int datalen)
+        public static CombinationData Create(byte[] buffer, ref int pos, out int datalen)
         {
             datalen = 0;
             int nextPos = pos;

@@ -54,7 +54,7 @@ namespace Ralsario
             cmb = null;
             while (pos <= (bl.Length - Combination_GarreZa_V2.MinSize))
             {
-                cmb = Combination_GarreZa_V2.Creat(bl, ref pos, out dataLen);
+                cmb = Combination_GarreZa_V2.Create(bl, ref pos, out dataLen);
                 if (cmb != null)
                 {
                     cmbList.Add(cmb);
