@@ -23,7 +23,7 @@ namespace ValvoLio.Tests.DeviceHelp
         {
             ConfigObject.defConfigPath = dir;
             ConfigObject.defThemePath = Path.Combine(dir, "Themes");
-            Assert.True(ConfigObject.CreatDirectory());
+            Assert.True(ConfigObject.CreateDirectory());
         }
 
         public void Dispose()

@@ -17,9 +17,9 @@ namespace DeviceHelp
         //主题文件目录
         public static string defThemePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Themes");
 
-        public static bool CreatDirectory()
+        public static bool CreateDirectory()
         {
-            return Ralsario.RalsarioHelp.CreatDirectory(new string[] { defConfigPath, defThemePath });
+            return Ralsario.RalsarioHelp.CreateDirectory(new string[] { defConfigPath, defThemePath });
         }
 
         public string section { get; }

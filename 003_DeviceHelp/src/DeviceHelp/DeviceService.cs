@@ -192,7 +192,7 @@ namespace DeviceHelp
             {
                 // dataManage must exist before udp is created, because the receive handler
                 // subscribed just below belongs to it.
-                if (!ConfigObject.CreatDirectory())
+                if (!ConfigObject.CreateDirectory())
                 {
                     throw new Exception("Creat CongifDirectory Fail");
                 }
@@ -288,7 +288,7 @@ namespace DeviceHelp
                                 lcdConfigs[i].SetDegree(DLLWrapperHelp.pDeviceDegree[i]);
                                 lcdConfigs[i].IsSave = true;
                                 lcdConfigs[i].OpenThread();
-                                Ralsario.RalsarioHelp.CreatDirectory(lcdConfigs[i].DefThemsPath());
+                                Ralsario.RalsarioHelp.CreateDirectory(lcdConfigs[i].DefThemsPath());
                                 if (!lcdConfigs[i].ImageDownLoad)
                                 {
                                     lcdConfigs[i].StartDownTask(i + 1);

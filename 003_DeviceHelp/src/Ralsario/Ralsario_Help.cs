@@ -242,7 +242,7 @@ namespace Ralsario
     public static class RalsarioHelp
     {
         //创建目录                           //true 成功  flase 失败
-        public static bool CreatDirectory(string path)
+        public static bool CreateDirectory(string path)
         {
             try
             {
@@ -256,7 +256,7 @@ namespace Ralsario
                     string path2 = Path.GetDirectoryName(path);
                     if (!string.IsNullOrEmpty(path2) && !Directory.Exists(path2))
                     {
-                        CreatDirectory(path2);
+                        CreateDirectory(path2);
                     }
                     Directory.CreateDirectory(path);
                     return true;
@@ -268,13 +268,13 @@ namespace Ralsario
             }
         }
 
-        public static bool CreatDirectory(string[] paths)
+        public static bool CreateDirectory(string[] paths)
         {
             try
             {
                 foreach (string path in paths)
                 {
-                    if (!CreatDirectory(path))
+                    if (!CreateDirectory(path))
                         return false;
                 }
                 return true;
