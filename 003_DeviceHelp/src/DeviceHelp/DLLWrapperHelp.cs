@@ -108,7 +108,7 @@ namespace DeviceHelp
             }
             return _fanSpeedState;
         }
-        private static void CreatTestData()
+        private static void CreateTestData()
         {
             for (int i = 0; i < DeviceService.defLcdCount; i++)
             {
