@@ -657,7 +657,7 @@ namespace DeviceHelp.Image
             /// Each read yields a new unique name under path, so two writers never share a
             /// temporary file.
             /// </summary>
-            public static string CreatPath
+            public static string CreatePath
             {
                 get
                 {
@@ -675,7 +675,7 @@ namespace DeviceHelp.Image
             {
               
                 // File.Create throws if the ImageFileTemp folder does not exist yet.
-                filePath = CreatPath;
+                filePath = CreatePath;
                 fs = File.Create(filePath);
                 this.Width = width;
                 this.Height = height;
