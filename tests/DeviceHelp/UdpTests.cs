@@ -58,15 +58,15 @@ namespace ValvoLio.Tests.DeviceHelp
             byte[] bytes = Command(CommandNo.RunData, new byte[] { 1, 2, 3, 4, 5 }).GetBytes();
             var recv = new RecvDataClass();
             recv.AddData(bytes.Take(8).ToArray());
-            Assert.Null(recv.GetCommbination());
+            Assert.Null(recv.GetCombinations());
             recv.AddData(bytes.Skip(8).ToArray());
-            var commands = recv.GetCommbination();
+            var commands = recv.GetCombinations();
             Assert.Single(commands);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, commands[0].Data);
 
             bytes[bytes.Length - 1] ^= 0xff;
             recv.AddData(bytes);
-            Assert.Null(recv.GetCommbination());
+            Assert.Null(recv.GetCombinations());
         }
 
         [Fact]
@@ -76,9 +76,9 @@ namespace ValvoLio.Tests.DeviceHelp
             byte[] second = Command(CommandNo.RunData, new byte[] { 1, 2, 3, 4, 5 }).GetBytes();
             var recv = new RecvDataClass();
             recv.AddData(first.Concat(second.Take(15)).ToArray());
-            Assert.Single(recv.GetCommbination());
+            Assert.Single(recv.GetCombinations());
             recv.AddData(second.Skip(15).ToArray());
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, Assert.Single(recv.GetCommbination()).Data);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, Assert.Single(recv.GetCombinations()).Data);
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace Ralsario
             _lastAddTime = Environment.TickCount;
         }
 
-        public ICombination[] GetCommbination()
+        public ICombination[] GetCombinations()
         {
             byte[] bl = list.ToArray();
             ICombination cmb;

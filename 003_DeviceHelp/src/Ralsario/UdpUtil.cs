@@ -83,7 +83,7 @@ namespace Ralsario
                         recvData.ClearData();
                     }
                     recvData.AddData(data);
-                    ICombination[] commands = recvData.GetCommbination();
+                    ICombination[] commands = recvData.GetCombinations();
                     if (commands == null)
                     {
                         continue;
