@@ -12,7 +12,7 @@ namespace ValvoLio
             try
             {
                 // Exits without showing any window when this check returns false.
-                if (!Ralsario.ProessMessage.RunningInstance("Braratia Display"))
+                if (!Ralsario.ProcessMessage.RunningInstance("Braratia Display"))
                 {
                     return;
                 }

@@ -5,7 +5,7 @@ namespace Ralsario
     /// <summary>
     /// 进程检查: one client per name on this machine.
     /// </summary>
-    public static class ProessMessage
+    public static class ProcessMessage
     {
         /// <summary>
         /// Held for the life of the process; the system frees the name when the process ends.

@@ -4,14 +4,14 @@ using Xunit;
 
 namespace ValvoLio.Tests.DeviceHelp
 {
-    public class ProessMessageTests
+    public class ProcessMessageTests
     {
         [Fact]
         public void ASecondClientOfTheSameNameIsRefused()
         {
             string name = "ValvoLio.Tests." + Guid.NewGuid().ToString("N");
-            Assert.True(ProessMessage.RunningInstance(name));
-            Assert.False(ProessMessage.RunningInstance(name));
+            Assert.True(ProcessMessage.RunningInstance(name));
+            Assert.False(ProcessMessage.RunningInstance(name));
         }
     }
 }
