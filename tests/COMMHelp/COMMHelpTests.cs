@@ -156,7 +156,7 @@ namespace ValvoLio.Tests.COMMHelpTests
             }
             finally
             {
-                Client.UpdateLanguage(DeviceService.defLanuage);
+                Client.UpdateLanguage(DeviceService.defLanguage);
             }
         }
     }

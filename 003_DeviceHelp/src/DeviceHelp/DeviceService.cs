@@ -29,7 +29,7 @@ namespace DeviceHelp
         //语言配置文件位置
         public static readonly string LanguagePath = AppDomain.CurrentDomain.BaseDirectory + "language" + ".txt";
         //默认语言
-        public static readonly string defLanuage = "Chinese";
+        public static readonly string defLanguage = "Chinese";
         //默认风扇数量
         public static readonly int defFanCount = 6;
         //默认LCD数量
@@ -79,11 +79,11 @@ namespace DeviceHelp
             set
             {
                 // Only "English" and "Chinese" are accepted; anything else, null included, falls
-                // back to defLanuage. Setting the current value again returns early without
+                // back to defLanguage. Setting the current value again returns early without
                 // reloading the file.
                 if (value != "English" && value != "Chinese")
                 {
-                    value = defLanuage;
+                    value = defLanguage;
                 }
                 if (this.language == value)
                 {
@@ -211,7 +211,7 @@ namespace DeviceHelp
                 }
                 // The language is read from the ini file on every call, so editing the file and
                 // calling InitConfig again switches it.
-                Language = ReadWriteINI.ReadIniData("config", "Language", defLanuage, ReadWriteINI.DefaultPath);
+                Language = ReadWriteINI.ReadIniData("config", "Language", defLanguage, ReadWriteINI.DefaultPath);
 
                 // systemConfig is rebuilt on every call, while fanConfigs and lcdConfigs are only
                 // created when null and keep their contents otherwise.
