@@ -43,7 +43,7 @@ namespace DeviceHelp
         [DllImport("LcdComm.dll", EntryPoint = "SetRotate")]
         private static extern uint _SetRotate(uint index, uint rotate, uint brightness);
         [DllImport("LcdComm.dll", EntryPoint = "BreatheSignel")]
-        private static extern void _BreatheSignel();
+        private static extern void _BreatheSignal();
         [DllImport("LcdComm.dll", EntryPoint = "GetVersion")]
         private static extern uint _GetVersion(uint index);
 
@@ -134,11 +134,11 @@ namespace DeviceHelp
                 return _SetRotate(index, rotate, brightness);
             }
         }
-        public static void BreatheSignel()
+        public static void BreatheSignal()
         {
             lock (deviceLock)
             {
-                _BreatheSignel();
+                _BreatheSignal();
             }
         }
         public static uint GetVersion(uint index)

@@ -692,7 +692,7 @@ namespace DeviceHelp
                 try
                 {
                     // Sent on every tick, including ticks whose sample or drawing fails.
-                    DllWrapper.BreatheSignel();
+                    DllWrapper.BreatheSignal();
                     //请求数据 处理数据
                     UpdateDrawRecordData(hardware.SystemData.GetSystemRunData(), drawStacked);
 
