@@ -1226,7 +1226,7 @@ namespace DeviceHelp
         /// </summary>
         public void StopDownTask()
         {
-            // Clearing isDown makes a running UpdateThem abort at its next check. The loop waits
+            // Clearing isDown makes a running UpdateTheme abort at its next check. The loop waits
             // for that upload to finish, and isDown is set again afterwards.
             isDown = false;
             while (true)
@@ -1252,7 +1252,7 @@ namespace DeviceHelp
         /// <summary>
         /// 更新下载主题
         /// </summary>
-        void UpdateThem(string path)
+        void UpdateTheme(string path)
         {
             ImageFile file = null;
             byte[] bytes;
@@ -1446,7 +1446,7 @@ namespace DeviceHelp
                     {
                         break;
                     }
-                    UpdateThem(ImagePath);
+                    UpdateTheme(ImagePath);
                 }
 
             }
@@ -1466,7 +1466,7 @@ namespace DeviceHelp
                 if (thSend != null)
                 {
                     // Order matters. thFlag is cleared first so both loops see it. StopDownTask
-                    // then makes a running UpdateThem abort at its next isDown check and waits
+                    // then makes a running UpdateTheme abort at its next isDown check and waits
                     // until downState drops. The Set wakes DownThem, which finds thFlag false and
                     // leaves, so Join can return.
                     StopDownTask();
