@@ -1176,7 +1176,7 @@ namespace DeviceHelp
                 {
                     return;
                 }
-                // Video screens load the theme and stream it. Other screens start DownThem, which
+                // Video screens load the theme and stream it. Other screens start DownTheme, which
                 // blocks until StartDownTask signals.
                 if (GetDeviceType() == 0)
                 {
@@ -1189,7 +1189,7 @@ namespace DeviceHelp
                 else
                 {
                     thFlag = true;
-                    thSend = new Thread(DownThem);
+                    thSend = new Thread(DownTheme);
                     thSend.Start();
                 }
             }
@@ -1202,7 +1202,7 @@ namespace DeviceHelp
         public void StartDownTask(int index)
         {
             // Waits until no upload is running (downState false), then arms isDown and wakes
-            // DownThem.
+            // DownTheme.
             isDown = false;
             while (true)
             {
@@ -1426,7 +1426,7 @@ namespace DeviceHelp
        
 
         bool downState;
-        public void DownThem()
+        public void DownTheme()
         {
             try
             {
@@ -1467,7 +1467,7 @@ namespace DeviceHelp
                 {
                     // Order matters. thFlag is cleared first so both loops see it. StopDownTask
                     // then makes a running UpdateTheme abort at its next isDown check and waits
-                    // until downState drops. The Set wakes DownThem, which finds thFlag false and
+                    // until downState drops. The Set wakes DownTheme, which finds thFlag false and
                     // leaves, so Join can return.
                     StopDownTask();
                     resetEvent.Set(); // 发送信号
@@ -1499,8 +1499,8 @@ namespace DeviceHelp
         public int GetDeviceType()
         {
             // Bit 0 of the first UUID byte picks the path. 0 streams live frames through
-            // Thread_Send; 1 uploads the theme to device memory through DownThem. OpenThread,
-            // DownThem and the ImagePath setter all branch on this value.
+            // Thread_Send; 1 uploads the theme to device memory through DownTheme. OpenThread,
+            // DownTheme and the ImagePath setter all branch on this value.
             return uuid[0] & 1;
         }
 
