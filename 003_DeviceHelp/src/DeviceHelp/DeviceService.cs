@@ -288,7 +288,7 @@ namespace DeviceHelp
                                 lcdConfigs[i].SetDegree(DLLWrapperHelp.pDeviceDegree[i]);
                                 lcdConfigs[i].IsSave = true;
                                 lcdConfigs[i].OpenThread();
-                                Ralsario.RalsarioHelp.CreateDirectory(lcdConfigs[i].DefThemsPath());
+                                Ralsario.RalsarioHelp.CreateDirectory(lcdConfigs[i].DefThemesPath());
                                 if (!lcdConfigs[i].ImageDownLoad)
                                 {
                                     lcdConfigs[i].StartDownTask(i + 1);

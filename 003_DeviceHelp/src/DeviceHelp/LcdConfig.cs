@@ -286,7 +286,7 @@ namespace DeviceHelp
         /// Theme folders are named width_height. Non-square screens also search the swapped folder:
         /// 960x480 gives "960_480" and "480_960".
         /// </summary>
-        public string [] DefThemsPath()
+        public string [] DefThemesPath()
         {
             if (width == height)
             {

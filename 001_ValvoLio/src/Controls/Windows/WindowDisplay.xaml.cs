@@ -650,7 +650,7 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
 
-                string[] themPaths = lcd.DefThemsPath();
+                string[] themPaths = lcd.DefThemesPath();
                 int index = 0;
                 panelThems.Children.Clear();
                 _thems.Clear();
