@@ -1091,11 +1091,11 @@ namespace DeviceHelp
             // Falls back to the default theme found in the size folders, or stays empty.
             if (string.IsNullOrEmpty(imagePath))
             {
-                imagePath = GetDefThemPath();
+                imagePath = GetDefThemePath();
             }
         }
 
-        string GetDefThemPath()
+        string GetDefThemePath()
         {
             // The returned path is relative to defThemePath. The exact size folder wins over the
             // swapped one, and the result is "" when neither folder has the file.
@@ -1136,7 +1136,7 @@ namespace DeviceHelp
             FontSize = 0;
             ForeColor = Color.White;
             Brightness = 100;
-            imagePath = GetDefThemPath();
+            imagePath = GetDefThemePath();
             ImageDownLoad = true;
 
             CpuLoad = false;
