@@ -25,7 +25,7 @@ namespace DeviceHelp.Image
         /// big-endian ints: width, height, fps, frame count and offset of the first frame. The last
         /// 5 bytes stay zero.
         /// </summary>
-        static int heardLeng = 25 ;//头部总长度
+        static int headLength = 25 ;//头部总长度
         /// <summary>
         /// File layout: these 8 start bytes, the 25-byte header, one 4-byte big-endian length per
         /// frame, the frames back to back, then the 8 end bytes. LoadFile rejects a file whose
@@ -216,11 +216,11 @@ namespace DeviceHelp.Image
                 // FileShare.Read lets other readers open the file while this instance holds it.
                 fs = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 //文件头
-                byte[] heardbytes = new byte[heardLeng];
+                byte[] heardbytes = new byte[headLength];
                 byte[] startbytes = new byte[startBytes.Length];
                 byte[] endbytes = new byte[endBytes.Length];
                 //文件结尾发长度必须足够
-                if (fs.Length < startBytes.Length + endBytes.Length + heardLeng)
+                if (fs.Length < startBytes.Length + endBytes.Length + headLength)
                 {
                     // A file under 8 + 8 + 25 = 41 bytes cannot hold both markers and a header.
                     return null;
@@ -237,7 +237,7 @@ namespace DeviceHelp.Image
                     return null;
                 }
                 //读取文件头
-                if (fs.Read(heardbytes, 0, heardLeng) != heardLeng)
+                if (fs.Read(heardbytes, 0, headLength) != headLength)
                 {
                     return null;
                 }
@@ -268,7 +268,7 @@ namespace DeviceHelp.Image
 
                 byte[] bytes = new byte[4];
                 // The size table begins right after the start marker and header, at byte 33.
-                fs.Position = startBytes.Length + heardLeng;
+                fs.Position = startBytes.Length + headLength;
                 List<FilePoint> filePoints = new List<FilePoint>();
                 for (int i = 0; i < count; i++)
                 {
@@ -841,7 +841,7 @@ namespace DeviceHelp.Image
                         fs2.Write(startBytes, 0, startBytes.Length);
 
                         //文件头
-                        byte[] headbytes = new byte[heardLeng];
+                        byte[] headbytes = new byte[headLength];
                         Array.Clear(headbytes, 0, headbytes.Length);
                         int index = 0;
                         //写入长度
@@ -857,13 +857,13 @@ namespace DeviceHelp.Image
                         WriteInt(headbytes, Count, index);
                         index += 4;
                         //开始位置
-                        int start = startBytes.Length + heardLeng + Count * 4;
+                        int start = startBytes.Length + headLength + Count * 4;
                         // Frame data starts after the marker, header and size table. With 3 frames
                         // that is 8 + 25 + 3 × 4 = 45.
                         WriteInt(headbytes, start, index);
                         index += 4;
                         //写入文件头
-                        fs2.Write(headbytes, 0, heardLeng);
+                        fs2.Write(headbytes, 0, headLength);
                         byte[] lenBytes = new byte[4];
 
                         foreach (var len in sizes)
