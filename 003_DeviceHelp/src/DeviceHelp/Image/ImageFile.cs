@@ -216,7 +216,7 @@ namespace DeviceHelp.Image
                 // FileShare.Read lets other readers open the file while this instance holds it.
                 fs = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 //文件头
-                byte[] heardbytes = new byte[headLength];
+                byte[] headBytes = new byte[headLength];
                 byte[] startbytes = new byte[startBytes.Length];
                 byte[] endbytes = new byte[endBytes.Length];
                 //文件结尾发长度必须足够
@@ -237,7 +237,7 @@ namespace DeviceHelp.Image
                     return null;
                 }
                 //读取文件头
-                if (fs.Read(heardbytes, 0, headLength) != headLength)
+                if (fs.Read(headBytes, 0, headLength) != headLength)
                 {
                     return null;
                 }
@@ -254,16 +254,16 @@ namespace DeviceHelp.Image
                 }
                 // Header fields are read in the order Save writes them.
                 int index = 0;
-                int width = ToInt(heardbytes, index);
+                int width = ToInt(headBytes, index);
                 index += 4;
-                int height = ToInt(heardbytes, index);
+                int height = ToInt(headBytes, index);
                 index += 4;
-                int fps = ToInt(heardbytes, index);
+                int fps = ToInt(headBytes, index);
                 index += 4;
-                int count = ToInt(heardbytes, index);
+                int count = ToInt(headBytes, index);
                 index += 4;
                 // Absolute offset of the first frame, written by Save as 8 + 25 + count × 4.
-                int point = ToInt(heardbytes, index);
+                int point = ToInt(headBytes, index);
 
 
                 byte[] bytes = new byte[4];
