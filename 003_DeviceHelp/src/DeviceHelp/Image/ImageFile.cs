@@ -551,7 +551,7 @@ namespace DeviceHelp.Image
         public Bitmap GetCoverPhoto() {
             try
             {
-                int index = CoverPhonoPointoison();
+                int index = CoverPhotoPosition();
                 if (index < 0)
                 {
                     return null;
@@ -567,7 +567,7 @@ namespace DeviceHelp.Image
         public Stream GetCoverPhotoStream() {
             try
             {
-                int index = CoverPhonoPointoison();
+                int index = CoverPhotoPosition();
                 if (index < 0)
                 {
                     return null;
@@ -589,7 +589,7 @@ namespace DeviceHelp.Image
         /// 封面坐标
         /// </summary>
         /// <returns></returns>
-        private int CoverPhonoPointoison()
+        private int CoverPhotoPosition()
         {
             if (Count < 0)
             {
