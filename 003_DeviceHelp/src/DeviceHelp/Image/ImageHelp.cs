@@ -240,7 +240,7 @@ namespace DeviceHelp.Image
             /// <param name="width">读取图片转成gif最好宽度为1032</param>
             /// <param name="height">读取图片转成gif最好高度为1032</param>
             /// <returns></returns>
-            public static Bitmap LoadSteamImg(string sPath, int width = 0, int height = 0)
+            public static Bitmap LoadStreamImg(string sPath, int width = 0, int height = 0)
             {
                 try
                 {
