@@ -1515,13 +1515,13 @@ namespace DeviceHelp
         /// </summary>
         class ImageConverterManager : IDisposable
         {
-            class BitmapToPne
+            class BitmapToPng
             {
                 Bitmap bmp;
                 public bool State { get; private set; }
                 public Bitmap ConversionBitmap { get; private set; }
 
-                public BitmapToPne(Bitmap bmp)
+                public BitmapToPng(Bitmap bmp)
                 {
                     this.bmp = bmp;
                 }
@@ -1605,8 +1605,8 @@ namespace DeviceHelp
                     }
 
                     Bitmap bmp = null;
-                    BitmapToPne btp = null;
-                    List<BitmapToPne> bitmapToPndList = new List<BitmapToPne>();
+                    BitmapToPng btp = null;
+                    List<BitmapToPng> bitmapToPndList = new List<BitmapToPng>();
                     for (int i = 0; i < tasksNeeded; i++)
                     {
 
@@ -1619,7 +1619,7 @@ namespace DeviceHelp
                         }
                         if (bmp != null)
                         {
-                            btp = new BitmapToPne(bmp);
+                            btp = new BitmapToPng(bmp);
                             btp.Conversion();
                             bitmapToPndList.Add(btp);
                         }
