@@ -1606,7 +1606,7 @@ namespace DeviceHelp
 
                     Bitmap bmp = null;
                     BitmapToPng btp = null;
-                    List<BitmapToPng> bitmapToPndList = new List<BitmapToPng>();
+                    List<BitmapToPng> bitmapToPngList = new List<BitmapToPng>();
                     for (int i = 0; i < tasksNeeded; i++)
                     {
 
@@ -1621,21 +1621,21 @@ namespace DeviceHelp
                         {
                             btp = new BitmapToPng(bmp);
                             btp.Conversion();
-                            bitmapToPndList.Add(btp);
+                            bitmapToPngList.Add(btp);
                         }
                     }
                     // Results are collected in request order, polling every 10 ms for unfinished
                     // ones. Frames therefore enter the queue in playback order even when
                     // conversions finish out of order. A failed conversion is skipped.
-                    for (int i = 0; i < bitmapToPndList.Count; i++)
+                    for (int i = 0; i < bitmapToPngList.Count; i++)
                     {
-                        if (bitmapToPndList[i].State)
+                        if (bitmapToPngList[i].State)
                         {
                             lock (queueLock)
                             {
-                                if (bitmapToPndList[i].ConversionBitmap != null)
+                                if (bitmapToPngList[i].ConversionBitmap != null)
                                 {
-                                    queue.Enqueue(bitmapToPndList[i].ConversionBitmap);
+                                    queue.Enqueue(bitmapToPngList[i].ConversionBitmap);
                                 }
                             }
                         }
@@ -1645,7 +1645,7 @@ namespace DeviceHelp
                             Thread.Sleep(10);
                         }
                     }
-                    bitmapToPndList.Clear();
+                    bitmapToPngList.Clear();
                 }
                 catch
                 {
