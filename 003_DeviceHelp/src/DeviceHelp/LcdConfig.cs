@@ -823,7 +823,7 @@ namespace DeviceHelp
                     {
                         byte[] bmpbytes = ImageHelp.ToBytes(frame);
                         // Every native call in this class passes code + 1, never code itself.
-                        DllWrapper.DirPlayOneFrame((uint)code + 1, bmpbytes, (uint)bmpbytes.Length, 256);
+                        DllWrapper.DirPlayOneFrame(code + 1, bmpbytes, (uint)bmpbytes.Length, 256);
                     }
                 }
                 // Subtracting TickCount values stays correct across the counter's wrap, since C#
@@ -945,7 +945,7 @@ namespace DeviceHelp
                                 frame.RotateFlip(RotateFlipType.Rotate270FlipNone);
                             }
                             byte[] bmpbytes = ImageHelp.ToBytes(frame);
-                            DllWrapper.DirPlayOneFrame((uint)code + 1, bmpbytes, (uint)bmpbytes.Length, 256);
+                            DllWrapper.DirPlayOneFrame(code + 1, bmpbytes, (uint)bmpbytes.Length, 256);
                         }
                         
                     }
@@ -1288,7 +1288,7 @@ namespace DeviceHelp
                             throw new Exception("外部终止");
                         }
                         //向硬件发送开始指令
-                        if (1 != DllWrapper.SetVideoDownload((uint)code + 1, (uint)file.Count, 0, (uint)fps))
+                        if (1 != DllWrapper.SetVideoDownload(code + 1, (uint)file.Count, 0, (uint)fps))
                         {
                             continue;
                         }
@@ -1334,7 +1334,7 @@ namespace DeviceHelp
                                         }
                                     }
                                     bytes = ImageHelp.ToBytes(_image);
-                                    if (1 != DllWrapper.SetDisplayVideo((uint)code + 1, bytes, (uint)bytes.Length))
+                                    if (1 != DllWrapper.SetDisplayVideo(code + 1, bytes, (uint)bytes.Length))
                                     {
                                         break;
                                     }
@@ -1375,7 +1375,7 @@ namespace DeviceHelp
                                     }
                                 }
                                 //发送图像数据
-                                if (1 != DllWrapper.SetDisplayVideo((uint)code + 1, bytes, (uint)bytes.Length))
+                                if (1 != DllWrapper.SetDisplayVideo(code + 1, bytes, (uint)bytes.Length))
                                 {
                                     break;
                                 }
@@ -1384,7 +1384,7 @@ namespace DeviceHelp
 
                             bytes = file.GetBytes(i);
                             //发送图像数据
-                            if (1 != DllWrapper.SetDisplayVideo((uint)code + 1, bytes, (uint)bytes.Length))
+                            if (1 != DllWrapper.SetDisplayVideo(code + 1, bytes, (uint)bytes.Length))
                             {
                                 break;
                             }
@@ -1399,7 +1399,7 @@ namespace DeviceHelp
                         lock (downLock)
                         {
                             ImageDownLoad = true;
-                            DllWrapper.SetVideoOver((uint)code + 1);
+                            DllWrapper.SetVideoOver(code + 1);
                             break;
                         }
                     }
