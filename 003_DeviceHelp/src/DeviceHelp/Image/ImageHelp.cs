@@ -162,7 +162,7 @@ namespace DeviceHelp.Image
                 {
                     // Rotation turns about the origin, so the origin is first moved to the centre
                     // of the target canvas.
-                    gfx.TranslateTransform((float)(rotatedImage.Width / 2), (float)(rotatedImage.Height / 2));
+                    gfx.TranslateTransform(rotatedImage.Width / 2, rotatedImage.Height / 2);
                     gfx.RotateTransform(angles);
                     gfx.TranslateTransform(0, 0);
                     gfx.DrawImage(bmp
