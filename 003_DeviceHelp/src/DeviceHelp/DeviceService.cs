@@ -376,7 +376,7 @@ namespace DeviceHelp
                         sum += n;
                     }
                 }
-                DrawStackedHelp.RamMaxSize = (float)(sum/1024/1024/1024);
+                DrawStackedHelp.RamMaxSize = sum/1024/1024/1024;
                 hardware.OpenRefresh(1000);
                 // Fills lcdConfigs for screens already attached, before the drawing thread starts
                 // reading the slots.
