@@ -391,8 +391,7 @@ namespace DeviceHelp.Image
                     byte[] bytes = new byte[points[index].Size];
                     fs.Read(bytes, 0, points[index].Size);
                     memory.Write(bytes, 0, bytes.Length);
-                    Bitmap bmp = new Bitmap(memory);
-                    return bmp;
+                    return new Bitmap(memory);
                 }
             }
             catch (Exception e)
