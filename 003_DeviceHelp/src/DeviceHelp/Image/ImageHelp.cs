@@ -121,12 +121,10 @@ namespace DeviceHelp.Image
                 // as long as it lives, so the stream is left open.
                 try
                 {
-                    Bitmap icon = null;
                     MemoryStream memory = new MemoryStream();
                     memory.Write(bytes, 0, bytes.Length);
                     memory.Position = 0;
-                    icon = new Bitmap(memory);
-                    return icon;
+                    return new Bitmap(memory);
                 }
                 catch (Exception e)
                 {
