@@ -84,8 +84,7 @@ namespace DeviceHelp
                 else if (command.Cmd == CommandNo.UpdateFanConfig)
                 {
                     command.cmdType = CommandDirection.ANS;
-                    int NO = command.Data[0];
-                    service.fanConfigs[NO].ReadConfig();
+                    service.fanConfigs[command.Data[0]].ReadConfig();
                     service.udp.Send(command, command.remoteEP);
                 }
                 else if (command.Cmd == CommandNo.UpdateLcdConfig)
