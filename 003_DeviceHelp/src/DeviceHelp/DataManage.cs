@@ -227,8 +227,7 @@ namespace DeviceHelp
                     }
                     else if (command.Cmd == CommandNo.UpdateLanguage)
                     {
-                        var lannew = Encoding.UTF8.GetString(command.Data);
-                        service.Language = lannew;
+                        service.Language = Encoding.UTF8.GetString(command.Data);
                         command.cmdType = CommandDirection.ANS;
                         command.Data = null;
                         service.udp.Send(command, command.remoteEP);
