@@ -350,7 +350,7 @@ namespace DeviceHelp
                     do
                     {
                         port++;
-                        if (port >= 65535)
+                        if (port >= System.Net.IPEndPoint.MaxPort)
                         {
                             port = 2001;
                         }
