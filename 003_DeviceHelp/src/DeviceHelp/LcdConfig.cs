@@ -564,7 +564,7 @@ namespace DeviceHelp
                 imagePath = value;
                 // Only a running video screen reloads the theme right away. Button screens read
                 // ImagePath again on their next upload.
-                if (GetDeviceType() == 0 && thSend != null)
+                if (GetDeviceType() == EnumDevicetype.VideoScreen && thSend != null)
                 {
                     lock (lockObj)
                     {
@@ -1178,7 +1178,7 @@ namespace DeviceHelp
                 }
                 // Video screens load the theme and stream it. Other screens start DownTheme, which
                 // blocks until StartDownTask signals.
-                if (GetDeviceType() == 0)
+                if (GetDeviceType() == EnumDevicetype.VideoScreen)
                 {
                     image = ImageFile.LoadFile(ImagePath);
                     fpstime = image != null ? 1000 / image.Fps : 40;
@@ -1432,7 +1432,7 @@ namespace DeviceHelp
             {
                 // Video screens get live frames from Thread_Send, so this loop has nothing to do
                 // for them.
-                if (GetDeviceType() == 0)
+                if (GetDeviceType() == EnumDevicetype.VideoScreen)
                 {
                     return;
                 }
