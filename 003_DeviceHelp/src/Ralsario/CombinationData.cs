@@ -26,7 +26,7 @@ namespace Ralsario
             {
                 num = (UInt16)_nextNumber;
                 _nextNumber++;
-                if (_nextNumber > 65535)
+                if (_nextNumber > UInt16.MaxValue)
                     _nextNumber = 0;
             }
             return num;
