@@ -1163,11 +1163,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1221,11 +1221,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1272,11 +1272,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1402,11 +1402,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1452,11 +1452,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1542,11 +1542,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1679,11 +1679,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1731,11 +1731,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomPoinstionSelectControl element = VisualTreeHelper.GetChild(qq, i) as CustomPoinstionSelectControl;
+                    CustomPoinstionSelectControl element = VisualTreeHelper.GetChild(parent, i) as CustomPoinstionSelectControl;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1781,11 +1781,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1903,11 +1903,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
@@ -1954,11 +1954,11 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 int select = -1;
-                DependencyObject qq = VisualTreeHelper.GetParent(button);
-                int count = VisualTreeHelper.GetChildrenCount(qq);
+                DependencyObject parent = VisualTreeHelper.GetParent(button);
+                int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomConectButton element = VisualTreeHelper.GetChild(qq, i) as CustomConectButton;
+                    CustomConectButton element = VisualTreeHelper.GetChild(parent, i) as CustomConectButton;
                     if (element != null)
                     {
                         if (element == sender)
