@@ -168,7 +168,7 @@ namespace ValvoLio
                 float videoSeq = 0;
                 int index;
                 // Milliseconds per source frame. For example, 30 fps gives 33.33.
-                float fk = 1000.0f / fileReader.FrameRate;
+                float frameInterval = 1000.0f / fileReader.FrameRate;
 
                 for (fileIndex = 1; fileIndex <= frameCount; fileIndex++)
                 {
@@ -177,15 +177,15 @@ namespace ValvoLio
                     // Maps output time to a source frame so output runs at 24 fps. Example: at 30
                     // fps, output frame 3 has videoSeq 83.33, which gives index 2. Faster sources
                     // drop frames, and slower ones repeat them.
-                    index = (int)(videoSeq / fk);
+                    index = (int)(videoSeq / frameInterval);
 
                     using (Bitmap bmp = ReadVideoFrame(index))
                     {
                         if (bmp != null)
                         {
-                            using (MyClass.CaptrueImageHelp capturea = new MyClass.CaptrueImageHelp(bmp))
+                            using (MyClass.CaptrueImageHelp capture = new MyClass.CaptrueImageHelp(bmp))
                             {
-                                capturea.Start();         // 传输数据解析与生成图像  
+                                capture.Start();         // 传输数据解析与生成图像  
                             }
                             isoverlength = !MyClass.CaptrueImageHelp.IsAdd;
                             if (isoverlength) break;

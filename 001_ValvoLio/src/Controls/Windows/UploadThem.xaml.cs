@@ -386,9 +386,9 @@ namespace ValvoLio.Controls.Windows
                 if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
                 {
                     InitCapureInfo();
-                    using (CaptrueImageHelp xx = new CaptrueImageHelp(captrue.CaptrueFrameBitmap()))
+                    using (CaptrueImageHelp capture = new CaptrueImageHelp(captrue.CaptrueFrameBitmap()))
                     {
-                        xx.Start();
+                        capture.Start();
                     }
 
 
