@@ -64,14 +64,14 @@ namespace ValvoLio.Controls.MyControls
         {
             try
             {
-                Rectangle _prgProgressBarBrush1 = this.Template.FindName("PART_Indicator", this) as Rectangle;
-                if (_prgProgressBarBrush1 != null)
+                Rectangle progressBarIndicator = this.Template.FindName("PART_Indicator", this) as Rectangle;
+                if (progressBarIndicator != null)
                 {
                     // The fill width is Value's share of Minimum..Maximum, of the control's width.
                     // For example, Value 30, range 0..120 and ActualWidth 200 give 50.
                     double percent = (this.Value - this.Minimum) / (this.Maximum - this.Minimum);
                     double width = this.ActualWidth * percent;
-                    _prgProgressBarBrush1.Width = width;
+                    progressBarIndicator.Width = width;
                 }
             }
             catch (Exception ex)
