@@ -239,13 +239,13 @@ namespace ValvoLio.Controls.Windows
 
                 // Falls back to plain "GPU" when the reply holds no graphics item.
                 this.chart3.Txt0 = this.chart4.Txt0 = this.chart5.Txt0 = name_Gpu;
-                DataRecordType f1 = DataRecordType.TemperatureCPU;
-                var array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                DataRecordType recordType = DataRecordType.TemperatureCPU;
+                var array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 // The newest sample is the last element. An empty array throws here, and the catch
                 // drops the rest of this refresh.
                 var currentValue = array[array.Length - 1];
 
-                chart0.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart0.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 if (GlobalObject.systemConfig.TemperatureType == 0)
                 {
                     chart0.SetValue(((float)currentValue).ToString("0"), "°C");
@@ -257,22 +257,22 @@ namespace ValvoLio.Controls.Windows
                     chart0.SetValue(currentValue.ToString("0"), "°F");
                 }
 
-                f1 = DataRecordType.ColockCPU;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.ColockCPU;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                chart1.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart1.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart1.SetValue(((float)currentValue).ToString("0"), "MHZ");
 
-                f1 = DataRecordType.UsageRateCPU;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.UsageRateCPU;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                chart2.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart2.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart2.SetValue(((float)currentValue).ToString("0"), "%");
 
-                f1 = DataRecordType.TemperatureGPU;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.TemperatureGPU;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                chart3.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart3.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 if (GlobalObject.systemConfig.TemperatureType == 0)
                 {
                     chart3.SetValue(((float)currentValue).ToString("0"), "°C");
@@ -284,44 +284,44 @@ namespace ValvoLio.Controls.Windows
                 }
 
 
-                f1 = DataRecordType.ColockGPU;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.ColockGPU;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                chart4.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart4.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart4.SetValue(((float)currentValue).ToString("0"), "MHZ");
 
-                f1 = DataRecordType.UsageRateGPU;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.UsageRateGPU;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                chart5.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart5.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart5.SetValue(((float)currentValue).ToString("0"), "%");
 
-                f1 = DataRecordType.UsageRateRAM;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.UsageRateRAM;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                chart6.SetData(DrawStackedHelp.FormatRate(array, f1));
+                chart6.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart6.SetValue(((float)currentValue).ToString("0"), "GB");
 
-                f1 = DataRecordType.NetworkUp;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.NetworkUp;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
                 float val = 0f;
-                string key1 = null;
+                string unit = null;
                 // Splits the raw rate into a scaled number and a unit name, which replace the
                 // fixed "Kbps" set in the constructor.
-                DrawStackedHelp.ToNetworkBytesName(currentValue, out val, out key1);
-                chart7.SetData(DrawStackedHelp.FormatRate(array, f1));
+                DrawStackedHelp.ToNetworkBytesName(currentValue, out val, out unit);
+                chart7.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart7.Txt1_1 = val.ToString("0");
-                chart7.Txt2 = key1;
+                chart7.Txt2 = unit;
 
-                f1 = DataRecordType.NetworkDown;
-                array = GlobalObject.drawStacked.GetValues(f1, 60, 1);
+                recordType = DataRecordType.NetworkDown;
+                array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
-                // val and key1 are reused and overwritten for the receive chart.
-                DrawStackedHelp.ToNetworkBytesName(currentValue, out val, out key1);
-                chart8.SetData(DrawStackedHelp.FormatRate(array, f1));
+                // val and unit are reused and overwritten for the receive chart.
+                DrawStackedHelp.ToNetworkBytesName(currentValue, out val, out unit);
+                chart8.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 chart8.Txt1_1 = val.ToString("0");
-                chart8.Txt2 = key1;
+                chart8.Txt2 = unit;
 
             }
             catch (Exception)
