@@ -108,8 +108,8 @@ namespace ValvoLio.Controls.MyControls
         /// </summary>
         private MenuItemControl CreatMenuItemControl(StackedGraphics.DataRecordType dataRecordType)
         {
-            MenuItemControl cfc = new MenuItemControl();
-            cfc.Image = GlobalObject.DataRecordTypeToImage(dataRecordType);
+            MenuItemControl item = new MenuItemControl();
+            item.Image = GlobalObject.DataRecordTypeToImage(dataRecordType);
             string name = "";
             switch (dataRecordType)
             {
@@ -165,13 +165,13 @@ namespace ValvoLio.Controls.MyControls
                     // 设置绑定模式
                     Mode = BindingMode.OneWay
                 };
-                BindingOperations.SetBinding(cfc.button, Button.ContentProperty, binding);
+                BindingOperations.SetBinding(item.button, Button.ContentProperty, binding);
             }
-            cfc.dataRecordType = dataRecordType;
-            cfc.button.Click += butt_Click;
-            cfc.Margin = new Thickness(0, 1, 0, 0);
-            menuItems.Add(cfc);
-            return cfc;
+            item.dataRecordType = dataRecordType;
+            item.button.Click += butt_Click;
+            item.Margin = new Thickness(0, 1, 0, 0);
+            menuItems.Add(item);
+            return item;
         }
 
         List<MenuItemControl> menuItems = new List<MenuItemControl>();
