@@ -10,18 +10,18 @@ namespace ValvoLio.MyClass
     /// </summary>
     public static class ScrollViewerBehavior
     {
-        //在布局中，其他元素可以将扩展属性设置为ScrollViewer元素ScrollViewerBehavior.VerticalOffset = "0.5"
-        public static readonly DependencyProperty VerticalOffsetProperty =
-            DependencyProperty.RegisterAttached("VerticalOffset", typeof(Double), typeof(ScrollViewerBehavior), new FrameworkPropertyMetadata(Double.NaN, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnVerticalOffsetChanged));
+        //在布局中，其他元素可以将扩展属性设置为ScrollViewer元素ScrollViewerBehavior.HorizontalOffset = "0.5"
+        public static readonly DependencyProperty HorizontalOffsetProperty =
+            DependencyProperty.RegisterAttached("HorizontalOffset", typeof(Double), typeof(ScrollViewerBehavior), new FrameworkPropertyMetadata(Double.NaN, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnHorizontalOffsetChanged));
 
-        public static void SetVerticalOffset(ScrollViewer scrollViewer, Double offset)
+        public static void SetHorizontalOffset(ScrollViewer scrollViewer, Double offset)
         {
-            scrollViewer.SetValue(VerticalOffsetProperty, offset);
+            scrollViewer.SetValue(HorizontalOffsetProperty, offset);
         }
 
-        public static Double GetVerticalOffset(ScrollViewer scrollViewer)
+        public static Double GetHorizontalOffset(ScrollViewer scrollViewer)
         {
-            return (Double)scrollViewer.GetValue(VerticalOffsetProperty);
+            return (Double)scrollViewer.GetValue(HorizontalOffsetProperty);
         }
 
 
@@ -29,7 +29,7 @@ namespace ValvoLio.MyClass
         /// Default NaN marks the value as unset. Changes on elements that are not a ScrollViewer,
         /// and values that are not doubles, are ignored.
         /// </summary>
-        private static void OnVerticalOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnHorizontalOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             try
             {

@@ -853,7 +853,7 @@ namespace ValvoLio.Controls.Windows
             {
                 // Any running animation on the property is removed first. A target equal to the
                 // current offset then returns here, which also ends a scroll still in progress.
-                scroll.BeginAnimation(ValvoLio.MyClass.ScrollViewerBehavior.VerticalOffsetProperty, null);
+                scroll.BeginAnimation(ValvoLio.MyClass.ScrollViewerBehavior.HorizontalOffsetProperty, null);
 
 
                 if (targetOffset == scroll.HorizontalOffset)
@@ -871,7 +871,7 @@ namespace ValvoLio.Controls.Windows
                 };
 
                 // 启动动画，使 ScrollViewer 从当前位置滚动到目标位置
-                scroll.BeginAnimation(ValvoLio.MyClass.ScrollViewerBehavior.VerticalOffsetProperty, animation);
+                scroll.BeginAnimation(ValvoLio.MyClass.ScrollViewerBehavior.HorizontalOffsetProperty, animation);
             }
             catch (Exception ex)
             {
