@@ -77,8 +77,8 @@ namespace ValvoLio.Controls.Windows
             }
         }
 
-        BitmapImage brightnessico_1;
-        BitmapImage brightnessico_0;
+        BitmapImage onIcon;
+        BitmapImage offIcon;
         /// <summary>
         /// 初始化时间器
         /// </summary>
@@ -134,8 +134,8 @@ namespace ValvoLio.Controls.Windows
             get
             {
                 // The icon is the only store of this state. It reads 0 when the image shows the
-                // object held in field brightnessico_0, and 1 for any other source.
-                if (imageBrightness1.Source != brightnessico_0)
+                // object held in field offIcon, and 1 for any other source.
+                if (imageBrightness1.Source != offIcon)
                     return 1;
                 return 0;
             }
@@ -145,11 +145,11 @@ namespace ValvoLio.Controls.Windows
                 // is updated separately through the opacity timer.
                 if (value == 0)
                 {
-                    imageBrightness1.Source = brightnessico_0;
+                    imageBrightness1.Source = offIcon;
                 }
                 else
                 {
-                    imageBrightness1.Source = brightnessico_1;
+                    imageBrightness1.Source = onIcon;
                 }
                 try
                 {
@@ -166,7 +166,7 @@ namespace ValvoLio.Controls.Windows
             get
             {
                 // Same rule as DrawState, read from imageBrightness0.
-                if (imageBrightness0.Source != brightnessico_0)
+                if (imageBrightness0.Source != offIcon)
                     return 1;
                 return 0;
             }
@@ -176,11 +176,11 @@ namespace ValvoLio.Controls.Windows
                 // is updated through the opacity timer.
                 if (value == 0)
                 {
-                    imageBrightness0.Source = brightnessico_0;
+                    imageBrightness0.Source = offIcon;
                 }
                 else
                 {
-                    imageBrightness0.Source = brightnessico_1;
+                    imageBrightness0.Source = onIcon;
                 }
                 try
                 {
@@ -210,12 +210,12 @@ namespace ValvoLio.Controls.Windows
 
             backOpacityProgress.SetStyle("CustomProgressBarVisibilityStyle");
             drawOpacityProgress.SetStyle("CustomProgressBarVisibilityStyle");
-            // The fields are filled crosswise: field brightnessico_1 holds resource
-            // "brightnessico_0" and field brightnessico_0 holds resource "brightnessico_1".
+            // onIcon holds resource "brightnessico_0" and offIcon holds resource
+            // "brightnessico_1": the resource numbers do not follow the states.
             // BackState and DrawState compare the image Source against the fields, not the
             // resource keys, so swapping these lines flips what state 0 and 1 mean.
-            brightnessico_1 = (BitmapImage)this.FindResource("brightnessico_0");
-            brightnessico_0 = (BitmapImage)this.FindResource("brightnessico_1");
+            onIcon = (BitmapImage)this.FindResource("brightnessico_0");
+            offIcon = (BitmapImage)this.FindResource("brightnessico_1");
             // These are added in Tag order, not in on-screen order (6, 1, 0, 2, 3, 4, 5), so the
             // list index equals the stacked mode number used by StackedMode.
             _stackedImages.Add(stackImage0);
