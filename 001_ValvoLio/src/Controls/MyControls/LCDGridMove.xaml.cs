@@ -86,12 +86,12 @@ namespace ValvoLio.Controls.MyControls
 
                     // These are the Width and Height set in XAML (320×320), not ActualWidth, so
                     // they hold a value before layout.
-                    var actualWidth = this.drawItemCanvas.Width;
-                    var actualHeight = this.drawItemCanvas.Height;
+                    var canvasWidth = this.drawItemCanvas.Width;
+                    var canvasHeight = this.drawItemCanvas.Height;
 
                     // Uniform fit of the LCD into the canvas. For example, a 480×320 LCD on the
                     // 320 canvas gives min(0.667, 1) = 0.667.
-                    var scale = Math.Min(actualWidth / GlobalObject.NowSelectLcdconfig.GetWidth(), actualHeight / GlobalObject.NowSelectLcdconfig.GetHeight());
+                    var scale = Math.Min(canvasWidth / GlobalObject.NowSelectLcdconfig.GetWidth(), canvasHeight / GlobalObject.NowSelectLcdconfig.GetHeight());
 
                     // Items beyond the four panels are ignored. Panels beyond the item count keep
                     // their previous state.
@@ -110,8 +110,8 @@ namespace ValvoLio.Controls.MyControls
                             double displayHeight = bmp.Height * scale;
                             // X and Y are the tile centre as a fraction of the canvas. For
                             // example, X = 0.5 and a 100-wide tile give 160 − 50 = 110.
-                            double cornerX = itemdatas[i].X * actualWidth - displayWidth / 2;
-                            double cornerY = itemdatas[i].Y * actualHeight - displayHeight / 2;
+                            double cornerX = itemdatas[i].X * canvasWidth - displayWidth / 2;
+                            double cornerY = itemdatas[i].Y * canvasHeight - displayHeight / 2;
 
 
                             images[i].Width = displayWidth;
