@@ -21,16 +21,16 @@ namespace ValvoLio.Controls.MyControls
         /// The order must match the item order from GetItemsBmp, because ResetUI pairs them by
         /// index.
         /// </summary>
-        private List<LCDShowItemControl> images = new List<LCDShowItemControl>();
+        private List<LCDShowItemControl> itemPanels = new List<LCDShowItemControl>();
         DispatcherTimer timer;
         public LCDGridMove()
         {
             InitializeComponent();
 
-            this.images.Add(this.drawItemPanel0);
-            this.images.Add(this.drawItemPanel1);
-            this.images.Add(this.drawItemPanel2);
-            this.images.Add(this.drawItemPanel3);
+            this.itemPanels.Add(this.drawItemPanel0);
+            this.itemPanels.Add(this.drawItemPanel1);
+            this.itemPanels.Add(this.drawItemPanel2);
+            this.itemPanels.Add(this.drawItemPanel3);
 
 
             // Redraws the tiles once a second. The handler below runs the timer only while this
@@ -69,9 +69,9 @@ namespace ValvoLio.Controls.MyControls
                 // selected, all tiles are hidden.
                 if(GlobalObject.NowSelectLcdconfig==null || GlobalObject.NowSelectLcdconfig.StackedMode!=6)
                 {
-                    for(int i=0; i<this.images.Count; i++)
+                    for(int i=0; i<this.itemPanels.Count; i++)
                     {
-                        this.images[i].Visibility = Visibility.Hidden;
+                        this.itemPanels[i].Visibility = Visibility.Hidden;
                     }
                     return;
                 }
@@ -95,11 +95,11 @@ namespace ValvoLio.Controls.MyControls
 
                     // Items beyond the four panels are ignored. Panels beyond the item count keep
                     // their previous state.
-                    for (int i = 0; i < itemdatas.Length && i<images.Count; i++)
+                    for (int i = 0; i < itemdatas.Length && i<itemPanels.Count; i++)
                     {
                         if(itemdatas[i]==null)
                         {
-                            images[i].Visibility = Visibility.Hidden;
+                            itemPanels[i].Visibility = Visibility.Hidden;
                             continue;
                         }
                         // The bitmap is disposed when this block ends, so nothing set from it may
@@ -114,24 +114,24 @@ namespace ValvoLio.Controls.MyControls
                             double cornerY = itemdatas[i].Y * canvasHeight - displayHeight / 2;
 
 
-                            images[i].Width = displayWidth;
-                            images[i].Height = displayHeight;
-                            var translate = images[i].RenderTransform as TranslateTransform;
+                            itemPanels[i].Width = displayWidth;
+                            itemPanels[i].Height = displayHeight;
+                            var translate = itemPanels[i].RenderTransform as TranslateTransform;
                             if (translate == null)
                             {
                                 translate = new TranslateTransform();
-                                images[i].RenderTransform = translate;
+                                itemPanels[i].RenderTransform = translate;
                             }
                             // The position is kept as an offset from Canvas.Left/Top, which stay
                             // as set in XAML. CalculateCenterPercentage adds the two back
                             // together.
-                            translate.X = cornerX - Canvas.GetLeft(images[i]);
-                            translate.Y = cornerY - Canvas.GetTop(images[i]);
-                            images[i].Visibility = Visibility.Visible;
-                            images[i].SetBitmap(bmp);
+                            translate.X = cornerX - Canvas.GetLeft(itemPanels[i]);
+                            translate.Y = cornerY - Canvas.GetTop(itemPanels[i]);
+                            itemPanels[i].Visibility = Visibility.Visible;
+                            itemPanels[i].SetBitmap(bmp);
                         }
                         // The drag-end handler writes the new position into this item info.
-                        images[i].Tag = itemdatas[i].itemInfo;
+                        itemPanels[i].Tag = itemdatas[i].itemInfo;
                     }
                 }
             }
