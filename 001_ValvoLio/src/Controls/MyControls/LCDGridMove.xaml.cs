@@ -205,11 +205,11 @@ namespace ValvoLio.Controls.MyControls
 
                     // 计算并输出中点比例
 
-                    var clp=CalculateCenterPercentage(_selectedControl);
+                    var center=CalculateCenterPercentage(_selectedControl);
                     // Converted to float to match the stored X and Y, so the config is only sent
                     // when the position actually changed.
-                    float X = Convert.ToSingle(clp.X);
-                    float Y = Convert.ToSingle(clp.Y);
+                    float X = Convert.ToSingle(center.X);
+                    float Y = Convert.ToSingle(center.Y);
 
                     var data =_selectedControl.Tag as DrawStackedItemInfo;
                     if(data!=null && (data.X!=X || data.Y!=Y))
