@@ -52,14 +52,14 @@ namespace ValvoLio.Controls.MyControls
             {
                 if (value)//状态1
                 {
-                    txtNo.Foreground = brush1;
+                    txtName.Foreground = brush1;
                     // The button's template binds its Image.Source to Tag, so assigning Tag swaps
                     // the icon shown.
                     image.Tag = bmp1;
                 }
                 else
                 {
-                    txtNo.Foreground = brush0;
+                    txtName.Foreground = brush0;
                     image.Tag = bmp0;
                 }
                 _state = value;
@@ -74,10 +74,10 @@ namespace ValvoLio.Controls.MyControls
             if ((now - _lastClickTime).TotalMilliseconds <= DoubleClickThresholdMs)//双击
             {
                 // 进入编辑模式
-                EditText.Text = txtNo.Text;
+                EditText.Text = txtName.Text;
                 EditText.SelectionStart = 0;
                 EditText.SelectionLength = EditText.Text.Length;
-                txtNo.Visibility = Visibility.Hidden;
+                txtName.Visibility = Visibility.Hidden;
                 EditText.Visibility = Visibility.Visible;
                 EditText.Focus();
                 // Resetting to MinValue stops a third quick click from counting as a second double
@@ -112,7 +112,7 @@ namespace ValvoLio.Controls.MyControls
                     {
                         EditText.Text = lcd.GetUUID();
                     }
-                    txtNo.Text = EditText.Text;
+                    txtName.Text = EditText.Text;
                     lcd.SetLcdName(EditText.Text);
 
                 }
@@ -120,7 +120,7 @@ namespace ValvoLio.Controls.MyControls
             }
             else if (e.Key == Key.Escape) // ESC退出
             {
-                // Escape discards the edit and leaves txtNo unchanged.
+                // Escape discards the edit and leaves txtName unchanged.
                 ExitEditMode();
             }
         }
@@ -129,7 +129,7 @@ namespace ValvoLio.Controls.MyControls
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Clicking on the label or the edit box keeps edit mode open.
-            if (!(this.EditText.IsMouseOver) && !(this.txtNo.IsMouseOver))
+            if (!(this.EditText.IsMouseOver) && !(this.txtName.IsMouseOver))
             {
                 ExitEditMode();
             }
@@ -138,7 +138,7 @@ namespace ValvoLio.Controls.MyControls
         // 退出编辑模式
         private void ExitEditMode()
         {
-            txtNo.Visibility = Visibility.Visible;
+            txtName.Visibility = Visibility.Visible;
             EditText.Visibility = Visibility.Hidden;
         }
 

@@ -56,11 +56,11 @@ namespace ValvoLio.Controls.Windows
             this.lightBrightness.Value = lcd.Brightness;
             foreach (var item in this.lcdCtls)
             {
-                // This compares references. The title is bound to the control's number text, so a
+                // This compares references. The title is bound to the control's name text, so a
                 // later rename of that control shows here too.
                 if (item.Tag == lcd)
                 {
-                    this.lcdName.SetBinding(TextBlock.TextProperty, new Binding("Text") { Source = item.txtNo });
+                    this.lcdName.SetBinding(TextBlock.TextProperty, new Binding("Text") { Source = item.txtName });
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace ValvoLio.Controls.Windows
                         firstNo = i;
                     }
                     this.lcdCtls[num].Visibility = Visibility.Visible;
-                    this.lcdCtls[num].txtNo.Text = GlobalObject.lcdConfigs[i].LcdName;
+                    this.lcdCtls[num].txtName.Text = GlobalObject.lcdConfigs[i].LcdName;
                     this.lcdCtls[num].Tag = GlobalObject.lcdConfigs[i];
                     if (GlobalObject.lcdConfigs[i] == GlobalObject.NowSelectLcdconfig)
                     {
@@ -163,7 +163,7 @@ namespace ValvoLio.Controls.Windows
             }
             for (; num < this.lcdCtls.Count; num++)
             {
-                this.lcdCtls[num].txtNo.Text = "";
+                this.lcdCtls[num].txtName.Text = "";
                 this.lcdCtls[num].Visibility = Visibility.Hidden;
             }
             // If the selected config is no longer connected, the first visible control is
