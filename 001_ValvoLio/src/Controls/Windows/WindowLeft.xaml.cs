@@ -75,7 +75,7 @@ namespace ValvoLio.Controls.Windows
                 int width = 0;
                 int height = 0;
                 byte[] uuid = new byte[16];
-                int degree = 0;
+                int type = 0;
                 bool is_change = false;
 
                 // The packet is a two-byte big-endian length, then a screen-parameter block of
@@ -89,7 +89,7 @@ namespace ValvoLio.Controls.Windows
                 Array.Copy(data, 2 + ScreencomparamLength, Rotate, 0, Rotate.Length);
                 for (int i = 0; i < DeviceService.defLcdCount; i++)
                 {
-                    if (DllWrapper.GetScreenPixel(Screencomparam, i, out degree, out width, out height, out uuid))
+                    if (DllWrapper.GetScreenPixel(Screencomparam, i, out type, out width, out height, out uuid))
                     {
                         // A slot is rebuilt only when it is empty or reports a different UUID, so
                         // a screen that stays connected keeps its brightness, rotation and name.
