@@ -82,14 +82,14 @@ namespace ValvoLio.Controls.Windows
                 // that length, then one rotation byte per slot. For example, 0x01 0x04 means a
                 // 260-byte block, and the rotation bytes start at offset 262. A length larger than
                 // the packet throws, and the catch leaves every slot unchanged.
-                int ScreencomparamLength = (data[0] << 8) | data[1];
-                byte[] Screencomparam = new byte[ScreencomparamLength];
-                byte[] Rotate = new byte[data.Length - 2 - ScreencomparamLength];
-                Array.Copy(data, 2, Screencomparam, 0, Screencomparam.Length);
-                Array.Copy(data, 2 + ScreencomparamLength, Rotate, 0, Rotate.Length);
+                int deviceInfoLength = (data[0] << 8) | data[1];
+                byte[] deviceInfo = new byte[deviceInfoLength];
+                byte[] degrees = new byte[data.Length - 2 - deviceInfoLength];
+                Array.Copy(data, 2, deviceInfo, 0, deviceInfo.Length);
+                Array.Copy(data, 2 + deviceInfoLength, degrees, 0, degrees.Length);
                 for (int i = 0; i < DeviceService.defLcdCount; i++)
                 {
-                    if (DllWrapper.GetScreenPixel(Screencomparam, i, out type, out width, out height, out uuid))
+                    if (DllWrapper.GetScreenPixel(deviceInfo, i, out type, out width, out height, out uuid))
                     {
                         // A slot is rebuilt only when it is empty or reports a different UUID, so
                         // a screen that stays connected keeps its brightness, rotation and name.
@@ -102,9 +102,9 @@ namespace ValvoLio.Controls.Windows
                                 GlobalObject.lcdConfigs[i] = null;
                             }
                             GlobalObject.lcdConfigs[i] = new LcdConfig(uuid, width, height);
-                            // Rotate is indexed by slot, so the tail needs a byte for every slot
+                            // degrees is indexed by slot, so the tail needs a byte for every slot
                             // that reports a screen.
-                            GlobalObject.lcdConfigs[i].SetDegree(Rotate[i]);
+                            GlobalObject.lcdConfigs[i].SetDegree(degrees[i]);
                             GlobalObject.lcdConfigs[i].SetCode((uint)(i));
                             GlobalObject.lcdConfigs[i].IsSave = false;
                             is_change = true;
