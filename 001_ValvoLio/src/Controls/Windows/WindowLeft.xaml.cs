@@ -120,7 +120,7 @@ namespace ValvoLio.Controls.Windows
                 // The list is rebuilt only when some slot gained, lost or swapped a screen.
                 if (is_change)
                 {
-                    LoadLcdConfig();
+                    LoadLcdList();
                 }
             }
             catch (Exception)
@@ -131,7 +131,7 @@ namespace ValvoLio.Controls.Windows
         /// <summary>
         /// lcd显示配置
         /// </summary>
-        public void LoadLcdConfig()
+        public void LoadLcdList()
         {
             bool isSelLcd = false;
             int firstNo = -1;
