@@ -16,7 +16,7 @@ namespace ValvoLio.Controls.MyControls
         /// Opacity of the black overlay, from 0 (invisible) to 1 (fully covers the images). The
         /// overlay ignores hit tests, so it never blocks clicks.
         /// </summary>
-        public double BlockColor
+        public double BlockOpacity
         {
             get => blockRect.Opacity;
             set => blockRect.Opacity = value;

@@ -209,7 +209,7 @@ namespace ValvoLio.Controls.Windows
             {
                 // The overlay darkens inversely to brightness on a 0–100 scale. For example, 75
                 // gives 0.25.
-                this.lcdScreenCtl.BlockColor = (1 - this.lightBrightness.Value / 100d);
+                this.lcdScreenCtl.BlockOpacity = (1 - this.lightBrightness.Value / 100d);
                 if (GlobalObject.NowSelectLcdconfig != null)
                 {
                     // The slider value is truncated to an integer, and a config update is sent
