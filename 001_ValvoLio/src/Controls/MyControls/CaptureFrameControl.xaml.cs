@@ -26,7 +26,7 @@ namespace ValvoLio.Controls.MyControls
         private bool isDragging = false; // 标志变量，用于跟踪拖动操作
         private Point mouseOffset; // 用于记录鼠标按下时相对于控件的偏移量
 
-        private SizeF fileSize;
+        private SizeF mediaSize;
         private VLCPlayHelp vlc;
         private DispatcherTimer timerPlay;
         public enum FileType
@@ -139,7 +139,7 @@ namespace ValvoLio.Controls.MyControls
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     bitmap.EndInit();
                     this.image.Source = bitmap;
-                    this.fileSize = new SizeF(bitmap.PixelWidth, bitmap.PixelHeight);
+                    this.mediaSize = new SizeF(bitmap.PixelWidth, bitmap.PixelHeight);
                     this.fileType = FileType.picture;
                 }
                 else if (ext == "gif")
@@ -149,7 +149,7 @@ namespace ValvoLio.Controls.MyControls
                     image.UriSource = new Uri(filePath);
                     image.CacheOption = BitmapCacheOption.OnLoad;
                     image.EndInit();
-                    this.fileSize = new SizeF(image.PixelWidth, image.PixelHeight);
+                    this.mediaSize = new SizeF(image.PixelWidth, image.PixelHeight);
                     this.image.Source = image;
                     // The animation is driven by WpfAnimatedGif, not by Source, and loops until
                     // Stop clears it.
@@ -163,7 +163,7 @@ namespace ValvoLio.Controls.MyControls
                     {
                         throw new Exception("无效文件");
                     }
-                    this.fileSize = new SizeF(vlc.Width, vlc.Height);
+                    this.mediaSize = new SizeF(vlc.Width, vlc.Height);
                     this.fileType = FileType.video;
                 }
                 else
@@ -176,9 +176,9 @@ namespace ValvoLio.Controls.MyControls
                 // This fits the media inside the control and centers it. For example, a 1920×1080
                 // file in an 800×600 control gives a scale of 0.4167, an 800×450 image and 75
                 // above and below. Before layout, ActualWidth is 0 and so is the image.
-                double scal = Math.Min(this.ActualWidth / this.fileSize.Width, this.ActualHeight / this.fileSize.Height);
-                double width = this.fileSize.Width * scal;
-                double height = this.fileSize.Height * scal;
+                double scal = Math.Min(this.ActualWidth / this.mediaSize.Width, this.ActualHeight / this.mediaSize.Height);
+                double width = this.mediaSize.Width * scal;
+                double height = this.mediaSize.Height * scal;
                 double left = (this.ActualWidth - width) / 2;
                 double right = left;
                 double top = (this.ActualHeight - height) / 2;
@@ -261,7 +261,7 @@ namespace ValvoLio.Controls.MyControls
                 // axes, which relies on the image keeping the file's aspect ratio. For example,
                 // 1920 source pixels over an 800-wide image gives 2.4, so a top margin of 75 maps
                 // to −180 and an 800×600 panel maps to a 1920×1440 source area.
-                scalX = (float)(this.fileSize.Width / this.image.ActualWidth / scal);
+                scalX = (float)(this.mediaSize.Width / this.image.ActualWidth / scal);
                 left = -(float)(this.image.Margin.Left / scal * scalX);
                 top = -(float)(this.image.Margin.Top / scal * scalX);
 
@@ -299,7 +299,7 @@ namespace ValvoLio.Controls.MyControls
             float scalX;
             // This gives the visible panel area in source-pixel coordinates. Negative left or top
             // means the panel edge lies outside the media.
-            scalX = (float)(this.fileSize.Width / this.image.ActualWidth);
+            scalX = (float)(this.mediaSize.Width / this.image.ActualWidth);
             left = -(float)(this.image.Margin.Left * scalX);
             top = -(float)(this.image.Margin.Top * scalX);
 
@@ -431,7 +431,7 @@ namespace ValvoLio.Controls.MyControls
                     // Limits are relative to the file's pixel size, not the control. A
                     // 100-pixel-wide file already shown 800 wide is past the 2× limit, so it can
                     // only shrink.
-                    if (temW <= this.fileSize.Width * 0.2 || temH <= this.fileSize.Height * 0.2)
+                    if (temW <= this.mediaSize.Width * 0.2 || temH <= this.mediaSize.Height * 0.2)
                     {
                         return;
                     }
@@ -447,7 +447,7 @@ namespace ValvoLio.Controls.MyControls
                     temW = this.image.ActualWidth + scalw;
                     temH = this.image.ActualHeight + scalh;
 
-                    if (temW >= this.fileSize.Width * 2 || temH >= this.fileSize.Height * 2)
+                    if (temW >= this.mediaSize.Width * 2 || temH >= this.mediaSize.Height * 2)
                     {
                         return;
                     }
