@@ -721,10 +721,10 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                BorderImage bitmap = sender as BorderImage;
-                if (bitmap != null)
+                BorderImage tile = sender as BorderImage;
+                if (tile != null)
                 {
-                    string path = bitmap.Tag.ToString();
+                    string path = tile.Tag.ToString();
                     try
                     {
                         File.Delete(path);
@@ -735,7 +735,7 @@ namespace ValvoLio.Controls.Windows
                         return;
                     }
 
-                    panelThems.Children.Remove(bitmap);
+                    panelThems.Children.Remove(tile);
                 }
             }
             catch (Exception ex)
@@ -757,10 +757,10 @@ namespace ValvoLio.Controls.Windows
                 menuItem.SetBinding(MenuItem.HeaderProperty, new Binding("Display_DelButton"));
                 menuItem.Click += (object s, RoutedEventArgs e) =>
                 {
-                    BorderImage bitmap = themMenu.PlacementTarget as BorderImage;
-                    if (bitmap != null)
+                    BorderImage tile = themMenu.PlacementTarget as BorderImage;
+                    if (tile != null)
                     {
-                        ThemsDeltel_Click(bitmap, null);
+                        ThemsDeltel_Click(tile, null);
                     }
                 };
                 themMenu.Items.Add(menuItem);
@@ -778,45 +778,45 @@ namespace ValvoLio.Controls.Windows
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    BorderImage bitmap = sender as BorderImage;
-                    if (bitmap != null)
+                    BorderImage tile = sender as BorderImage;
+                    if (tile != null)
                     {
-                        if (bitmap.SelectState == true)
+                        if (tile.SelectState == true)
                             return;
-                        foreach (var bitmapImage in _thems)
+                        foreach (var other in _thems)
                         {
-                            if (bitmapImage != bitmap)
+                            if (other != tile)
                             {
-                                bitmapImage.SelectState = false;
+                                other.SelectState = false;
                             }
                             else
                             {
-                                bitmapImage.SelectState = true;
+                                other.SelectState = true;
                             }
                         }
                         MainWindow main = Window.GetWindow(this) as MainWindow;
                         if (main != null)
                         {
-                            main.leftPanel.lcdScreenCtl.PlayImage(bitmap.Tag.ToString());
+                            main.leftPanel.lcdScreenCtl.PlayImage(tile.Tag.ToString());
                         }
 
-                        GlobalObject.NowSelectLcdconfig.ImagePath = bitmap.Tag.ToString();
+                        GlobalObject.NowSelectLcdconfig.ImagePath = tile.Tag.ToString();
                         COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                     }
                 }
                 //右键按下
                 else if (e.RightButton == MouseButtonState.Pressed)
                 {
-                    BorderImage bitmap = sender as BorderImage;
-                    if (bitmap != null)
+                    BorderImage tile = sender as BorderImage;
+                    if (tile != null)
                     {
                         // Default themes are never offered the delete menu.
-                        if (GlobalObject.IsDefThem(bitmap.Tag.ToString()))
+                        if (GlobalObject.IsDefThem(tile.Tag.ToString()))
                         {
                             return;
                         }
                         InitThemMenu();
-                        themMenu.PlacementTarget = bitmap;
+                        themMenu.PlacementTarget = tile;
                         themMenu.IsOpen = true;
 
 
