@@ -888,7 +888,7 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                double crossValue = scroll.HorizontalOffset;
+                double currentOffset = scroll.HorizontalOffset;
                 double maxOffset = scroll.ExtentWidth - scroll.ViewportWidth;
                 double offset = maxOffset * 0.2;
                 if (offset > 145)
@@ -901,8 +901,8 @@ namespace ValvoLio.Controls.Windows
                 }
                 // A negative delta (wheel down, or a right-hand arrow) moves right and a positive
                 // one moves left. The target is then held within 0 to maxOffset.
-                double value = delta < 0 ? crossValue + offset : crossValue - offset;
-                crossValue += value;
+                double value = delta < 0 ? currentOffset + offset : currentOffset - offset;
+                currentOffset += value;
                 if (value < 0)
                 {
                     value = 0;
@@ -921,12 +921,12 @@ namespace ValvoLio.Controls.Windows
 
         private void ScrollViewer_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            var dp = sender as ScrollViewer;
-            if (dp == null)
+            var scroll = sender as ScrollViewer;
+            if (scroll == null)
                 return;
             // Handling the wheel in the preview phase keeps the ScrollViewer from doing its own
             // vertical wheel scrolling and keeps outer scrolling parents from reacting.
-            ScrollViewer_MouseWheel(dp, e.Delta);
+            ScrollViewer_MouseWheel(scroll, e.Delta);
             e.Handled = true;
         }
 
