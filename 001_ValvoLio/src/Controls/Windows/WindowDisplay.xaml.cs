@@ -1111,7 +1111,7 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                if(ctl.Tag != null && int.TryParse(ctl.Tag.ToString(), out int mode))
+                if(ctl.Tag != null && int.TryParse(ctl.Tag.ToString(), out int item))
                 {
                     if (GlobalObject.NowSelectLcdconfig != null)
                     {
@@ -1120,19 +1120,19 @@ namespace ValvoLio.Controls.Windows
                         {
                             if (index == 0)
                             {
-                                if (drawStacked0.drawStackedItemInfos[mode].GetColor0() != color)
+                                if (drawStacked0.drawStackedItemInfos[item].GetColor0() != color)
                                 {
                                     Console.WriteLine(color.ToArgb());
-                                    drawStacked0.drawStackedItemInfos[mode].SetColor0(color);
+                                    drawStacked0.drawStackedItemInfos[item].SetColor0(color);
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                                 }
                             }
                             else if (index == 1)
                             {
-                                if (drawStacked0.drawStackedItemInfos[mode].GetColor1() != color)
+                                if (drawStacked0.drawStackedItemInfos[item].GetColor1() != color)
                                 {
                                     Console.WriteLine(color.ToArgb());
-                                    drawStacked0.drawStackedItemInfos[mode].SetColor1(color);
+                                    drawStacked0.drawStackedItemInfos[item].SetColor1(color);
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                                 }
                             }
@@ -1317,7 +1317,7 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                int mode = 0;
+                int item = 0;
                 if (GlobalObject.NowSelectLcdconfig != null)
                 {
                     DrawStacked1 drawStacked1 = GlobalObject.NowSelectLcdconfig.GetDrawStacked(1) as DrawStacked1;
@@ -1325,19 +1325,19 @@ namespace ValvoLio.Controls.Windows
                     {
                         if (index == 0)
                         {
-                            if (drawStacked1.drawStackedItemInfos[mode].GetColor0() != color)
+                            if (drawStacked1.drawStackedItemInfos[item].GetColor0() != color)
                             {
                                 Console.WriteLine(color.ToArgb());
-                                drawStacked1.drawStackedItemInfos[mode].SetColor0(color);
+                                drawStacked1.drawStackedItemInfos[item].SetColor0(color);
                                 COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                             }
                         }
                         else if (index == 1)
                         {
-                            if (drawStacked1.drawStackedItemInfos[mode].GetColor1() != color)
+                            if (drawStacked1.drawStackedItemInfos[item].GetColor1() != color)
                             {
                                 Console.WriteLine(color.ToArgb());
-                                drawStacked1.drawStackedItemInfos[mode].SetColor1(color);
+                                drawStacked1.drawStackedItemInfos[item].SetColor1(color);
                                 COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                             }
                         }
@@ -1588,7 +1588,7 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                if (ctl.Tag != null && int.TryParse(ctl.Tag.ToString(),out int mode))
+                if (ctl.Tag != null && int.TryParse(ctl.Tag.ToString(),out int item))
                 {
                     if (GlobalObject.NowSelectLcdconfig != null)
                     {
@@ -1597,19 +1597,19 @@ namespace ValvoLio.Controls.Windows
                         {
                             if (index == 0)
                             {
-                                if (drawStacked4.drawStackedItemInfos[mode].GetColor0() != color)
+                                if (drawStacked4.drawStackedItemInfos[item].GetColor0() != color)
                                 {
                                     Console.WriteLine(color.ToArgb());
-                                    drawStacked4.drawStackedItemInfos[mode].SetColor0(color);
+                                    drawStacked4.drawStackedItemInfos[item].SetColor0(color);
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                                 }
                             }
                             else if (index == 1)
                             {
-                                if (drawStacked4.drawStackedItemInfos[mode].GetColor1() != color)
+                                if (drawStacked4.drawStackedItemInfos[item].GetColor1() != color)
                                 {
                                     Console.WriteLine(color.ToArgb());
-                                    drawStacked4.drawStackedItemInfos[mode].SetColor1(color);
+                                    drawStacked4.drawStackedItemInfos[item].SetColor1(color);
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                                 }
                             }
@@ -1863,7 +1863,7 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                if (ctl.Tag != null && int.TryParse(ctl.Tag.ToString(), out int mode))
+                if (ctl.Tag != null && int.TryParse(ctl.Tag.ToString(), out int item))
                 {
                     if (GlobalObject.NowSelectLcdconfig != null)
                     {
@@ -1872,10 +1872,10 @@ namespace ValvoLio.Controls.Windows
                         {
                             if (index == 0)
                             {
-                                if (drawStacked6.drawStackedItemInfos[mode].GetColor0() != color)
+                                if (drawStacked6.drawStackedItemInfos[item].GetColor0() != color)
                                 {
                                     Console.WriteLine(color.ToArgb());
-                                    drawStacked6.drawStackedItemInfos[mode].SetColor0(color);
+                                    drawStacked6.drawStackedItemInfos[item].SetColor0(color);
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                                 }
                             }
