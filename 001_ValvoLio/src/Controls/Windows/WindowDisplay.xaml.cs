@@ -609,7 +609,7 @@ namespace ValvoLio.Controls.Windows
 
                     // The time layout and format row is shown only if one of the four items is set
                     // to the current time.
-                    IsShowModeTimePanel(drawStacked6);
+                    UpdateModeTimePanel(drawStacked6);
                 }
 
                 // The sliders are set first so that the BackState and DrawState setters below push
@@ -2065,7 +2065,7 @@ namespace ValvoLio.Controls.Windows
             }
         }
 
-        private void IsShowModeTimePanel(DrawStacked6 drawStacked)
+        private void UpdateModeTimePanel(DrawStacked6 drawStacked)
         {
             try
             {
@@ -2209,7 +2209,7 @@ namespace ValvoLio.Controls.Windows
                                 }
                                 // This is re-evaluated even when the pick did not change, so the
                                 // time row always matches the four items.
-                                IsShowModeTimePanel(drawStacked6);
+                                UpdateModeTimePanel(drawStacked6);
                             }
                         }
                         else if (ctl.button == mode6_select1)
@@ -2223,7 +2223,7 @@ namespace ValvoLio.Controls.Windows
                                     drawStacked6.drawStackedItemInfos[1].mode = (int)dataRecordType;
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
                                 }
-                                IsShowModeTimePanel(drawStacked6);
+                                UpdateModeTimePanel(drawStacked6);
 
                             }
                         }
@@ -2240,7 +2240,7 @@ namespace ValvoLio.Controls.Windows
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
 
                                 }
-                                IsShowModeTimePanel(drawStacked6);
+                                UpdateModeTimePanel(drawStacked6);
 
                             }
                         }
@@ -2257,7 +2257,7 @@ namespace ValvoLio.Controls.Windows
                                     COMMHelp.Singleton.UpdateLcdConfig(new LcdConfig[] { GlobalObject.NowSelectLcdconfig });
 
                                 }
-                                IsShowModeTimePanel(drawStacked6);
+                                UpdateModeTimePanel(drawStacked6);
 
                             }
                         }
