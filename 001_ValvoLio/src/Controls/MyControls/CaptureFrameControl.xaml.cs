@@ -342,7 +342,7 @@ namespace ValvoLio.Controls.MyControls
             }
         }
 
-        private void MouseLeftButtonUp_Click(object sender, MouseButtonEventArgs e)
+        private void Border_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -356,7 +356,7 @@ namespace ValvoLio.Controls.MyControls
             }
         }
 
-        private void MouseMove_Click(object sender, MouseEventArgs e)
+        private void Border_MouseMove(object sender, MouseEventArgs e)
         {
             try
             {
@@ -383,7 +383,7 @@ namespace ValvoLio.Controls.MyControls
             }
         }
         //按下鼠标
-        private void MouseLeftButtonDown_Click(object sender, MouseButtonEventArgs e)
+        private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -400,7 +400,7 @@ namespace ValvoLio.Controls.MyControls
             }
         }
 
-        private void MouseWheel_Click(object sender, MouseWheelEventArgs e)
+        private void Border_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             SetScal(e.Delta);
         }
