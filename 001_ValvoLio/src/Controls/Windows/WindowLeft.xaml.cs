@@ -177,7 +177,7 @@ namespace ValvoLio.Controls.Windows
                 else
                 {
                     // The event args are passed as null; the handler does not read them.
-                    LCDConnectControl_MouseDown(this.lcdCtls[0], null);
+                    LCDConnectControl_Click(this.lcdCtls[0], null);
                 }
             }
         }
@@ -231,7 +231,7 @@ namespace ValvoLio.Controls.Windows
         {
         }
         //lcd选择
-        private void LCDConnectControl_MouseDown(object sender, RoutedEventArgs e)
+        private void LCDConnectControl_Click(object sender, RoutedEventArgs e)
         {
             try
             {
