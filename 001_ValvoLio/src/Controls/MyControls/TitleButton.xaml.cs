@@ -92,7 +92,7 @@ namespace ValvoLio.Controls.MyControls
         /// SelectChanged(true). Pressing a selected button does nothing, so a click can't clear the
         /// selection. Other child types are skipped.
         /// </summary>
-        private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
+        private void Panel_MouseDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
