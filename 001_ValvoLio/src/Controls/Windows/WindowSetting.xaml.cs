@@ -134,7 +134,7 @@ namespace ValvoLio.Controls.Windows
             {
             }
         }
-        private void btnTemperature_Click(object sender, RoutedEventArgs e)
+        private void btnTemperature_Checked(object sender, RoutedEventArgs e)
         {
             try
             {
