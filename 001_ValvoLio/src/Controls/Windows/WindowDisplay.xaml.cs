@@ -1821,7 +1821,7 @@ namespace ValvoLio.Controls.Windows
         /// This handler is wired to both Checked and Unchecked. Checked stores 1 in item 0's mode
         /// field and unchecked stores 0, so select is never -1 here.
         /// </summary>
-        private void mode5_TimeFormat_Click(object sender, RoutedEventArgs e)
+        private void mode5_TimeFormat_Checked(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1994,7 +1994,7 @@ namespace ValvoLio.Controls.Windows
         /// This is wired to both Checked and Unchecked. Checked stores 1 in DrawMode of stacked
         /// mode 6 and unchecked stores 0.
         /// </summary>
-        private void mode6_TimeFormat_Click(object sender, RoutedEventArgs e)
+        private void mode6_TimeFormat_Checked(object sender, RoutedEventArgs e)
         {
             try
             {
