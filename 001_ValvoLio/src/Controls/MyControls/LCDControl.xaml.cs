@@ -76,7 +76,7 @@ namespace ValvoLio.Controls.MyControls
             }
         }
 
-        private void PlayFrame_Click(Stream stream)
+        private void PlayUtil_PlayFrame(Stream stream)
         {
             try
             {
@@ -156,7 +156,7 @@ namespace ValvoLio.Controls.MyControls
 
             // Disposed and cleared when the host window closes.
             playUtil = new ImagePlayUtil();
-            playUtil.PlayFrame += PlayFrame_Click;
+            playUtil.PlayFrame += PlayUtil_PlayFrame;
             var win = Window.GetWindow(this);
             if (win != null)
             {
