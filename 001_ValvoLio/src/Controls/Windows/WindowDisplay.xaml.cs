@@ -958,7 +958,7 @@ namespace ValvoLio.Controls.Windows
         /// The page is disabled while the file and upload dialogs are open and is re-enabled in
         /// finally, also after an error, which is shown in a message box.
         /// </summary>
-        private async void btnOpenUpload(object sender, RoutedEventArgs e)
+        private async void btnOpenUpload_Click(object sender, RoutedEventArgs e)
         {
             try
             {
