@@ -37,7 +37,7 @@ namespace ValvoLio.Controls.MyControls
                 if (child is System.Windows.Controls.Button button)
                 {
                     buttons.Add(button);
-                    button.Click += butt_Click;
+                    button.Click += button_Click;
                 }
             }
 
@@ -83,7 +83,7 @@ namespace ValvoLio.Controls.MyControls
             catch (Exception) { }
         }
 
-        private void butt_Click(object sender, RoutedEventArgs e)
+        private void button_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace ValvoLio.Controls.MyControls
                 BindingOperations.SetBinding(item.button, Button.ContentProperty, binding);
             }
             item.dataRecordType = dataRecordType;
-            item.button.Click += butt_Click;
+            item.button.Click += button_Click;
             item.Margin = new Thickness(0, 1, 0, 0);
             menuItems.Add(item);
             return item;
