@@ -24,7 +24,7 @@ namespace ValvoLio.Controls.Windows
         public event EventSaveFile SaveFileClick; 
         DispatcherTimer recordingDispatcher;
         DispatcherTimer playDispatcher;
-        bool videoPressDown;
+        bool videoProgressDown;
         /// <summary>
         /// Preview pixels per LCD pixel. It is 1 when the LCD fits the 800×480 preview and smaller
         /// when the LCD has to be shrunk.
@@ -55,11 +55,11 @@ namespace ValvoLio.Controls.Windows
                 {
                     if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
                     {
-                        if (!videoPressDown)
+                        if (!videoProgressDown)
                         {
-                            videoPress.Value = captrue.GetVideoPosition();
+                            videoProgress.Value = captrue.GetVideoPosition();
                         }
-                        videoPressTime.Text = captrue.GetVideoPositionString() + "/" + captrue.GetVideoDurationString();
+                        videoProgressTime.Text = captrue.GetVideoPositionString() + "/" + captrue.GetVideoDurationString();
                     }
                 }
                 catch (Exception)
@@ -72,29 +72,29 @@ namespace ValvoLio.Controls.Windows
 
         }
 
-        private void videoPress_MouseDown(object sender, MouseButtonEventArgs e)
+        private void videoProgress_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            videoPressDown = true;
+            videoProgressDown = true;
         }
 
-        private void videoPress_MouseUp(object sender, MouseButtonEventArgs e)
+        private void videoProgress_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            videoPressDown = false;
+            videoProgressDown = false;
         }
         private void Pause_Tick(object sender, EventArgs e)
         {
             captrue.Pause();
             pauseTimer.Stop();
         }
-        private void videoPress_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void videoProgress_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             try
             {
                 // Seeks only while paused and dragging. Value updates from the progress timer
                 // during playback therefore never trigger a seek.
-                if (videoPressDown&&captrue.IsPaused)
+                if (videoProgressDown&&captrue.IsPaused)
                 {
-                    captrue.SetVideoPostion(videoPress.Value);
+                    captrue.SetVideoPostion(videoProgress.Value);
                 }
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace ValvoLio.Controls.Windows
                         //停止录制
                         recordingDispatcher.Stop();
                     }
-                    videoPress.IsEnabled = recordingDispatcher.IsEnabled;
+                    videoProgress.IsEnabled = recordingDispatcher.IsEnabled;
                     isRecording = recordingDispatcher.IsEnabled;
                 }
                 catch (Exception e)
@@ -155,7 +155,7 @@ namespace ValvoLio.Controls.Windows
                 }
                 IsRecording = true;
 
-                videoPress.IsEnabled = false;
+                videoProgress.IsEnabled = false;
             }
             catch (Exception)
             {
@@ -171,7 +171,7 @@ namespace ValvoLio.Controls.Windows
                     IsRecording = false;
                 }
 
-                videoPress.IsEnabled = true;
+                videoProgress.IsEnabled = true;
             }
             catch (Exception)
             {
@@ -535,15 +535,15 @@ namespace ValvoLio.Controls.Windows
                 }
                 if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
                 {
-                    videoPress.Value = 0;
+                    videoProgress.Value = 0;
                     // For video the bar's range is the video duration. Other file types get a
                     // zero-length bar.
-                    videoPress.Maximum = captrue.GetVideoDuration();
+                    videoProgress.Maximum = captrue.GetVideoDuration();
                 }
                 else
                 {
-                    videoPress.Value = 0;
-                    videoPress.Maximum = 0;
+                    videoProgress.Value = 0;
+                    videoProgress.Maximum = 0;
                 }
                 return true;
             }
