@@ -190,7 +190,7 @@ namespace ValvoLio.Controls.Windows
                 // captured rectangle is the full LCD size.
                 CaptrueImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
                 CaptrueImageHelp.imageRect = captrue.GetCaptrueRect(screenScal);
-                var point = screen0.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
+                var point = screenFrame.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
 
 
                 float x = (float)(point.X / screenScal);
@@ -248,14 +248,14 @@ namespace ValvoLio.Controls.Windows
                 screenScal = (float)scal;
                 maxWidth = lcdWidth * scal;
                 maxHeight = lcdHeight * scal;
-                screen0.Width = maxWidth;
-                screen0.Height = maxHeight;
+                screenFrame.Width = maxWidth;
+                screenFrame.Height = maxHeight;
             }
             else
             {
                 screenScal = 1;
-                screen0.Width = lcdWidth;
-                screen0.Height = lcdHeight;
+                screenFrame.Width = lcdWidth;
+                screenFrame.Height = lcdHeight;
             }
 
         }
