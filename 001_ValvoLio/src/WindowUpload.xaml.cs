@@ -251,15 +251,15 @@ namespace ValvoLio
                         throw new Exception("无效文件");
                     }
 
-                    using var ImgGIFWrite = new DeviceHelp.Image.ImageFile.ImageFileWrite(width, height, 24);
+                    using var imageFileWrite = new DeviceHelp.Image.ImageFile.ImageFileWrite(width, height, 24);
                     for (int i = 0; i < fileReader.FrameCount; i++)
                     {
                         using (Bitmap bmp = fileReader.ReadVideoFrame(i))
                         {
-                            ImgGIFWrite.AddImage(bmp);
+                            imageFileWrite.AddImage(bmp);
                         }          
                     }
-                    ImgGIFWrite.Save(savePath);
+                    imageFileWrite.Save(savePath);
                 }
             }
             catch (Exception exp)
