@@ -138,24 +138,24 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                int temp;
+                int temperatureType;
                 if (btnTemperature.IsChecked==true)
                 {
-                    temp = 1;
+                    temperatureType = 1;
                 }
                 else
                 {
-                    temp = 0;
+                    temperatureType = 0;
                 }
                 // Checked and Unchecked both land here, as does the constructor's initial
                 // IsChecked. This check sends the unit to the device only when it actually
                 // changes. The unit is kept once the service answers; else the switch goes back.
-                if (GlobalObject.systemConfig.TemperatureType != temp)
+                if (GlobalObject.systemConfig.TemperatureType != temperatureType)
                 {
-                    var resuTemperatureType = DeviceHelp.COMMHelp.Singleton.SetTemperatureType(temp);
+                    var resuTemperatureType = DeviceHelp.COMMHelp.Singleton.SetTemperatureType(temperatureType);
                     if (resuTemperatureType)
                     {
-                        GlobalObject.systemConfig.TemperatureType = temp;
+                        GlobalObject.systemConfig.TemperatureType = temperatureType;
                     }
                     else
                     {
