@@ -37,11 +37,11 @@ namespace ValvoLio.Controls.Windows
             // Any other Language value leaves both radio buttons unchecked.
             if (GlobalObject.Language == "Chinese")
             {
-                radio_Che.IsChecked = true;
+                radioChinese.IsChecked = true;
             }
             else if (GlobalObject.Language == "English")
             {
-                radio_Eng.IsChecked = true;
+                radioEnglish.IsChecked = true;
             }
 
             // LoadLcdConfig also runs after the reset below raises this event, so the firmware
@@ -176,12 +176,12 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                if (radio_Che.IsChecked == true)
+                if (radioChinese.IsChecked == true)
                 {
                     GlobalObject.Language = "Chinese";
                     LanguageNotify.Singleton.UpdateAll();
                 }
-                else if (radio_Eng.IsChecked == true)
+                else if (radioEnglish.IsChecked == true)
                 {
                     GlobalObject.Language = "English";
                     LanguageNotify.Singleton.UpdateAll();
