@@ -29,7 +29,7 @@ namespace ValvoLio.MyClass
         public long videoDuration;
 
         public bool _isLoop = false;
-        private bool IsPause;
+        private bool pauseOnFirstFrame;
         public bool IsLoop
         {
             get
@@ -128,7 +128,7 @@ namespace ValvoLio.MyClass
                 }
                 // With autoPlay false, the first Display callback pauses playback, so one frame is
                 // rendered and held.
-                IsPause = !autoPlay;
+                pauseOnFirstFrame = !autoPlay;
                 _mediaPlayer.Play(media);
 
                 return true;
@@ -268,9 +268,9 @@ namespace ValvoLio.MyClass
         /// </summary>
         private void Display(IntPtr opaque, IntPtr picture)
         {
-            if (IsPause)
+            if (pauseOnFirstFrame)
             {
-                IsPause = false;
+                pauseOnFirstFrame = false;
                 mediaPlay.Pause();
             }
         }
