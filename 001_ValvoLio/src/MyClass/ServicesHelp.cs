@@ -123,8 +123,8 @@ namespace ValvoLio.MyClass
         {
             // OpenSubKey returns null for a missing service key, so GetValue on it throws.
             // Callers such as UnInstall run this inside a try.
-            string _val = "SYSTEM\\CurrentControlSet\\Services\\" + serviceName;
-            using RegistryKey _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_val);
+            string keyPath = "SYSTEM\\CurrentControlSet\\Services\\" + serviceName;
+            using RegistryKey _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
             FileInfo _file = new FileInfo(_key.GetValue("ImagePath").ToString().Replace("\"", string.Empty));
             // Returns only the folder. UnInstall appends serviceName + ".exe", so the executable
             // must be named after the service.
@@ -138,8 +138,8 @@ namespace ValvoLio.MyClass
         /// <param name="serviceName"></param>
         public static string GetServiceFileFullName(string serviceName = "")
         {
-            string _val = "SYSTEM\\CurrentControlSet\\Services\\" + serviceName;
-            using RegistryKey _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(_val);
+            string keyPath = "SYSTEM\\CurrentControlSet\\Services\\" + serviceName;
+            using RegistryKey _key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
             FileInfo _file = new FileInfo(_key.GetValue("ImagePath").ToString().Replace("\"", string.Empty));
             return _file.FullName;
         }
