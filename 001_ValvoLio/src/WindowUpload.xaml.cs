@@ -183,11 +183,11 @@ namespace ValvoLio
                     {
                         if (bmp != null)
                         {
-                            using (MyClass.CaptrueImageHelp capture = new MyClass.CaptrueImageHelp(bmp))
+                            using (MyClass.CaptureImageHelp capture = new MyClass.CaptureImageHelp(bmp))
                             {
                                 capture.Start();         // 传输数据解析与生成图像  
                             }
-                            isoverlength = !MyClass.CaptrueImageHelp.IsAdd;
+                            isoverlength = !MyClass.CaptureImageHelp.IsAdd;
                             if (isoverlength) break;
                         }
                     }                  

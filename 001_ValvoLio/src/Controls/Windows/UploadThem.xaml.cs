@@ -120,7 +120,7 @@ namespace ValvoLio.Controls.Windows
                     if (IsRecording == value) return;
                     if (value)
                     {
-                        if (CaptrueImageHelp.imageFileWrites == null)
+                        if (CaptureImageHelp.imageFileWrites == null)
                         {
                             return;
                         }
@@ -188,8 +188,8 @@ namespace ValvoLio.Controls.Windows
                 // Preview coordinates are divided by screenScal to get LCD pixels. With screenScal
                 // 0.5, the red frame at preview (100,40) becomes (200,80) on the canvas, and the
                 // captured rectangle is the full LCD size.
-                CaptrueImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
-                CaptrueImageHelp.imageRect = captrue.GetCaptrueRect(screenScal);
+                CaptureImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
+                CaptureImageHelp.imageRect = captrue.GetCaptrueRect(screenScal);
                 var point = screenFrame.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
 
 
@@ -198,11 +198,11 @@ namespace ValvoLio.Controls.Windows
                 float width = lcdWidth;
                 float height = lcdHeight;
 
-                CaptrueImageHelp.capureRects = new RectangleF[]
+                CaptureImageHelp.capureRects = new RectangleF[]
                 {
                     new RectangleF(x,y,width,height)
                 };
-                CaptrueImageHelp.imageFileWrites = new ImageFile.ImageFileWrite[]
+                CaptureImageHelp.imageFileWrites = new ImageFile.ImageFileWrite[]
                 {
                     new ImageFile.ImageFileWrite((int)width,(int)height,24),
                 };
@@ -264,7 +264,7 @@ namespace ValvoLio.Controls.Windows
             try
             {
                 StopRecording();
-                CaptrueImageHelp.Clear();
+                CaptureImageHelp.Clear();
                 // Blocks the UI thread until threadCaptrue has exited, which happens once
                 // isRecording is false.
                 while (thCaptrue != null)
@@ -278,7 +278,7 @@ namespace ValvoLio.Controls.Windows
         }
         private void threadCaptrue(object obj)
         {
-            CaptrueImageHelp capture = null;
+            CaptureImageHelp capture = null;
             // InitCapureInfo starts this thread before StartRecording sets isRecording. The pause
             // lets that happen first; otherwise the loop would see false and exit at once. When
             // saving a picture or GIF, recording is never set, so the thread exits after this
@@ -290,7 +290,7 @@ namespace ValvoLio.Controls.Windows
                 {
                     // Drains queued frames into the writers, disposing each frame once it is
                     // written.
-                    using (capture = CaptrueImageHelp.GetNext())
+                    using (capture = CaptureImageHelp.GetNext())
                     {
                         if (capture != null)
                         {
@@ -308,7 +308,7 @@ namespace ValvoLio.Controls.Windows
                 }
             }
             // Frames queued before recording stopped are still written.
-            while ((capture = CaptrueImageHelp.GetNext()) != null)
+            while ((capture = CaptureImageHelp.GetNext()) != null)
             {
                 using (capture)
                 {
@@ -333,13 +333,13 @@ namespace ValvoLio.Controls.Windows
                     return;
                 }
                 // Recording stops when the queue reports it can take no more.
-                if (!CaptrueImageHelp.IsAdd)
+                if (!CaptureImageHelp.IsAdd)
                 {
                     StopRecording();
                 }
 
                 int tick = Environment.TickCount;
-                CaptrueImageHelp.Add(new CaptrueImageHelp(captrue.CaptrueFrameBitmap()));
+                CaptureImageHelp.Add(new CaptureImageHelp(captrue.CaptrueFrameBitmap()));
                 Console.WriteLine(Environment.TickCount - tick);
 
 
@@ -386,13 +386,13 @@ namespace ValvoLio.Controls.Windows
                 if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
                 {
                     InitCapureInfo();
-                    using (CaptrueImageHelp capture = new CaptrueImageHelp(captrue.CaptrueFrameBitmap()))
+                    using (CaptureImageHelp capture = new CaptureImageHelp(captrue.CaptrueFrameBitmap()))
                     {
                         capture.Start();
                     }
 
 
-                    if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
+                    if (!CaptureImageHelp.imageFileWrites[0].Save(filePath))
                     {
                         throw new Exception(LanguageNotify.Singleton.Topic_Error2);
                     }
@@ -402,7 +402,7 @@ namespace ValvoLio.Controls.Windows
                 {
                     InitCapureInfo();
                     int delay;
-                    CaptrueImageHelp capture = null;
+                    CaptureImageHelp capture = null;
                     Bitmap bitmapGif = captrue.CaptrueFrameBitmap();
                     for (int i = 0; i < bitmapGif.GetFrameCount(FrameDimension.Time); i++)
                     {
@@ -424,7 +424,7 @@ namespace ValvoLio.Controls.Windows
                             // 3 copies (0, 40, 80), and 0 gives none.
                             for (int j = 0; j < delay; j += 40)
                             {
-                                using (capture = new CaptrueImageHelp(bitmap))
+                                using (capture = new CaptureImageHelp(bitmap))
                                 {
                                     capture.Start();
                                 }
@@ -434,7 +434,7 @@ namespace ValvoLio.Controls.Windows
                     bitmapGif.Dispose();
 
 
-                    if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
+                    if (!CaptureImageHelp.imageFileWrites[0].Save(filePath))
                     {
                         throw new Exception(LanguageNotify.Singleton.Topic_Error2);
                     }
@@ -447,7 +447,7 @@ namespace ValvoLio.Controls.Windows
                     }
                     // With nothing recorded yet, the frames come from WindowUpload. Cancelling
                     // that dialog clears the capture state and saves nothing.
-                    if (CaptrueImageHelp.imageFileWrites == null)
+                    if (CaptureImageHelp.imageFileWrites == null)
                     {
 
 
@@ -463,7 +463,7 @@ namespace ValvoLio.Controls.Windows
 
                                 if (windowUpload.ShowDialog() != true)
                                 {
-                                    CaptrueImageHelp.Clear();
+                                    CaptureImageHelp.Clear();
                                     return;
                                 }
                             }
@@ -471,7 +471,7 @@ namespace ValvoLio.Controls.Windows
                         }
                         catch (Exception ex)
                         {
-                            CaptrueImageHelp.Clear();
+                            CaptureImageHelp.Clear();
                             throw ex;
                         }
                     }
@@ -484,7 +484,7 @@ namespace ValvoLio.Controls.Windows
                             await Task.Delay(10);
                         }
                     }
-                    if (!CaptrueImageHelp.imageFileWrites[0].Save(filePath))
+                    if (!CaptureImageHelp.imageFileWrites[0].Save(filePath))
                     {
                         throw new Exception(LanguageNotify.Singleton.Topic_Error2);
                     }
@@ -494,13 +494,13 @@ namespace ValvoLio.Controls.Windows
                 {
                     // Writers are disposed and cleared, so the IsRecording setter refuses to start
                     // until InitCapureInfo runs again.
-                    if (CaptrueImageHelp.imageFileWrites != null)
+                    if (CaptureImageHelp.imageFileWrites != null)
                     {
-                        foreach (var item in CaptrueImageHelp.imageFileWrites)
+                        foreach (var item in CaptureImageHelp.imageFileWrites)
                         {
                             item.Dispose();
                         }
-                        CaptrueImageHelp.imageFileWrites = null;
+                        CaptureImageHelp.imageFileWrites = null;
                     }
                     SaveFileClick?.Invoke(true);
                     captrue.Stop();

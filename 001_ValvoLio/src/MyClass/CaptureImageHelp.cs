@@ -10,7 +10,7 @@ namespace ValvoLio.MyClass
     /// 截取帧队列: each instance holds one frame. Start draws it into imageRect on a CanvasSize
     /// canvas, cuts capureRects[k] out of the canvas and adds that crop to imageFileWrites[k].
     /// </summary>
-    public class CaptrueImageHelp : IDisposable
+    public class CaptureImageHelp : IDisposable
     {
         #region 静态
 
@@ -36,14 +36,14 @@ namespace ValvoLio.MyClass
         /// </summary>
         public static bool IsAdd { get; private set; } = true;
 
-        static Queue<CaptrueImageHelp> queue = new Queue<CaptrueImageHelp>();
+        static Queue<CaptureImageHelp> queue = new Queue<CaptureImageHelp>();
 
         /// <summary>
         /// Keeps Clear from releasing the writers while Start writes to them.
         /// </summary>
         static object writeLock = new object();
 
-        public static void Add(CaptrueImageHelp capture)
+        public static void Add(CaptureImageHelp capture)
         {
             lock (queue)
             {
@@ -54,7 +54,7 @@ namespace ValvoLio.MyClass
         /// <summary>
         /// 下一帧, null when the queue is empty.
         /// </summary>
-        public static CaptrueImageHelp GetNext()
+        public static CaptureImageHelp GetNext()
         {
             lock (queue)
             {
@@ -95,7 +95,7 @@ namespace ValvoLio.MyClass
         /// <summary>
         /// Keeps a copy: callers dispose or reuse their bitmap.
         /// </summary>
-        public CaptrueImageHelp(Bitmap bmp)
+        public CaptureImageHelp(Bitmap bmp)
         {
             bitmap = new Bitmap(bmp);
         }

@@ -7,12 +7,12 @@ using Xunit;
 
 namespace ValvoLio.Tests.Capture
 {
-    public class CaptrueImageHelpTests
+    public class CaptureImageHelpTests
     {
-        public CaptrueImageHelpTests()
+        public CaptureImageHelpTests()
         {
             Directory.CreateDirectory(ImageFile.ImageFileWrite.path);
-            CaptrueImageHelp.Clear();
+            CaptureImageHelp.Clear();
         }
 
         /// <summary>
@@ -31,10 +31,10 @@ namespace ValvoLio.Tests.Capture
 
         static void Init(params RectangleF[] rects)
         {
-            CaptrueImageHelp.CanvasSize = new SizeF(100, 60);
-            CaptrueImageHelp.imageRect = new RectangleF(10, 10, 80, 40);
-            CaptrueImageHelp.capureRects = rects;
-            CaptrueImageHelp.imageFileWrites = System.Array.ConvertAll(rects, r => new ImageFile.ImageFileWrite((int)r.Width, (int)r.Height, 24));
+            CaptureImageHelp.CanvasSize = new SizeF(100, 60);
+            CaptureImageHelp.imageRect = new RectangleF(10, 10, 80, 40);
+            CaptureImageHelp.capureRects = rects;
+            CaptureImageHelp.imageFileWrites = System.Array.ConvertAll(rects, r => new ImageFile.ImageFileWrite((int)r.Width, (int)r.Height, 24));
         }
 
         [Fact]
@@ -43,52 +43,52 @@ namespace ValvoLio.Tests.Capture
             Init(new RectangleF(20, 20, 30, 20), new RectangleF(60, 20, 24, 16));
             using (var bmp = Frame())
             {
-                for (int i = 0; i < 3; i++) CaptrueImageHelp.Add(new CaptrueImageHelp(bmp));
+                for (int i = 0; i < 3; i++) CaptureImageHelp.Add(new CaptureImageHelp(bmp));
             }
-            CaptrueImageHelp capture;
-            while ((capture = CaptrueImageHelp.GetNext()) != null)
+            CaptureImageHelp capture;
+            while ((capture = CaptureImageHelp.GetNext()) != null)
             {
                 using (capture) capture.Start();
             }
-            Assert.True(CaptrueImageHelp.IsAdd);
+            Assert.True(CaptureImageHelp.IsAdd);
             var colors = new[] { Color.Red, Color.Blue };
             for (int k = 0; k < 2; k++)
             {
                 string path = Path.Combine(Path.GetTempPath(), "capture" + k + ".th");
-                Assert.True(CaptrueImageHelp.imageFileWrites[k].Save(path));
+                Assert.True(CaptureImageHelp.imageFileWrites[k].Save(path));
                 using (ImageFile file = ImageFile.LoadFile(path))
                 using (Bitmap first = file.GetBitmap(0))
                 {
                     Assert.Equal(3, file.Count);
-                    Assert.Equal(CaptrueImageHelp.capureRects[k].Size, new SizeF(file.Width, file.Height));
+                    Assert.Equal(CaptureImageHelp.capureRects[k].Size, new SizeF(file.Width, file.Height));
                     Color c = first.GetPixel(first.Width / 2, first.Height / 2);
                     Assert.True(System.Math.Abs(c.R - colors[k].R) < 40 && System.Math.Abs(c.B - colors[k].B) < 40, c.ToString());
                 }
                 File.Delete(path);
             }
-            CaptrueImageHelp.Clear();
+            CaptureImageHelp.Clear();
         }
 
         [Fact]
         public void A_full_writer_turns_IsAdd_false_and_Clear_releases_queue_and_writers()
         {
             Init(new RectangleF(20, 20, 30, 20));
-            var write = CaptrueImageHelp.imageFileWrites[0];
+            var write = CaptureImageHelp.imageFileWrites[0];
             // The writer's temporary file already holds MaxSize bytes, so it refuses the next frame.
             var fs = (FileStream)typeof(ImageFile.ImageFileWrite).GetField("fs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(write);
             fs.SetLength(ImageFile.MaxSize);
             using (var bmp = Frame())
             {
-                using (var capture = new CaptrueImageHelp(bmp)) capture.Start();
-                Assert.False(CaptrueImageHelp.IsAdd);
-                CaptrueImageHelp.Add(new CaptrueImageHelp(bmp));
+                using (var capture = new CaptureImageHelp(bmp)) capture.Start();
+                Assert.False(CaptureImageHelp.IsAdd);
+                CaptureImageHelp.Add(new CaptureImageHelp(bmp));
             }
 
-            CaptrueImageHelp.Clear();
-            Assert.Null(CaptrueImageHelp.GetNext());
-            Assert.Null(CaptrueImageHelp.imageFileWrites);
+            CaptureImageHelp.Clear();
+            Assert.Null(CaptureImageHelp.GetNext());
+            Assert.Null(CaptureImageHelp.imageFileWrites);
             Assert.False(fs.CanWrite);
-            Assert.True(CaptrueImageHelp.IsAdd);
+            Assert.True(CaptureImageHelp.IsAdd);
         }
     }
 }
