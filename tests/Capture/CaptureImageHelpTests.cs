@@ -33,7 +33,7 @@ namespace ValvoLio.Tests.Capture
         {
             CaptureImageHelp.CanvasSize = new SizeF(100, 60);
             CaptureImageHelp.imageRect = new RectangleF(10, 10, 80, 40);
-            CaptureImageHelp.capureRects = rects;
+            CaptureImageHelp.captureRects = rects;
             CaptureImageHelp.imageFileWrites = System.Array.ConvertAll(rects, r => new ImageFile.ImageFileWrite((int)r.Width, (int)r.Height, 24));
         }
 
@@ -60,7 +60,7 @@ namespace ValvoLio.Tests.Capture
                 using (Bitmap first = file.GetBitmap(0))
                 {
                     Assert.Equal(3, file.Count);
-                    Assert.Equal(CaptureImageHelp.capureRects[k].Size, new SizeF(file.Width, file.Height));
+                    Assert.Equal(CaptureImageHelp.captureRects[k].Size, new SizeF(file.Width, file.Height));
                     Color c = first.GetPixel(first.Width / 2, first.Height / 2);
                     Assert.True(System.Math.Abs(c.R - colors[k].R) < 40 && System.Math.Abs(c.B - colors[k].B) < 40, c.ToString());
                 }

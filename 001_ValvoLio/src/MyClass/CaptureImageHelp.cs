@@ -8,7 +8,7 @@ namespace ValvoLio.MyClass
 {
     /// <summary>
     /// 截取帧队列: each instance holds one frame. Start draws it into imageRect on a CanvasSize
-    /// canvas, cuts capureRects[k] out of the canvas and adds that crop to imageFileWrites[k].
+    /// canvas, cuts captureRects[k] out of the canvas and adds that crop to imageFileWrites[k].
     /// </summary>
     public class CaptureImageHelp : IDisposable
     {
@@ -27,7 +27,7 @@ namespace ValvoLio.MyClass
         /// <summary>
         /// 截取区域, one per writer of the same index.
         /// </summary>
-        public static RectangleF[] capureRects;
+        public static RectangleF[] captureRects;
 
         public static ImageFile.ImageFileWrite[] imageFileWrites;
 
@@ -104,7 +104,7 @@ namespace ValvoLio.MyClass
         {
             lock (writeLock)
             {
-                if (imageFileWrites == null || capureRects == null)
+                if (imageFileWrites == null || captureRects == null)
                 {
                     return;
                 }
@@ -115,7 +115,7 @@ namespace ValvoLio.MyClass
                         g.Clear(Color.Black);
                         g.DrawImage(bitmap, imageRect);
                     }
-                    for (int k = 0; k < imageFileWrites.Length && k < capureRects.Length; k++)
+                    for (int k = 0; k < imageFileWrites.Length && k < captureRects.Length; k++)
                     {
                         var write = imageFileWrites[k];
                         using (Bitmap crop = new Bitmap(write.Width, write.Height, PixelFormat.Format24bppRgb))
@@ -123,7 +123,7 @@ namespace ValvoLio.MyClass
                             using (Graphics g = Graphics.FromImage(crop))
                             {
                                 g.Clear(Color.Black);
-                                g.DrawImage(canvas, new RectangleF(0, 0, crop.Width, crop.Height), capureRects[k], GraphicsUnit.Pixel);
+                                g.DrawImage(canvas, new RectangleF(0, 0, crop.Width, crop.Height), captureRects[k], GraphicsUnit.Pixel);
                             }
                             if (!write.AddImage(crop))
                             {

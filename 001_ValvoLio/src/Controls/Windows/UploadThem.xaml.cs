@@ -198,7 +198,7 @@ namespace ValvoLio.Controls.Windows
                 float width = lcdWidth;
                 float height = lcdHeight;
 
-                CaptureImageHelp.capureRects = new RectangleF[]
+                CaptureImageHelp.captureRects = new RectangleF[]
                 {
                     new RectangleF(x,y,width,height)
                 };
