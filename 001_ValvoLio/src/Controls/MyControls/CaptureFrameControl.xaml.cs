@@ -228,7 +228,7 @@ namespace ValvoLio.Controls.MyControls
         /// 捕获当前媒体区的图片
         /// </summary>
         /// <returns></returns>
-        public Bitmap CaptrueFrameBitmap()
+        public Bitmap CaptureFrameBitmap()
         {
             try
             {
@@ -250,7 +250,7 @@ namespace ValvoLio.Controls.MyControls
             }
 
         }
-        public Bitmap CaptrueFrameBitmap(float scal)
+        public Bitmap CaptureFrameBitmap(float scal)
         {
             try
             {
@@ -270,7 +270,7 @@ namespace ValvoLio.Controls.MyControls
 
                 // If no frame is available, the method returns null. The returned bitmap belongs
                 // to the caller.
-                using (Bitmap bitmap = this.CaptrueFrameBitmap())
+                using (Bitmap bitmap = this.CaptureFrameBitmap())
                 {
                     if (bitmap == null) return null;
                     Bitmap vRet = new Bitmap((int)(panel.ActualWidth / scal), (int)(panel.ActualHeight / scal));
@@ -293,7 +293,7 @@ namespace ValvoLio.Controls.MyControls
         /// 获取选取的区域
         /// </summary>
         /// <returns></returns>
-        public RectangleF GetCaptrueRect()
+        public RectangleF GetCaptureRect()
         {
             float left, top, height, width;
             float scalX;
@@ -311,7 +311,7 @@ namespace ValvoLio.Controls.MyControls
         /// Unlike the overload without a scale, this returns the image's own bounds in panel units
         /// divided by scal, not source pixels.
         /// </summary>
-        public RectangleF GetCaptrueRect(float scal)
+        public RectangleF GetCaptureRect(float scal)
         {
             float left = (float)(this.image.Margin.Left / scal);
             float top = (float)(this.image.Margin.Top / scal);

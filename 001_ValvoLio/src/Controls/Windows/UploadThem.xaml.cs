@@ -189,7 +189,7 @@ namespace ValvoLio.Controls.Windows
                 // 0.5, the red frame at preview (100,40) becomes (200,80) on the canvas, and the
                 // captured rectangle is the full LCD size.
                 CaptureImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
-                CaptureImageHelp.imageRect = captrue.GetCaptrueRect(screenScal);
+                CaptureImageHelp.imageRect = captrue.GetCaptureRect(screenScal);
                 var point = screenFrame.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
 
 
@@ -339,7 +339,7 @@ namespace ValvoLio.Controls.Windows
                 }
 
                 int tick = Environment.TickCount;
-                CaptureImageHelp.Add(new CaptureImageHelp(captrue.CaptrueFrameBitmap()));
+                CaptureImageHelp.Add(new CaptureImageHelp(captrue.CaptureFrameBitmap()));
                 Console.WriteLine(Environment.TickCount - tick);
 
 
@@ -386,7 +386,7 @@ namespace ValvoLio.Controls.Windows
                 if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
                 {
                     InitCapureInfo();
-                    using (CaptureImageHelp capture = new CaptureImageHelp(captrue.CaptrueFrameBitmap()))
+                    using (CaptureImageHelp capture = new CaptureImageHelp(captrue.CaptureFrameBitmap()))
                     {
                         capture.Start();
                     }
@@ -403,7 +403,7 @@ namespace ValvoLio.Controls.Windows
                     InitCapureInfo();
                     int delay;
                     CaptureImageHelp capture = null;
-                    Bitmap bitmapGif = captrue.CaptrueFrameBitmap();
+                    Bitmap bitmapGif = captrue.CaptureFrameBitmap();
                     for (int i = 0; i < bitmapGif.GetFrameCount(FrameDimension.Time); i++)
                     {
                         bitmapGif.SelectActiveFrame(FrameDimension.Time, i);
