@@ -53,13 +53,13 @@ namespace ValvoLio.Controls.Windows
             {
                 try
                 {
-                    if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                    if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
                     {
                         if (!videoProgressDown)
                         {
-                            videoProgress.Value = captrue.GetVideoPosition();
+                            videoProgress.Value = captureFrame.GetVideoPosition();
                         }
-                        videoProgressTime.Text = captrue.GetVideoPositionString() + "/" + captrue.GetVideoDurationString();
+                        videoProgressTime.Text = captureFrame.GetVideoPositionString() + "/" + captureFrame.GetVideoDurationString();
                     }
                 }
                 catch (Exception)
@@ -83,7 +83,7 @@ namespace ValvoLio.Controls.Windows
         }
         private void Pause_Tick(object sender, EventArgs e)
         {
-            captrue.Pause();
+            captureFrame.Pause();
             pauseTimer.Stop();
         }
         private void videoProgress_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -92,9 +92,9 @@ namespace ValvoLio.Controls.Windows
             {
                 // Seeks only while paused and dragging. Value updates from the progress timer
                 // during playback therefore never trigger a seek.
-                if (videoProgressDown&&captrue.IsPaused)
+                if (videoProgressDown&&captureFrame.IsPaused)
                 {
-                    captrue.SetVideoPostion(videoProgress.Value);
+                    captureFrame.SetVideoPostion(videoProgress.Value);
                 }
             }
             catch (Exception ex)
@@ -189,7 +189,7 @@ namespace ValvoLio.Controls.Windows
                 // 0.5, the red frame at preview (100,40) becomes (200,80) on the canvas, and the
                 // captured rectangle is the full LCD size.
                 CaptureImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
-                CaptureImageHelp.imageRect = captrue.GetCaptureRect(screenScal);
+                CaptureImageHelp.imageRect = captureFrame.GetCaptureRect(screenScal);
                 var point = screenFrame.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
 
 
@@ -324,11 +324,11 @@ namespace ValvoLio.Controls.Windows
                 
                 // Only video frames are queued, and none while paused, so paused time adds no
                 // frames.
-                if (captrue.fileType != Controls.MyControls.CaptureFrameControl.FileType.video)
+                if (captureFrame.fileType != Controls.MyControls.CaptureFrameControl.FileType.video)
                 {
                     return;
                 }
-                if (captrue.IsPaused)
+                if (captureFrame.IsPaused)
                 {
                     return;
                 }
@@ -339,7 +339,7 @@ namespace ValvoLio.Controls.Windows
                 }
 
                 int tick = Environment.TickCount;
-                CaptureImageHelp.Add(new CaptureImageHelp(captrue.CaptureFrameBitmap()));
+                CaptureImageHelp.Add(new CaptureImageHelp(captureFrame.CaptureFrameBitmap()));
                 Console.WriteLine(Environment.TickCount - tick);
 
 
@@ -352,7 +352,7 @@ namespace ValvoLio.Controls.Windows
         }
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            captrue.Stop();
+            captureFrame.Stop();
             StopRecording();
             Visibility = Visibility.Hidden;
         }
@@ -362,11 +362,11 @@ namespace ValvoLio.Controls.Windows
             {
                 if ((sender as System.Windows.Controls.Button).Tag.ToString() == "0")
                 {
-                    captrue.SetScal(1);
+                    captureFrame.SetScal(1);
                 }
                 else
                 {
-                    captrue.SetScal(-1);
+                    captureFrame.SetScal(-1);
                 }
             }
             catch (Exception ex)
@@ -383,10 +383,10 @@ namespace ValvoLio.Controls.Windows
                 string filePath = GlobalObject.GetSaveThemePath(lcdWidth, lcdHeight);
 
                 // A picture is captured synchronously on the UI thread as a single frame.
-                if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
+                if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
                 {
                     InitCapureInfo();
-                    using (CaptureImageHelp capture = new CaptureImageHelp(captrue.CaptureFrameBitmap()))
+                    using (CaptureImageHelp capture = new CaptureImageHelp(captureFrame.CaptureFrameBitmap()))
                     {
                         capture.Start();
                     }
@@ -398,12 +398,12 @@ namespace ValvoLio.Controls.Windows
                     }
                     isSave = true;
                 }
-                else if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.gif)
+                else if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.gif)
                 {
                     InitCapureInfo();
                     int delay;
                     CaptureImageHelp capture = null;
-                    Bitmap bitmapGif = captrue.CaptureFrameBitmap();
+                    Bitmap bitmapGif = captureFrame.CaptureFrameBitmap();
                     for (int i = 0; i < bitmapGif.GetFrameCount(FrameDimension.Time); i++)
                     {
                         bitmapGif.SelectActiveFrame(FrameDimension.Time, i);
@@ -439,7 +439,7 @@ namespace ValvoLio.Controls.Windows
                         throw new Exception(LanguageNotify.Singleton.Topic_Error2);
                     }
                     isSave = true;
-                }else if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                }else if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
                 {
                     if (IsRecording)
                     {
@@ -455,7 +455,7 @@ namespace ValvoLio.Controls.Windows
                         {
                             WindowUpload windowUpload = new WindowUpload();
 
-                            if (windowUpload.OpenFile(captrue.filePath))
+                            if (windowUpload.OpenFile(captureFrame.filePath))
                             {
                                 InitCapureInfo();
                                 windowUpload.Owner = GetWindow(this);
@@ -503,7 +503,7 @@ namespace ValvoLio.Controls.Windows
                         CaptureImageHelp.imageFileWrites = null;
                     }
                     SaveFileClick?.Invoke(true);
-                    captrue.Stop();
+                    captureFrame.Stop();
                     Visibility = Visibility.Hidden;
                 }
             }
@@ -529,16 +529,16 @@ namespace ValvoLio.Controls.Windows
                 LoadLcdConfig(GlobalObject.NowSelectLcdconfig);
 
 
-                if (!await captrue.LoadFile(filePath))
+                if (!await captureFrame.LoadFile(filePath))
                 {
-                    throw captrue.LastError;
+                    throw captureFrame.LastError;
                 }
-                if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
                 {
                     videoProgress.Value = 0;
                     // For video the bar's range is the video duration. Other file types get a
                     // zero-length bar.
-                    videoProgress.Maximum = captrue.GetVideoDuration();
+                    videoProgress.Maximum = captureFrame.GetVideoDuration();
                 }
                 else
                 {
@@ -562,9 +562,9 @@ namespace ValvoLio.Controls.Windows
                 // Hiding the window stops video playback. Capture state is left as it is.
                 if (Visibility != Visibility.Visible)
                 {
-                    if (captrue.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
+                    if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.video)
                     {
-                        captrue.Stop();
+                        captureFrame.Stop();
                     }
                 }
             }
@@ -577,13 +577,13 @@ namespace ValvoLio.Controls.Windows
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
             // Recording follows playback: Play starts it and Pause stops it.
-            captrue.Play();
+            captureFrame.Play();
             StartRecording();
         }
 
         private void btnPause_Click(object sender, RoutedEventArgs e)
         {
-            captrue.Pause();
+            captureFrame.Pause();
             StopRecording();
         }
     }
