@@ -32,7 +32,7 @@ namespace ValvoLio.Controls.Windows
         float screenScal = 1f;
         int recordingStartTime = Environment.TickCount;
         DispatcherTimer pauseTimer;
-        Thread thCaptrue;
+        Thread thCapture;
         public UploadThem()
         {
 
@@ -114,7 +114,7 @@ namespace ValvoLio.Controls.Windows
             {
                 try
                 {
-                    // Setting true does nothing until InitCapureInfo has created writers.
+                    // Setting true does nothing until InitCaptureInfo has created writers.
                     // isRecording mirrors the timer state, so it stays false when the timer did
                     // not start.
                     if (IsRecording == value) return;
@@ -149,7 +149,7 @@ namespace ValvoLio.Controls.Windows
                 if (IsRecording) return;
                 // Rebuilds the capture targets on every start. That first stops any earlier
                 // capture thread.
-                if (!InitCapureInfo())
+                if (!InitCaptureInfo())
                 {
                     return;
                 }
@@ -180,11 +180,11 @@ namespace ValvoLio.Controls.Windows
         }
         public int lcdWidth { get; private set; }
         public int lcdHeight { get; private set; }
-        private bool InitCapureInfo()
+        private bool InitCaptureInfo()
         {
             try
             {
-                ReleaseCapureInfo();
+                ReleaseCaptureInfo();
                 // Preview coordinates are divided by screenScal to get LCD pixels. With screenScal
                 // 0.5, the red frame at preview (100,40) becomes (200,80) on the canvas, and the
                 // captured rectangle is the full LCD size.
@@ -207,19 +207,19 @@ namespace ValvoLio.Controls.Windows
                     new ImageFile.ImageFileWrite((int)width,(int)height,24),
                 };
 
-                // Only one capture thread runs at a time. The thread clears thCaptrue itself when
+                // Only one capture thread runs at a time. The thread clears thCapture itself when
                 // it exits.
-                if (thCaptrue == null)
+                if (thCapture == null)
                 {
-                    thCaptrue = new Thread(threadCaptrue);
-                    thCaptrue.Start();
+                    thCapture = new Thread(threadCapture);
+                    thCapture.Start();
                 }
 
                 return true;
             }
             catch (Exception ex)
             {
-                ReleaseCapureInfo();
+                ReleaseCaptureInfo();
                 return false;
             }
         }
@@ -259,15 +259,15 @@ namespace ValvoLio.Controls.Windows
             }
 
         }
-        private void ReleaseCapureInfo()
+        private void ReleaseCaptureInfo()
         {
             try
             {
                 StopRecording();
                 CaptureImageHelp.Clear();
-                // Blocks the UI thread until threadCaptrue has exited, which happens once
+                // Blocks the UI thread until threadCapture has exited, which happens once
                 // isRecording is false.
-                while (thCaptrue != null)
+                while (thCapture != null)
                 {
                     Thread.Sleep(10);
                 }
@@ -276,10 +276,10 @@ namespace ValvoLio.Controls.Windows
             {
             }
         }
-        private void threadCaptrue(object obj)
+        private void threadCapture(object obj)
         {
             CaptureImageHelp capture = null;
-            // InitCapureInfo starts this thread before StartRecording sets isRecording. The pause
+            // InitCaptureInfo starts this thread before StartRecording sets isRecording. The pause
             // lets that happen first; otherwise the loop would see false and exit at once. When
             // saving a picture or GIF, recording is never set, so the thread exits after this
             // pause.
@@ -315,7 +315,7 @@ namespace ValvoLio.Controls.Windows
                     capture.Start();
                 }
             }
-            thCaptrue = null;
+            thCapture = null;
         }
         void recordingDispatcher_Tick(object sender, EventArgs e)
         {
@@ -385,7 +385,7 @@ namespace ValvoLio.Controls.Windows
                 // A picture is captured synchronously on the UI thread as a single frame.
                 if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.picture)
                 {
-                    InitCapureInfo();
+                    InitCaptureInfo();
                     using (CaptureImageHelp capture = new CaptureImageHelp(captureFrame.CaptureFrameBitmap()))
                     {
                         capture.Start();
@@ -400,7 +400,7 @@ namespace ValvoLio.Controls.Windows
                 }
                 else if (captureFrame.fileType == Controls.MyControls.CaptureFrameControl.FileType.gif)
                 {
-                    InitCapureInfo();
+                    InitCaptureInfo();
                     int delay;
                     CaptureImageHelp capture = null;
                     Bitmap bitmapGif = captureFrame.CaptureFrameBitmap();
@@ -457,7 +457,7 @@ namespace ValvoLio.Controls.Windows
 
                             if (windowUpload.OpenFile(captureFrame.filePath))
                             {
-                                InitCapureInfo();
+                                InitCaptureInfo();
                                 windowUpload.Owner = GetWindow(this);
                                 windowUpload.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
@@ -479,7 +479,7 @@ namespace ValvoLio.Controls.Windows
                     {
                         // Awaiting keeps the UI responsive while the capture thread finishes
                         // writing the frames already queued.
-                        while (thCaptrue != null)
+                        while (thCapture != null)
                         {
                             await Task.Delay(10);
                         }
@@ -493,7 +493,7 @@ namespace ValvoLio.Controls.Windows
                 if (isSave)
                 {
                     // Writers are disposed and cleared, so the IsRecording setter refuses to start
-                    // until InitCapureInfo runs again.
+                    // until InitCaptureInfo runs again.
                     if (CaptureImageHelp.imageFileWrites != null)
                     {
                         foreach (var item in CaptureImageHelp.imageFileWrites)
