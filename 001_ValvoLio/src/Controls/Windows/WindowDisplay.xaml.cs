@@ -199,7 +199,7 @@ namespace ValvoLio.Controls.Windows
                 catch { }
             }
         }
-        UploadThem uploadThem = new UploadThem();
+        UploadTheme uploadTheme = new UploadTheme();
         List<BorderImage> _stackedImages = new List<BorderImage>();
         List<BorderImage> _thems = new List<BorderImage>();
         List<StackPanel> _panelMode = new List<StackPanel>();
@@ -229,15 +229,15 @@ namespace ValvoLio.Controls.Windows
 
             InitOpacityTime();
             /////创建一个上传的窗体页面
-            uploadThem.Width = 1;
-            uploadThem.Height = 1;
-            uploadThem.Show();
-            uploadThem.Visibility = Visibility.Hidden;
-            uploadThem.Width = 750;
-            uploadThem.Height = 515;
+            uploadTheme.Width = 1;
+            uploadTheme.Height = 1;
+            uploadTheme.Show();
+            uploadTheme.Visibility = Visibility.Hidden;
+            uploadTheme.Width = 750;
+            uploadTheme.Height = 515;
 
             ///注册保存事件
-            uploadThem.SaveFileClick += (ret) =>
+            uploadTheme.SaveFileClick += (ret) =>
             {
                 if (ret)
                     LoadThemes(GlobalObject.NowSelectLcdconfig);
@@ -977,16 +977,16 @@ namespace ValvoLio.Controls.Windows
                     Window win = Window.GetWindow(this);
                     // This centres the upload window over the main window. For example, a main
                     // window 1000 wide and an upload window 750 wide give Left = main Left + 125.
-                    uploadThem.Left = win.Left + (win.ActualWidth - uploadThem.ActualWidth) / 2;
-                    uploadThem.Top = win.Top + (win.ActualHeight - uploadThem.ActualHeight) / 2;
-                    uploadThem.Owner = Window.GetWindow(this);
-                    uploadThem.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    uploadTheme.Left = win.Left + (win.ActualWidth - uploadTheme.ActualWidth) / 2;
+                    uploadTheme.Top = win.Top + (win.ActualHeight - uploadTheme.ActualHeight) / 2;
+                    uploadTheme.Owner = Window.GetWindow(this);
+                    uploadTheme.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-                    Task<bool> ret = uploadThem.OpenFile(openFileDialog.FileName);
+                    Task<bool> ret = uploadTheme.OpenFile(openFileDialog.FileName);
                     ret.Wait();
                     // The upload dialog opens only when OpenFile reports the file was accepted.
                     if (ret.Result)
-                        uploadThem.ShowDialog();
+                        uploadTheme.ShowDialog();
                 }
             }
             catch (Exception ex)

@@ -15,7 +15,7 @@ namespace ValvoLio.Controls.Windows
     /// <summary>
     /// 自定义皮肤 
     /// </summary> 
-    public partial class UploadThem : Window
+    public partial class UploadTheme : Window
     {
         /// <summary>
         /// Raised with true only after the theme file has been written.
@@ -33,7 +33,7 @@ namespace ValvoLio.Controls.Windows
         int recordingStartTime = Environment.TickCount;
         DispatcherTimer pauseTimer;
         Thread thCapture;
-        public UploadThem()
+        public UploadTheme()
         {
 
             InitializeComponent();
