@@ -201,7 +201,7 @@ namespace ValvoLio.Controls.Windows
         }
         UploadTheme uploadTheme = new UploadTheme();
         List<BorderImage> _stackedImages = new List<BorderImage>();
-        List<BorderImage> _thems = new List<BorderImage>();
+        List<BorderImage> _themes = new List<BorderImage>();
         List<StackPanel> _panelMode = new List<StackPanel>();
         int _stackedMode = -1;
         public WindowDisplay()
@@ -645,19 +645,19 @@ namespace ValvoLio.Controls.Windows
             {
                 if (lcd == null)
                 {
-                    panelThems.Children.Clear();
-                    _thems.Clear();
+                    panelThemes.Children.Clear();
+                    _themes.Clear();
                     return;
                 }
 
-                string[] themPaths = lcd.DefThemesPath();
+                string[] themePaths = lcd.DefThemesPath();
                 int index = 0;
-                panelThems.Children.Clear();
-                _thems.Clear();
+                panelThemes.Children.Clear();
+                _themes.Clear();
 
-                foreach (string themPath in themPaths)
+                foreach (string themePath in themePaths)
                 {
-                    string[] files = Directory.GetFiles(themPath, "*.th");
+                    string[] files = Directory.GetFiles(themePath, "*.th");
                     foreach (string file in files)
                     {
                         // The ImageFile is disposed at the end of this block, after the cover
@@ -679,11 +679,11 @@ namespace ValvoLio.Controls.Windows
                                         bi.Margin = new Thickness(0, 0, 0, 0);
                                     bi.Width = 145;
                                     bi.Height = 145;
-                                    bi.MouseDown += Thems_Click;
-                                    // Default themes get no delete button, and Thems_Click also
+                                    bi.MouseDown += Themes_Click;
+                                    // Default themes get no delete button, and Themes_Click also
                                     // refuses them the context menu.
                                     bi.ButtonShow = GlobalObject.IsDefThem(file) == false;
-                                    bi.deltelClick += ThemsDeltel_Click;
+                                    bi.deltelClick += ThemesDelete_Click;
                                     // Tag carries the file path. Selection, deletion and the match
                                     // with lcd.ImagePath (an exact string comparison) all rely on
                                     // it.
@@ -699,8 +699,8 @@ namespace ValvoLio.Controls.Windows
                                         bi.SelectState = false;
                                     }
 
-                                    panelThems.Children.Add(bi);
-                                    _thems.Add(bi);
+                                    panelThemes.Children.Add(bi);
+                                    _themes.Add(bi);
                                     index++;
                                 }
                             }
@@ -717,7 +717,7 @@ namespace ValvoLio.Controls.Windows
         /// This is called by the tile's delete button and by the context menu with a null event. If
         /// the file cannot be deleted, an error is shown and the tile stays.
         /// </summary>
-        private void ThemsDeltel_Click(object sender, RoutedEventArgs e)
+        private void ThemesDelete_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -735,7 +735,7 @@ namespace ValvoLio.Controls.Windows
                         return;
                     }
 
-                    panelThems.Children.Remove(tile);
+                    panelThemes.Children.Remove(tile);
                 }
             }
             catch (Exception ex)
@@ -743,27 +743,27 @@ namespace ValvoLio.Controls.Windows
             }
         }
 
-        ContextMenu themMenu;
+        ContextMenu themeMenu;
         /// <summary>
         /// One menu is created lazily and shared by all tiles. PlacementTarget tells the menu item
         /// which tile to delete.
         /// </summary>
-        private void InitThemMenu()
+        private void InitThemeMenu()
         {
-            if (themMenu == null)
+            if (themeMenu == null)
             {
-                themMenu = new ContextMenu();
+                themeMenu = new ContextMenu();
                 MenuItem menuItem = new MenuItem();
                 menuItem.SetBinding(MenuItem.HeaderProperty, new Binding("Display_DelButton"));
                 menuItem.Click += (object s, RoutedEventArgs e) =>
                 {
-                    BorderImage tile = themMenu.PlacementTarget as BorderImage;
+                    BorderImage tile = themeMenu.PlacementTarget as BorderImage;
                     if (tile != null)
                     {
-                        ThemsDeltel_Click(tile, null);
+                        ThemesDelete_Click(tile, null);
                     }
                 };
-                themMenu.Items.Add(menuItem);
+                themeMenu.Items.Add(menuItem);
             }
         }
 
@@ -772,7 +772,7 @@ namespace ValvoLio.Controls.Windows
         /// config. Pressing the tile that is already selected does nothing, so nothing is sent
         /// twice.
         /// </summary>
-        private void Thems_Click(object sender, MouseButtonEventArgs e)
+        private void Themes_Click(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -783,7 +783,7 @@ namespace ValvoLio.Controls.Windows
                     {
                         if (tile.SelectState == true)
                             return;
-                        foreach (var other in _thems)
+                        foreach (var other in _themes)
                         {
                             if (other != tile)
                             {
@@ -815,9 +815,9 @@ namespace ValvoLio.Controls.Windows
                         {
                             return;
                         }
-                        InitThemMenu();
-                        themMenu.PlacementTarget = tile;
-                        themMenu.IsOpen = true;
+                        InitThemeMenu();
+                        themeMenu.PlacementTarget = tile;
+                        themeMenu.IsOpen = true;
 
 
                     
@@ -936,12 +936,12 @@ namespace ValvoLio.Controls.Windows
         /// </summary>
         private void triangleButton0_Click(object sender, RoutedEventArgs e)
         {
-            ScrollViewer_MouseWheel(themScroll,1);
+            ScrollViewer_MouseWheel(themeScroll,1);
         }
 
         private void triangleButton1_Click(object sender, RoutedEventArgs e)
         {
-            ScrollViewer_MouseWheel(themScroll, -1);
+            ScrollViewer_MouseWheel(themeScroll, -1);
         }
 
         private void triangleButton2_Click(object sender, RoutedEventArgs e)
@@ -2341,7 +2341,7 @@ namespace ValvoLio.Controls.Windows
             try
             {
                 ScrollViewer scroll = sender as ScrollViewer;
-                if(scroll == themScroll)
+                if(scroll == themeScroll)
                 {
                     triangleButton0.IsEnabled = !ScrollViewIsAtLeft(scroll);
                     triangleButton1.IsEnabled = !ScrollViewIsAtRight(scroll);
