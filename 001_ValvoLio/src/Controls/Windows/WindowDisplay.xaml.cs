@@ -682,7 +682,7 @@ namespace ValvoLio.Controls.Windows
                                     bi.MouseDown += Themes_Click;
                                     // Default themes get no delete button, and Themes_Click also
                                     // refuses them the context menu.
-                                    bi.ButtonShow = GlobalObject.IsDefThem(file) == false;
+                                    bi.ButtonShow = GlobalObject.IsDefTheme(file) == false;
                                     bi.deltelClick += ThemesDelete_Click;
                                     // Tag carries the file path. Selection, deletion and the match
                                     // with lcd.ImagePath (an exact string comparison) all rely on
@@ -811,7 +811,7 @@ namespace ValvoLio.Controls.Windows
                     if (tile != null)
                     {
                         // Default themes are never offered the delete menu.
-                        if (GlobalObject.IsDefThem(tile.Tag.ToString()))
+                        if (GlobalObject.IsDefTheme(tile.Tag.ToString()))
                         {
                             return;
                         }
