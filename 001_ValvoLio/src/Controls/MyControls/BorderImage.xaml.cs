@@ -23,11 +23,11 @@ namespace ValvoLio.Controls.MyControls
         static System.Windows.Media.Brush backBrush1= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)53, (byte)59, (byte)63));
         static System.Windows.Media.Brush groupBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xff, 0x49, 0xce, 0x65));
 
-        public delegate void EventDeltelClick(object sender, RoutedEventArgs e);
+        public delegate void EventDeleteClick(object sender, RoutedEventArgs e);
         /// <summary>
         /// Invoked by the X button. Exceptions from the handler are swallowed.
         /// </summary>
-        public EventDeltelClick deltelClick;
+        public EventDeleteClick deleteClick;
         public bool ButtonShow
         {
             get
@@ -121,8 +121,8 @@ namespace ValvoLio.Controls.MyControls
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             try { 
-            if(deltelClick!=null)
-                deltelClick(this, e);
+            if(deleteClick!=null)
+                deleteClick(this, e);
             }
             catch { }
 

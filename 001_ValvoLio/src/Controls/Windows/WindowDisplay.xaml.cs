@@ -683,7 +683,7 @@ namespace ValvoLio.Controls.Windows
                                     // Default themes get no delete button, and Themes_Click also
                                     // refuses them the context menu.
                                     bi.ButtonShow = GlobalObject.IsDefTheme(file) == false;
-                                    bi.deltelClick += ThemesDelete_Click;
+                                    bi.deleteClick += ThemesDelete_Click;
                                     // Tag carries the file path. Selection, deletion and the match
                                     // with lcd.ImagePath (an exact string comparison) all rely on
                                     // it.
