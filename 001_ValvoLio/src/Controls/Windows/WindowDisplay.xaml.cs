@@ -1725,7 +1725,7 @@ namespace ValvoLio.Controls.Windows
         {
             try
             {
-                CustomPoinstionSelectControl button = sender as CustomPoinstionSelectControl;
+                CustomPositionSelectControl button = sender as CustomPositionSelectControl;
                 if (button == null)
                 {
                     return;
@@ -1735,7 +1735,7 @@ namespace ValvoLio.Controls.Windows
                 int count = VisualTreeHelper.GetChildrenCount(parent);
                 for (int i = 0; i < count; i++)
                 {
-                    CustomPoinstionSelectControl element = VisualTreeHelper.GetChild(parent, i) as CustomPoinstionSelectControl;
+                    CustomPositionSelectControl element = VisualTreeHelper.GetChild(parent, i) as CustomPositionSelectControl;
                     if (element != null)
                     {
                         if (element == sender)

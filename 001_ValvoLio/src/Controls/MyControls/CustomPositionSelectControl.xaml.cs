@@ -4,9 +4,9 @@ using System.Windows.Media;
 namespace ValvoLio.Controls.MyControls
 {
     /// <summary>
-    /// CustomPoinstionSelectControl.xaml 的交互逻辑
+    /// CustomPositionSelectControl.xaml 的交互逻辑
     /// </summary>
-    public partial class CustomPoinstionSelectControl : UserControl
+    public partial class CustomPositionSelectControl : UserControl
     {
         /// <summary>
         /// Starts false, so a new control keeps its XAML look until IsSelect is first set to true.
@@ -36,7 +36,7 @@ namespace ValvoLio.Controls.MyControls
                 }
             }
         }
-        public CustomPoinstionSelectControl()
+        public CustomPositionSelectControl()
         {
             InitializeComponent();
         }
