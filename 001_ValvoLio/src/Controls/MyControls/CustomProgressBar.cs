@@ -34,7 +34,7 @@ namespace ValvoLio.Controls.MyControls
             ResourceDictionary resourceDictionary = new ResourceDictionary();
             // Each call loads the dictionary anew. A key not in it gives null, which clears the
             // Style.
-            resourceDictionary.Source = new Uri("pack://application:,,,/Controls/Styles/ConstomControlStyle.xaml");
+            resourceDictionary.Source = new Uri("pack://application:,,,/Controls/Styles/CustomControlStyle.xaml");
             Style style = (Style)resourceDictionary[styleName];
             this.Style = style;
         }

@@ -17,7 +17,7 @@ namespace ValvoLio.Controls.MyControls
         {
             // The style comes from the application's resource pack; if that dictionary cannot be
             // loaded, the constructor throws.
-            ResourceDictionary rd = new ResourceDictionary() { Source = new Uri("pack://application:,,,/Controls/Styles/ConstomControlStyle.xaml") };
+            ResourceDictionary rd = new ResourceDictionary() { Source = new Uri("pack://application:,,,/Controls/Styles/CustomControlStyle.xaml") };
             Style progressBarStyle = (Style)rd["CustomProgressBarStyleVideo"];
             this.Style = progressBarStyle;
             // The template may not be applied yet at this point. The lookup then finds nothing or
