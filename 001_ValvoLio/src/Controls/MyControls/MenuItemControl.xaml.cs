@@ -33,7 +33,7 @@ namespace ValvoLio.Controls.MyControls
             get
             {
                 // Throws if Content is null, for example when no binding name matched in
-                // CreatMenuItemControl.
+                // CreateMenuItemControl.
                 return button.Content.ToString();
             }
             set
@@ -47,7 +47,7 @@ namespace ValvoLio.Controls.MyControls
         public BitmapImage normalImage;
 
         /// <summary>
-        /// Set by MenuSelectControl.CreatMenuItemControl.
+        /// Set by MenuSelectControl.CreateMenuItemControl.
         /// </summary>
         public StackedGraphics.DataRecordType dataRecordType;
 

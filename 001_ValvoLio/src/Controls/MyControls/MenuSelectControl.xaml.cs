@@ -106,7 +106,7 @@ namespace ValvoLio.Controls.MyControls
         /// <summary>
         /// Builds a menu entry whose text binds, by property name, to the inherited DataContext.
         /// </summary>
-        private MenuItemControl CreatMenuItemControl(StackedGraphics.DataRecordType dataRecordType)
+        private MenuItemControl CreateMenuItemControl(StackedGraphics.DataRecordType dataRecordType)
         {
             MenuItemControl item = new MenuItemControl();
             item.Image = GlobalObject.DataRecordTypeToImage(dataRecordType);
