@@ -176,9 +176,9 @@ namespace ValvoLio.Controls.MyControls
                 // This fits the media inside the control and centers it. For example, a 1920×1080
                 // file in an 800×600 control gives a scale of 0.4167, an 800×450 image and 75
                 // above and below. Before layout, ActualWidth is 0 and so is the image.
-                double scal = Math.Min(this.ActualWidth / this.mediaSize.Width, this.ActualHeight / this.mediaSize.Height);
-                double width = this.mediaSize.Width * scal;
-                double height = this.mediaSize.Height * scal;
+                double scale = Math.Min(this.ActualWidth / this.mediaSize.Width, this.ActualHeight / this.mediaSize.Height);
+                double width = this.mediaSize.Width * scale;
+                double height = this.mediaSize.Height * scale;
                 double left = (this.ActualWidth - width) / 2;
                 double right = left;
                 double top = (this.ActualHeight - height) / 2;
@@ -250,30 +250,30 @@ namespace ValvoLio.Controls.MyControls
             }
 
         }
-        public Bitmap CaptureFrameBitmap(float scal)
+        public Bitmap CaptureFrameBitmap(float scale)
         {
             try
             {
-                scal = 1;
+                scale = 1;
                 float left, top, height, width;
-                float scalX;
+                float scaleX;
                 // This converts display units to source pixels using the width ratio for both
                 // axes, which relies on the image keeping the file's aspect ratio. For example,
                 // 1920 source pixels over an 800-wide image gives 2.4, so a top margin of 75 maps
                 // to −180 and an 800×600 panel maps to a 1920×1440 source area.
-                scalX = (float)(this.mediaSize.Width / this.image.ActualWidth / scal);
-                left = -(float)(this.image.Margin.Left / scal * scalX);
-                top = -(float)(this.image.Margin.Top / scal * scalX);
+                scaleX = (float)(this.mediaSize.Width / this.image.ActualWidth / scale);
+                left = -(float)(this.image.Margin.Left / scale * scaleX);
+                top = -(float)(this.image.Margin.Top / scale * scaleX);
 
-                height = (float)(this.panel.ActualHeight * scalX);
-                width = (float)(this.panel.ActualWidth * scalX);
+                height = (float)(this.panel.ActualHeight * scaleX);
+                width = (float)(this.panel.ActualWidth * scaleX);
 
                 // If no frame is available, the method returns null. The returned bitmap belongs
                 // to the caller.
                 using (Bitmap bitmap = this.CaptureFrameBitmap())
                 {
                     if (bitmap == null) return null;
-                    Bitmap vRet = new Bitmap((int)(panel.ActualWidth / scal), (int)(panel.ActualHeight / scal));
+                    Bitmap vRet = new Bitmap((int)(panel.ActualWidth / scale), (int)(panel.ActualHeight / scale));
                     using (Graphics g = Graphics.FromImage(vRet))
                     {
                         // Black fills the parts of the panel that the media does not cover,
@@ -296,28 +296,28 @@ namespace ValvoLio.Controls.MyControls
         public RectangleF GetCaptureRect()
         {
             float left, top, height, width;
-            float scalX;
+            float scaleX;
             // This gives the visible panel area in source-pixel coordinates. Negative left or top
             // means the panel edge lies outside the media.
-            scalX = (float)(this.mediaSize.Width / this.image.ActualWidth);
-            left = -(float)(this.image.Margin.Left * scalX);
-            top = -(float)(this.image.Margin.Top * scalX);
+            scaleX = (float)(this.mediaSize.Width / this.image.ActualWidth);
+            left = -(float)(this.image.Margin.Left * scaleX);
+            top = -(float)(this.image.Margin.Top * scaleX);
 
-            height = (float)(this.panel.ActualHeight * scalX);
-            width = (float)(this.panel.ActualWidth * scalX);
+            height = (float)(this.panel.ActualHeight * scaleX);
+            width = (float)(this.panel.ActualWidth * scaleX);
             return new RectangleF(left, top, width, height);
         }
         /// <summary>
         /// Unlike the overload without a scale, this returns the image's own bounds in panel units
-        /// divided by scal, not source pixels.
+        /// divided by scale, not source pixels.
         /// </summary>
-        public RectangleF GetCaptureRect(float scal)
+        public RectangleF GetCaptureRect(float scale)
         {
-            float left = (float)(this.image.Margin.Left / scal);
-            float top = (float)(this.image.Margin.Top / scal);
+            float left = (float)(this.image.Margin.Left / scale);
+            float top = (float)(this.image.Margin.Top / scale);
             float width;
-            float height = (float)(this.image.ActualHeight / scal);
-            width = (float)(this.image.ActualWidth / scal);
+            float height = (float)(this.image.ActualHeight / scale);
+            width = (float)(this.image.ActualWidth / scale);
             return new RectangleF(left, top, width, height);
         }
 
@@ -402,9 +402,9 @@ namespace ValvoLio.Controls.MyControls
 
         private void Border_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            SetScal(e.Delta);
+            SetScale(e.Delta);
         }
-        public void SetScal(int delta)
+        public void SetScale(int delta)
         {
             try
             {
@@ -415,8 +415,8 @@ namespace ValvoLio.Controls.MyControls
                 // Each wheel step resizes by 10% of the displayed size, and half of that goes to
                 // each side, so the center stays put. For example, 800×450 zooms in to 880×495
                 // with 40 and 22.5 taken from each side.
-                double scalw = this.image.ActualWidth * 0.1;
-                double scalh = this.image.ActualHeight * 0.1;
+                double scaleW = this.image.ActualWidth * 0.1;
+                double scaleH = this.image.ActualHeight * 0.1;
                 double temW, temH;
                 double left, top, right, buttom;
                 left = this.image.Margin.Left;
@@ -426,8 +426,8 @@ namespace ValvoLio.Controls.MyControls
                 // Only the sign counts. A delta of zero zooms in.
                 if (delta < 0)
                 {
-                    temW = this.image.ActualWidth - scalw;
-                    temH = this.image.ActualHeight - scalh;
+                    temW = this.image.ActualWidth - scaleW;
+                    temH = this.image.ActualHeight - scaleH;
                     // Limits are relative to the file's pixel size, not the control. A
                     // 100-pixel-wide file already shown 800 wide is past the 2× limit, so it can
                     // only shrink.
@@ -435,28 +435,28 @@ namespace ValvoLio.Controls.MyControls
                     {
                         return;
                     }
-                    scalw /= 2;
-                    scalh /= 2;
-                    left += scalw;
-                    right += scalw;
-                    top += scalh;
-                    buttom += scalh;
+                    scaleW /= 2;
+                    scaleH /= 2;
+                    left += scaleW;
+                    right += scaleW;
+                    top += scaleH;
+                    buttom += scaleH;
                 }
                 else
                 {
-                    temW = this.image.ActualWidth + scalw;
-                    temH = this.image.ActualHeight + scalh;
+                    temW = this.image.ActualWidth + scaleW;
+                    temH = this.image.ActualHeight + scaleH;
 
                     if (temW >= this.mediaSize.Width * 2 || temH >= this.mediaSize.Height * 2)
                     {
                         return;
                     }
-                    scalw /= 2;
-                    scalh /= 2;
-                    left -= scalw;
-                    right -= scalw;
-                    top -= scalh;
-                    buttom -= scalh;
+                    scaleW /= 2;
+                    scaleH /= 2;
+                    left -= scaleW;
+                    right -= scaleW;
+                    top -= scaleH;
+                    buttom -= scaleH;
                 }
                 this.image.Width = temW;
                 this.image.Height = temH;

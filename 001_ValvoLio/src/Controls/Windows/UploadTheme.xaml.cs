@@ -29,7 +29,7 @@ namespace ValvoLio.Controls.Windows
         /// Preview pixels per LCD pixel. It is 1 when the LCD fits the 800×480 preview and smaller
         /// when the LCD has to be shrunk.
         /// </summary>
-        float screenScal = 1f;
+        float screenScale = 1f;
         int recordingStartTime = Environment.TickCount;
         DispatcherTimer pauseTimer;
         Thread thCapture;
@@ -185,16 +185,16 @@ namespace ValvoLio.Controls.Windows
             try
             {
                 ReleaseCaptureInfo();
-                // Preview coordinates are divided by screenScal to get LCD pixels. With screenScal
+                // Preview coordinates are divided by screenScale to get LCD pixels. With screenScale
                 // 0.5, the red frame at preview (100,40) becomes (200,80) on the canvas, and the
                 // captured rectangle is the full LCD size.
-                CaptureImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScal), (float)(gridCapture.ActualHeight / screenScal));
-                CaptureImageHelp.imageRect = captureFrame.GetCaptureRect(screenScal);
+                CaptureImageHelp.CanvasSize = new SizeF((float)(gridCapture.ActualWidth / screenScale), (float)(gridCapture.ActualHeight / screenScale));
+                CaptureImageHelp.imageRect = captureFrame.GetCaptureRect(screenScale);
                 var point = screenFrame.TransformToAncestor(gridCapture).Transform(new System.Windows.Point(0, 0));
 
 
-                float x = (float)(point.X / screenScal);
-                float y = (float)(point.Y / screenScal);
+                float x = (float)(point.X / screenScale);
+                float y = (float)(point.Y / screenScale);
                 float width = lcdWidth;
                 float height = lcdHeight;
 
@@ -244,16 +244,16 @@ namespace ValvoLio.Controls.Windows
             {
                 // Fits the LCD into the fixed XAML size of gridCapture. For 1920×480 in 800×480:
                 // scale = min(0.4167, 1) = 0.4167, giving an 800×200 frame.
-                double scal = Math.Min(maxWidth / lcdWidth, maxHeight / lcdHeight);
-                screenScal = (float)scal;
-                maxWidth = lcdWidth * scal;
-                maxHeight = lcdHeight * scal;
+                double scale = Math.Min(maxWidth / lcdWidth, maxHeight / lcdHeight);
+                screenScale = (float)scale;
+                maxWidth = lcdWidth * scale;
+                maxHeight = lcdHeight * scale;
                 screenFrame.Width = maxWidth;
                 screenFrame.Height = maxHeight;
             }
             else
             {
-                screenScal = 1;
+                screenScale = 1;
                 screenFrame.Width = lcdWidth;
                 screenFrame.Height = lcdHeight;
             }
@@ -356,17 +356,17 @@ namespace ValvoLio.Controls.Windows
             StopRecording();
             Visibility = Visibility.Hidden;
         }
-        private void btnScal_Click(object sender, RoutedEventArgs e)
+        private void btnScale_Click(object sender, RoutedEventArgs e)
         {
             try
             {
                 if ((sender as System.Windows.Controls.Button).Tag.ToString() == "0")
                 {
-                    captureFrame.SetScal(1);
+                    captureFrame.SetScale(1);
                 }
                 else
                 {
-                    captureFrame.SetScal(-1);
+                    captureFrame.SetScale(-1);
                 }
             }
             catch (Exception ex)
@@ -525,7 +525,7 @@ namespace ValvoLio.Controls.Windows
                     return false;
                 }
 
-                // Sets screenScal and the frame size before the file is loaded and positioned.
+                // Sets screenScale and the frame size before the file is loaded and positioned.
                 LoadLcdConfig(GlobalObject.NowSelectLcdconfig);
 
 
