@@ -182,11 +182,11 @@ namespace ValvoLio.Controls.MyControls
                 double left = (this.ActualWidth - width) / 2;
                 double right = left;
                 double top = (this.ActualHeight - height) / 2;
-                double buttom = top;
+                double bottom = top;
 
                 this.image.Width = width;
                 this.image.Height = height;
-                this.image.Margin = new Thickness(left, top, right, buttom);
+                this.image.Margin = new Thickness(left, top, right, bottom);
                 return true;
             }
             catch (Exception)
@@ -418,11 +418,11 @@ namespace ValvoLio.Controls.MyControls
                 double scaleW = this.image.ActualWidth * 0.1;
                 double scaleH = this.image.ActualHeight * 0.1;
                 double temW, temH;
-                double left, top, right, buttom;
+                double left, top, right, bottom;
                 left = this.image.Margin.Left;
                 top = this.image.Margin.Top;
                 right = this.image.Margin.Right;
-                buttom = this.image.Margin.Bottom;
+                bottom = this.image.Margin.Bottom;
                 // Only the sign counts. A delta of zero zooms in.
                 if (delta < 0)
                 {
@@ -440,7 +440,7 @@ namespace ValvoLio.Controls.MyControls
                     left += scaleW;
                     right += scaleW;
                     top += scaleH;
-                    buttom += scaleH;
+                    bottom += scaleH;
                 }
                 else
                 {
@@ -456,11 +456,11 @@ namespace ValvoLio.Controls.MyControls
                     left -= scaleW;
                     right -= scaleW;
                     top -= scaleH;
-                    buttom -= scaleH;
+                    bottom -= scaleH;
                 }
                 this.image.Width = temW;
                 this.image.Height = temH;
-                this.image.Margin = new Thickness(left, top, right, buttom);
+                this.image.Margin = new Thickness(left, top, right, bottom);
 
             }
             catch (Exception)
