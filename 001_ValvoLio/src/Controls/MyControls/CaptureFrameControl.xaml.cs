@@ -497,7 +497,7 @@ namespace ValvoLio.Controls.MyControls
                 return "00:00";
             }
         }
-        public void SetVideoPostion(double value)
+        public void SetVideoPosition(double value)
         {
             try
             {

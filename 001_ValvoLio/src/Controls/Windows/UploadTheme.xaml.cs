@@ -94,7 +94,7 @@ namespace ValvoLio.Controls.Windows
                 // during playback therefore never trigger a seek.
                 if (videoProgressDown&&captureFrame.IsPaused)
                 {
-                    captureFrame.SetVideoPostion(videoProgress.Value);
+                    captureFrame.SetVideoPosition(videoProgress.Value);
                 }
             }
             catch (Exception ex)
