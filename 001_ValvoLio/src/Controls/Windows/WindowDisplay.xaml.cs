@@ -248,19 +248,19 @@ namespace ValvoLio.Controls.Windows
             MenuDataRecordType.CloseClick += MenuDataRecordType_Close; ;
 
             int count = VisualTreeHelper.GetChildrenCount(stackMode);
-            StackPanel[] childs = new StackPanel[count];
+            StackPanel[] children = new StackPanel[count];
             for (int i = 0; i < count; i++)
             {
                 StackPanel element = VisualTreeHelper.GetChild(stackMode, i) as StackPanel;
                 if (element != null && element.Tag != null && int.TryParse(element.Tag.ToString(), out int index))
                 {
-                    childs[i] = element;
+                    children[i] = element;
                 }
             }
             // The index in _panelMode is the child's position in stackMode, not its Tag. The mode
             // panels must therefore stay in the XAML in Tag order 0 to 6 so that index i is mode
             // i. A child that is not a tagged StackPanel leaves a null slot.
-            _panelMode.AddRange(childs);
+            _panelMode.AddRange(children);
 
             foreach (StackPanel panel in _panelMode)
             {
