@@ -20,7 +20,7 @@ namespace ValvoLio.Controls.MyControls
         /// colour.
         /// </summary>
         static System.Windows.Media.Brush backBrush0 = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xff, 0x2c, 0x31, 0x39));
-        static System.Windows.Media.Brush backBrush1= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)255, (byte)53, (byte)59, (byte)63));
+        static System.Windows.Media.Brush backBrush1= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 53, 59, 63));
         static System.Windows.Media.Brush groupBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0xff, 0x49, 0xce, 0x65));
 
         public delegate void EventDeleteClick(object sender, RoutedEventArgs e);
