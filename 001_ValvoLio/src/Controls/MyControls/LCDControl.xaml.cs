@@ -88,8 +88,7 @@ namespace ValvoLio.Controls.MyControls
                         image0.Source = null;
                         return;
                     }
-                    var bImg = GlobalObject.ToBitmapImage((Stream)stream);
-                    image0.Source = bImg;
+                    image0.Source = GlobalObject.ToBitmapImage(stream);
                 });
             }
             catch (Exception ex)
@@ -110,8 +109,7 @@ namespace ValvoLio.Controls.MyControls
                     return;
                 }
 
-                var bImg = GlobalObject.ToBitmapImage((Stream)stream);
-                image1.Source = bImg;
+                image1.Source = GlobalObject.ToBitmapImage(stream);
             }
             catch (Exception ex)
             {
