@@ -112,7 +112,7 @@ namespace ValvoLio.Controls.MyControls
                 this.text.Text = partitionInfo.Name + " " + hardfree.ToString("0") + "/" + totalSize.ToString("0");
                 // Used fraction of the partition, e.g. 100 free of 400 gives 0.75 with the text
                 // "<name> 100/400".
-                this.progress.Value = (double)((totalSize - hardfree) / totalSize);
+                this.progress.Value = (totalSize - hardfree) / totalSize;
                 UpdateProgressBarIndicator();
             }
             private void ProgressBar_Loaded(object sender, RoutedEventArgs e)
