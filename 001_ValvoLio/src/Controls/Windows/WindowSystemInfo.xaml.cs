@@ -202,7 +202,7 @@ namespace ValvoLio.Controls.Windows
                         // show as "[1]".
                         chart6.Txt1_2 = "[" + ((int)((maxRamCapacity / 1024 / 1024 / 1024))).ToString() + "]";
                         // Hands the same truncated whole-GB value to the drawing helper.
-                        DrawStackedHelp.RamMaxSize = (float)(maxRamCapacity / 1024 / 1024 / 1024);
+                        DrawStackedHelp.RamMaxSize = maxRamCapacity / 1024 / 1024 / 1024;
 
                     }
                 }
@@ -248,7 +248,7 @@ namespace ValvoLio.Controls.Windows
                 chart0.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 if (GlobalObject.systemConfig.TemperatureType == 0)
                 {
-                    chart0.SetValue(((float)currentValue).ToString("0"), "°C");
+                    chart0.SetValue(currentValue.ToString("0"), "°C");
                 }
                 else
                 {
@@ -261,13 +261,13 @@ namespace ValvoLio.Controls.Windows
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart1.SetData(DrawStackedHelp.FormatRate(array, recordType));
-                chart1.SetValue(((float)currentValue).ToString("0"), "MHZ");
+                chart1.SetValue(currentValue.ToString("0"), "MHZ");
 
                 recordType = DataRecordType.UsageRateCPU;
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart2.SetData(DrawStackedHelp.FormatRate(array, recordType));
-                chart2.SetValue(((float)currentValue).ToString("0"), "%");
+                chart2.SetValue(currentValue.ToString("0"), "%");
 
                 recordType = DataRecordType.TemperatureGPU;
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
@@ -275,12 +275,12 @@ namespace ValvoLio.Controls.Windows
                 chart3.SetData(DrawStackedHelp.FormatRate(array, recordType));
                 if (GlobalObject.systemConfig.TemperatureType == 0)
                 {
-                    chart3.SetValue(((float)currentValue).ToString("0"), "°C");
+                    chart3.SetValue(currentValue.ToString("0"), "°C");
                 }
                 else
                 {
                     currentValue = RalsarioHelp.CelsiusToFahrenheit(currentValue);
-                    chart3.SetValue(((float)currentValue).ToString("0"), "°F");
+                    chart3.SetValue(currentValue.ToString("0"), "°F");
                 }
 
 
@@ -288,19 +288,19 @@ namespace ValvoLio.Controls.Windows
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart4.SetData(DrawStackedHelp.FormatRate(array, recordType));
-                chart4.SetValue(((float)currentValue).ToString("0"), "MHZ");
+                chart4.SetValue(currentValue.ToString("0"), "MHZ");
 
                 recordType = DataRecordType.UsageRateGPU;
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart5.SetData(DrawStackedHelp.FormatRate(array, recordType));
-                chart5.SetValue(((float)currentValue).ToString("0"), "%");
+                chart5.SetValue(currentValue.ToString("0"), "%");
 
                 recordType = DataRecordType.UsageRateRAM;
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
                 currentValue = array[array.Length - 1];
                 chart6.SetData(DrawStackedHelp.FormatRate(array, recordType));
-                chart6.SetValue(((float)currentValue).ToString("0"), "GB");
+                chart6.SetValue(currentValue.ToString("0"), "GB");
 
                 recordType = DataRecordType.NetworkUp;
                 array = GlobalObject.drawStacked.GetValues(recordType, 60, 1);
