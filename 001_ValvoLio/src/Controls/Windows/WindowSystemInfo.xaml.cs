@@ -154,8 +154,8 @@ namespace ValvoLio.Controls.Windows
                     var hd = VisualTreeHelper.GetChild(hardDiskPanel, i) as HardDiskControl;
                     if (hd != null)
                     {
-                        (hd).diskInfo.Read();
-                        (hd).LoadHardDiskInfo((hd).diskInfo);
+                        hd.diskInfo.Read();
+                        hd.LoadHardDiskInfo(hd.diskInfo);
                     }
                 }
             }
