@@ -152,8 +152,7 @@ namespace ValvoLio.Controls.Windows
                 // changes. The unit is kept once the service answers; else the switch goes back.
                 if (GlobalObject.systemConfig.TemperatureType != temperatureType)
                 {
-                    var resuTemperatureType = DeviceHelp.COMMHelp.Singleton.SetTemperatureType(temperatureType);
-                    if (resuTemperatureType)
+                    if (DeviceHelp.COMMHelp.Singleton.SetTemperatureType(temperatureType))
                     {
                         GlobalObject.systemConfig.TemperatureType = temperatureType;
                     }
