@@ -26,7 +26,7 @@ namespace ValvoLio.Controls.Windows
             btnAutoStart.IsChecked = GlobalObject.IsRunStart;
             btnMinStart.IsChecked = GlobalObject.MinStart;
             // Any non-zero TemperatureType shows as checked.
-            btnTemperature.IsChecked = GlobalObject.systemConfig.TemperatureType == 0 ? false : true;
+            btnTemperature.IsChecked = GlobalObject.systemConfig.TemperatureType != 0;
 
             System.Version version = System.Windows.Application.ResourceAssembly.GetName().Version;
             txtVersion_Software.Text = version.ToString();
