@@ -25,7 +25,7 @@ namespace ValvoLio.Controls.MyControls
             UpdateProgressBarIndicator(); // 添加初始化时更新进度条指示器
             Loaded += ProgressBar_Loaded;
             SizeChanged += ProgressBar_SizeChanged;
-            ValueChanged += (sender, val) => UpdateProgressBarIndicator(); ; // 在这里更新进度条指示器
+            ValueChanged += (sender, val) => UpdateProgressBarIndicator(); // 在这里更新进度条指示器
         }
         private void ProgressBar_Loaded(object sender, RoutedEventArgs e)
         {

@@ -244,8 +244,8 @@ namespace ValvoLio.Controls.Windows
             };
 
             ///时间数据选择器
-            MenuDataRecordType.Click += MenuDataRecordType_Click; ;
-            MenuDataRecordType.CloseClick += MenuDataRecordType_Close; ;
+            MenuDataRecordType.Click += MenuDataRecordType_Click;
+            MenuDataRecordType.CloseClick += MenuDataRecordType_Close;
 
             int count = VisualTreeHelper.GetChildrenCount(stackMode);
             StackPanel[] children = new StackPanel[count];
