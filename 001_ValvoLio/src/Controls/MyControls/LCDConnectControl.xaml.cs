@@ -103,7 +103,7 @@ namespace ValvoLio.Controls.MyControls
             if (e.Key == Key.Return) // 回车保存并退出
             {
                 // If Tag is not an LcdConfig, Enter only closes the editor and nothing is saved.
-                var lcd = ((this.Tag as DeviceHelp.LcdConfig));
+                var lcd = this.Tag as DeviceHelp.LcdConfig;
                 if (lcd != null)
                 {
                     // A blank or whitespace-only name falls back to the device UUID. Any other

@@ -105,7 +105,7 @@ namespace ValvoLio.Controls.Windows
                             // degrees is indexed by slot, so the tail needs a byte for every slot
                             // that reports a screen.
                             GlobalObject.lcdConfigs[i].SetDegree(degrees[i]);
-                            GlobalObject.lcdConfigs[i].SetCode((uint)(i));
+                            GlobalObject.lcdConfigs[i].SetCode((uint)i);
                             GlobalObject.lcdConfigs[i].IsSave = false;
                             is_change = true;
                         }
