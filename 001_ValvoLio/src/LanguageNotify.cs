@@ -104,21 +104,21 @@ namespace ValvoLio
 
                 }
             }
-            // These are copies, written only here. Positions 0 to 12 must match the record type
-            // order, and setting a property directly does not update this array.
-            DrawStackedHelp.DataRecordTypeNames[0] = DataRecordType_None;
-            DrawStackedHelp.DataRecordTypeNames[1] = DataRecordType_TemperatureCPU;
-            DrawStackedHelp.DataRecordTypeNames[2] = DataRecordType_TemperatureGPU;
-            DrawStackedHelp.DataRecordTypeNames[3] = DataRecordType_UsageRateCPU;
-            DrawStackedHelp.DataRecordTypeNames[4] = DataRecordType_UsageRateGPU;
-            DrawStackedHelp.DataRecordTypeNames[5] = DataRecordType_PowerCPU;
-            DrawStackedHelp.DataRecordTypeNames[6] = DataRecordType_FanSpeed;
-            DrawStackedHelp.DataRecordTypeNames[7] = DataRecordType_ColockCPU;
-            DrawStackedHelp.DataRecordTypeNames[8] = DataRecordType_ColockGPU;
-            DrawStackedHelp.DataRecordTypeNames[9] = DataRecordType_UsageRateRAM;
-            DrawStackedHelp.DataRecordTypeNames[10] = DataRecordType_NetworkUp;
-            DrawStackedHelp.DataRecordTypeNames[11] = DataRecordType_NetworkDown;
-            DrawStackedHelp.DataRecordTypeNames[12] = DataRecordType_ClockTime;
+            // These are copies, written only here. Setting a property directly does not update
+            // this array.
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.None] = DataRecordType_None;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.TemperatureCPU] = DataRecordType_TemperatureCPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.TemperatureGPU] = DataRecordType_TemperatureGPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.UsageRateCPU] = DataRecordType_UsageRateCPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.UsageRateGPU] = DataRecordType_UsageRateGPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.PowerCPU] = DataRecordType_PowerCPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.FanSpeed] = DataRecordType_FanSpeed;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.ColockCPU] = DataRecordType_ColockCPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.ColockGPU] = DataRecordType_ColockGPU;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.UsageRateRAM] = DataRecordType_UsageRateRAM;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.NetworkUp] = DataRecordType_NetworkUp;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.NetworkDown] = DataRecordType_NetworkDown;
+            DrawStackedHelp.DataRecordTypeNames[(int)DataRecordType.ClockTime] = DataRecordType_ClockTime;
         }
         #region 提示信息
         /// <summary>
